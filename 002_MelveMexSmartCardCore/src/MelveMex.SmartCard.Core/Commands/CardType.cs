@@ -1,0 +1,9 @@
+namespace MelveMex.SmartCard.Core.Commands
+{
+    public enum CardType
+    {
+        Kvk,
+
+        Egk
+    }
+}

@@ -1,0 +1,25 @@
+namespace MelveMex.SmartCard.Core.Commands
+{
+    // 0x00b08c00000000 is the read insurant status command.
+    public class ReadInsurantStatusCommand : SmartcardCommand
+    {
+        #region Constructor
+
+        public ReadInsurantStatusCommand()
+        {
+            Destination = Destination.Card;
+            Sequence = new byte[]
+
+                       {
+                           0x00, // CLA
+                           0xb0, // INS
+                           0x8c, // P1
+                           0x00, // P2
+                           0x00, // Le/Lc - The remaining responses size is not known by now (even worse it can change).
+                           0x00, // Le -- 0x00 is high so it does imply up to 65536 length.
+                           0x00, // Le
+                       };
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelveMex.SmartCard.Core.Data.XmlFields
+{
+    public enum Gender
+    {
+        Male,
+
+        Female,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using MelveMex.Sync.Common.Packets;
+
+namespace MelveMex.Sync.Client.Connection
+{
+    public class PacketReceivedEventArgs : EventArgs
+    {
+        public PacketReceivedEventArgs(string data)
+        {
+            Data = data;
+        }
+
+        public string Data { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelveMex.Sync.Client.Exceptions
+{
+	public class DecryptFailedException : SyncException
+	{
+		public DecryptFailedException(string message) : base(message)
+		{
+		}
+	}
+}

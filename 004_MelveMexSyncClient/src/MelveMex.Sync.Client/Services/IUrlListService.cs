@@ -1,0 +1,7 @@
+namespace MelveMex.Sync.Client.Services
+{
+    public interface IUrlListService
+    {
+        string UrlList { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CalmeTor.Forms.Pages.Documentation.Blob
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class BlobListPage : ContentPage
+	{
+		public BlobListPage()
+		{
+			InitializeComponent();
+		}
+	}
+}

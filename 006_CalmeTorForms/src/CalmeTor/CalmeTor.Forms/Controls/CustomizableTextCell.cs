@@ -1,0 +1,9 @@
+namespace CalmeTor.Forms.Controls
+{
+    public class CustomizableTextCell : Xamarin.Forms.TextCell
+    {
+        public CustomizableTextCell() : base()
+        {
+        }
+    }
+}

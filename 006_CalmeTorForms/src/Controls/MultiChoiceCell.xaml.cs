@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.Windows.Input;
+
+using Xamarin.Forms;
+
+using CalmeTor.Core.ViewModels.Documentation.Mios;
+
+namespace CalmeTor.Forms.Controls
+{
+    public partial class MultiChoiceCell : ViewCell
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(
+            nameof(Text),
+            typeof(string),
+            typeof(MultiChoiceCell),
+            defaultValue: null,
+            defaultBindingMode: BindingMode.OneWay,
+            propertyChanged: OnTextChanged);
+
+        public static readonly BindableProperty LastValueProperty = BindableProperty.Create(
+            nameof(LastValue),
+            typeof(string),
+            typeof(CustomizableEntryCell),
+            defaultValue: null,
+            defaultBindingMode: BindingMode.OneWay);
+
+        public static readonly BindableProperty MultichoiceTitleProperty = BindableProperty.Create(
+            nameof(MultichoiceTitle),
+            typeof(string),
+            typeof(MultiChoiceCell),
+            defaultValue: null,
+            defaultBindingMode: BindingMode.OneWay,
+            propertyChanged: OnMultichoiceTitleChanged);
+
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(
+            nameof(ItemsSource),
+            typeof(List<CheckedItem>),
+            typeof(MultiChoiceCell),
+            defaultValue: null,
+            defaultBindingMode: BindingMode.TwoWay);
+
+        public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create(
+            nameof(InfoButtonCommand),
+            typeof(ICommand),
+            typeof(EditorCell),
+            defaultValue: null,
+            defaultBindingMode: BindingMode.OneWay,
+            propertyChanged: OnInfoButtonCommandChanged);
+
+        public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create(
+            nameof(HistoryButtonCommand),
+            typeof(ICommand),
+            typeof(EditorCell),
+            defaultValue: null,
+            defaultBindingMode: BindingMode.OneWay,
+            propertyChanged: OnHistoryButtonCommandChanged);
+
+        public MultiChoiceCell()
+        {
+            InitializeComponent();
+        }
+
+        private static void OnMultichoiceTitleChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            var baseAbstract = bindable as MultiChoiceCell;
+            if (baseAbstract?.Label == null)
+            {
+                return;
+            }
+
+            baseAbstract.Label.Text = (string)(newvalue ?? oldvalue);
+        }
+
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
+        public string LastValue
+        {
+            get { return (string)GetValue(LastValueProperty); }
+            set { SetValue(LastValueProperty, value); }
+        }
+
+        public string MultichoiceTitle
+        {
+            get { return (string)GetValue(MultichoiceTitleProperty); }
+            set { SetValue(MultichoiceTitleProperty, value); }
+        }
+
+        public List<CheckedItem> ItemsSource
+        {
+            get { return (List<CheckedItem>)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public double LabelWidth 
+        {
+            get 
+            {
+                return this.Label.WidthRequest;
+            }
+            set 
+            {
+                this.Label.WidthRequest = value;
+            }
+        }
+
+        public ICommand InfoButtonCommand
+        {
+            get { return (ICommand)GetValue(InfoButtonCommandProperty); }
+            set { SetValue(InfoButtonCommandProperty, value); }
+        }
+
+        public ICommand HistoryButtonCommand
+        {
+            get { return (ICommand)GetValue(HistoryButtonCommandProperty); }
+            set { SetValue(HistoryButtonCommandProperty, value); }
+        }
+
+        private static void OnInfoButtonCommandChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            var baseAbstract = bindable as MultiChoiceCell;
+            if (baseAbstract?.InfoButtonControlInternal == null || oldvalue == newvalue)
+            {
+                return;
+            }
+
+            baseAbstract.InfoButtonControlInternal.IsVisible = true;
+        }
+
+        private static void OnHistoryButtonCommandChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            var baseAbstract = bindable as MultiChoiceCell;
+            if (baseAbstract?.HistoryButtonControlInternal == null || oldvalue == newvalue)
+            {
+                return;
+            }
+
+            baseAbstract.HistoryButtonControlInternal.IsVisible = true;
+        }
+
+        private static void OnTextChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            var baseAbstract = bindable as MultiChoiceCell;
+            if (baseAbstract?.Label == null)
+            {
+                return;
+            }
+
+            baseAbstract.Label.Text = (string)newvalue;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalmeTor.Forms.Controls
+{
+    public interface ILabelSizableCell
+    {
+        double LabelWidth { get; set; }
+    }
+}

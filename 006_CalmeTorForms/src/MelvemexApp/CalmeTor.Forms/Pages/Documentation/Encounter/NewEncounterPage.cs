@@ -1,0 +1,14 @@
+using Rechnung;
+using Resources;
+using Xamarin.Forms;
+
+namespace CalmeTor.Forms.Pages.Documentation.Encounter
+{
+    public class NewEncounterPage : EditEncounterPage
+    {
+        public NewEncounterPage() : base ()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace SyncServer.Contracts.Dtos
+{
+    public class AddStreamRoleRequest
+    {
+        public Guid Id { get; set; }
+        public Guid UserId { get; set; }
+        public Role Role { get; set; }
+    }
+}

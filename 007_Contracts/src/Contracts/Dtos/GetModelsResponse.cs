@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SyncServer.Contracts.Dtos
+{
+    public class GetModelsResponse
+    {
+        public List<EncryptedModel> EncryptedModels { get; set; }
+        public List<EncryptedAesKey> EncryptedAesKeys { get; set; }
+    }
+}

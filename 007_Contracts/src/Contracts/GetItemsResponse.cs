@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SyncServer.Contracts.Dtos
+{
+    public class GetItemsResponse
+    {
+        public IList<Item> Items { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SyncServer.Contracts.Models
+{
+    public class CustomerRegistration
+    {
+        public string RegistrationToken { get; set; }
+        public string Key { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using Microsoft.Extensions.Logging;
+using SyncServer.Contracts.Dtos;
+using SyncServer.Contracts.Interfaces;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace SyncServer.Contracts.Rest
+{
+	public class ModelRestClient : RestClientBase, IModelRestClient
+    {
+        #region P U B L I C
+
+        public ModelRestClient(ILogger<RestClientBase> logger, IHttpClientFactory httpClientFactory) 
+            : base(BaseUrl, logger, httpClientFactory)
+        {
+        }
+
+        public async Task<GetModelsResponse> GetUpdatesAsync(GetModelsRequest request)
+        {
+            var responseBody = await PostAsync<GetModelsRequest, GetModelsResponse>("Model/GetModels", request);
+            return responseBody;
+        }
+
+        public async Task<UpdateModelsResponse> UpdateModelsAsync(UpdateModelsRequest request)
+        {
+            var responseBody = await PostAsync<UpdateModelsRequest, UpdateModelsResponse>("Model/PostList", request);
+            return responseBody;
+        }
+
+        #endregion P U B L I C
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SyncServer.Contracts
+{
+    public interface IModelSyncConfigService
+    {
+        IEnumerable<object> GetDefaultServiceModels();
+        IEnumerable<object> GetDefaultAppModels();
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using Newtonsoft.Json;
+using SyncServer.Contracts.Interfaces;
+
+namespace SyncServer.Contracts.Services
+{
+    public class SerializationService : ISerializationService
+    {
+        public string SerializeChanges(object changes)
+        {
+            var jsonString = JsonConvert.SerializeObject(changes);
+            return jsonString;
+        }
+
+        public TChanges DeserializeChanges<TChanges>(string serializedChanges)
+            where TChanges : class
+        {
+            return JsonConvert.DeserializeObject<TChanges>(serializedChanges);
+        }
+
+        public object DeserializeChanges(string serializedChanges, Type type)
+        {
+            return JsonConvert.DeserializeObject(serializedChanges, type);
+        }
+    }
+}

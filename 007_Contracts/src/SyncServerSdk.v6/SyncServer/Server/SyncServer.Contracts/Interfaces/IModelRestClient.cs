@@ -1,0 +1,12 @@
+using SyncServer.Contracts.Dtos;
+using System.Threading.Tasks;
+
+namespace SyncServer.Contracts.Interfaces
+{
+    public interface IModelRestClient
+    {
+        Task<GetModelsResponse> GetUpdatesAsync(GetModelsRequest request);
+
+        Task<UpdateModelsResponse> UpdateModelsAsync(UpdateModelsRequest updateModelRequest);
+    }
+}
