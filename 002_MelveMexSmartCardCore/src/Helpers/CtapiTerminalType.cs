@@ -11,5 +11,7 @@ namespace MelveMex.SmartCard.Core.Protocols.Ctapi
         Orga900Series,
 
         Orga6041,
+
+        Unknown,
     }
 }

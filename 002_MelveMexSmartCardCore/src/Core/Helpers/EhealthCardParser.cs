@@ -29,6 +29,19 @@ namespace MelveMex.SmartCard.Core.Helpers
             return null;
         }
 
+        public static ProtectedInsuranceData DecodeProtectedInsuranceData(byte[] rawData)
+        {
+            int length1 = (rawData[0] << 8) + rawData[1];
+            int length2 = (rawData[2] << 8) + rawData[3];
+
+            if (length2 != length1)
+            {
+                return Decompress<ProtectedInsuranceData>(new MemoryStream(rawData, length1, length2 - length1 + 1));
+            }
+
+            return null;
+        }
+
         public static string Decompress(Stream dataStream)
         {
             var enc = Encoding.GetEncoding("ISO-8859-15");

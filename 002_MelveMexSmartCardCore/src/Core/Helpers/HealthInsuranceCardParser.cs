@@ -155,6 +155,7 @@ namespace MelveMex.SmartCard.Core.Helpers
                 {
                     xorAggregator = rawData.Skip(index).Take(innerLength + lengthOfLength).Aggregate(
                         (a, b) => (byte)(a ^ b));
+                    len = index + 1 + lengthOfLength + innerLength;
                     innerLength = 0;
                 }
 

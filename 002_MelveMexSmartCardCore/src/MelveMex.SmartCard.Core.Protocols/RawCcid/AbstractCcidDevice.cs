@@ -233,12 +233,13 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
                         {
                             var sequenceNumber = header[6];
                             var taskCompletionSource = _receiveTaskCompletionSources[sequenceNumber];
-                            taskCompletionSource.SetException(new TransmissionErrorException($"APDU Fehlercode {header[8]}", StatusCode.TransmissionError, null));
+                            _receiveTaskCompletionSources[sequenceNumber] = null;
+                            taskCompletionSource?.SetException(new TransmissionErrorException($"APDU Fehlercode {header[8]}", StatusCode.TransmissionError, null));
                         }
                         data = new byte[header[1] | header[2] << 8 | header[3] << 16 | header[4] << 24];
                     }
 
-                    if (dataWriteOffset < data.Length)
+                    if (dataWriteOffset <= data.Length)
                     {
                         var toWrite = Math.Min(data.Length - dataWriteOffset, buffer.Length - readOffset);
                         Array.Copy(buffer, readOffset, data, dataWriteOffset, toWrite);

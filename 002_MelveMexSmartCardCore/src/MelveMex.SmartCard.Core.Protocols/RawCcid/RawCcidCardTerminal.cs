@@ -69,6 +69,7 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
             if (!Device.IsCardConnected)
             {
                 await ConnectAsync();
+                await Device.RequestCardAsync();
             }
             var result = await Device.SendMessageAsync(CcidMessageType.PcToReaderXfrBlock, command.Sequence);
             result = command.VirtualOutput(result);

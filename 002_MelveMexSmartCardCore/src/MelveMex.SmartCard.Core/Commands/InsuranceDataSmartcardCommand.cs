@@ -20,7 +20,7 @@ namespace MelveMex.SmartCard.Core.Commands
                 throw new InvalidDataException();
             }
 
-            return data.Skip(encodedLength).ToArray();
+            return data.Skip(encodedLength).Take((data[2] << 8) + data[3] - encodedLength + 1).ToArray();
         }
 
         #endregion

@@ -15,7 +15,7 @@ namespace MelveMex.SmartCard.Core.Data.XmlFields
         [XmlElement("Geburtsdatum")]
         public string BirthDateString 
         { 
-            get => BirthDate?.ToString("yyyy-MM-dd HH:mm:ss");
+            get => BirthDate?.ToString("yyyyMMdd");
             set => BirthDate = DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture);
         }
 
