@@ -91,6 +91,29 @@ namespace MelveMex.Sync.AppData
         public DateTime? CreatedAt { get; set; }
     }
 
+    public class Patient
+    {
+        public Guid Id { get; set; }
+        public string MelveMexRechId { get; set; }
+        public string Title { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public DateTime? Birthday { get; set; }
+        public string Street { get; set; }
+        public string PostalCode { get; set; }
+        public string City { get; set; }
+        public string CountryCode { get; set; }
+        public string PhoneNumber { get; set; }
+        public string SecondPhoneNumber { get; set; }
+        public string Email { get; set; }
+        public string Comment { get; set; }
+
+        /// <summary>
+        /// When was the Patient entered into the database?
+        /// </summary>
+        public DateTime? CreatedAt { get; set; }
+    }
+
     public class PcTransferData
     {
         public int SyncId { get; set; }

@@ -10,10 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MelveMex.Sync.Client.Data;
 using MelveMex.Sync.Client.Exceptions;
-using MelveMex.Sync.Common.Packets;
-using MelveMex.Sync.Common.Packets.Data;
-using MelveMex.Sync.Common.Packets.Pairing;
-using MelveMex.Sync.Common.Packets.Transfer;
 using MelveMex.Sync.Common.Responses;
 using Newtonsoft.Json;
 
@@ -105,7 +101,7 @@ namespace MelveMex.Sync.Client.Connection
 
                     switch (dataResponse.Status)
                     {
-                        case ResponseStatus.Ok:
+                        case ResponseStatus.Success:
                         {
                             foreach (string receivedData in dataResponse.Data)
                             {
@@ -238,7 +234,7 @@ namespace MelveMex.Sync.Client.Connection
 
                     var responseData = JsonConvert.DeserializeObject<Response>(responseString);
 
-                    if (responseData.Status == ResponseStatus.Ok)
+                    if (responseData.Status == ResponseStatus.Success)
                     {
                         var connectionData = JsonConvert.DeserializeObject<ConnectionResponse>(responseString);
 

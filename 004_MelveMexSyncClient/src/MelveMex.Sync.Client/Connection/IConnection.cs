@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using MelveMex.Sync.Common.Packets;
 
 namespace MelveMex.Sync.Client.Connection
 {

@@ -1,5 +1,4 @@
 using System;
-using MelveMex.Sync.Common.Packets;
 
 namespace MelveMex.Sync.Client.Connection
 {

@@ -91,7 +91,7 @@ namespace MelveMex.Sync.Client.Services
             }
 
             using var client = new HttpClient();
-            foreach (var url in urlListToUse.Urls.Shuffle()) {
+            foreach (var url in EnumerableExtensions.Shuffle(urlListToUse.Urls)) {
                 try {
                     using var response = await client.GetAsync(url, cancellationToken);
                     if (!response.IsSuccessStatusCode)
