@@ -13,5 +13,6 @@ namespace SyncServer.Contracts.Entities
         public string PrivateRsaKey { get; set; }
         public string QrCode { get; set; }
         public string QrCodePin { get; set; }
+        public DateTime? LastSyncedAt { get; set; }
     }
 }

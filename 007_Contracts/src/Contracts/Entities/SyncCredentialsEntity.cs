@@ -12,5 +12,6 @@ namespace SyncServer.Contracts.Entities
         public string PrivateRsaKey { get; set; }
         public Guid PublicKeyId { get; set; }
         public string RegistrationToken { get; set; }
+        public DateTime? LastSyncedAt { get; set; }
     }
 }

@@ -1,6 +1,9 @@
 using Microsoft.Extensions.Logging;
 using SyncServer.Contracts.Dtos;
 using SyncServer.Contracts.Interfaces;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -25,6 +28,11 @@ namespace SyncServer.Contracts.Rest
         {
             var responseBody = await PostAsync<UpdateModelsRequest, UpdateModelsResponse>("Model/PostList", request);
             return responseBody;
+        }
+
+        public async Task<UpdateModelsResponse> PushModelsToServerAsync(IEnumerable<EncryptedModel> encryptedModels)
+        {
+            return await UpdateModelsAsync(new UpdateModelsRequest { Id = Guid.NewGuid(), EncryptedModels = encryptedModels.ToList() });
         }
 
         #endregion P U B L I C

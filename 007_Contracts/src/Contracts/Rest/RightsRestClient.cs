@@ -119,6 +119,12 @@ namespace SyncServer.Contracts.Rest
             return responseBody;
         }
 
+        public async Task<IList<ModelEntity>> SearchModelsAsync(Guid userId, List<string> modelTypes)
+        {
+            var responseBody = await PostAsync<object, IList<ModelEntity>>($"Rights/{nameof(SearchModelsAsync).Replace("Async", "")}", new { UserId = userId, ModelTypes = modelTypes });
+            return responseBody;
+        }
+
         public async Task TryAuthenticateAsync(IUnitOfWork unitOfWork)
         {
             if (IsAuthenticated())

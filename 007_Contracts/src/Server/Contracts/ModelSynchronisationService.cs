@@ -11,7 +11,7 @@ namespace SyncServer.Contracts.Services.Models
     using Interfaces;
     using Microsoft.Extensions.Logging;
 
-    public class ModelSynchronisationService : SynchronisationServiceBase, IModelSynchronisationService
+    public partial class ModelSynchronisationService : SynchronisationServiceBase, IModelSynchronisationService
     {
         private readonly IModelRestClient _modelRestClient;
         private readonly IMapperService _mapperService;
@@ -373,6 +373,7 @@ namespace SyncServer.Contracts.Services.Models
 
         private async Task GetModelsFromServer(IUnitOfWork unitOfWork, Guid customerId)
         {
+            await this.SyncModelsAsync(unitOfWork, customerId);
         }
     }
 }

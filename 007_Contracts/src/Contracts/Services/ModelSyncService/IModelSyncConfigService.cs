@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SyncServer.Contracts
 {
@@ -6,5 +8,7 @@ namespace SyncServer.Contracts
     {
         IEnumerable<object> GetDefaultServiceModels();
         IEnumerable<object> GetDefaultAppModels();
+        IEnumerable<Type> SyncTypes => GetDefaultServiceModels().Select(model => model.GetType());
+        IEnumerable<Type> AppTypes => GetDefaultAppModels().Select(model => model.GetType());
     }
 }

@@ -46,7 +46,7 @@ namespace SyncServer.Contracts.Services
         }
 
         public async Task<Guid> RegisterDeviceBySyncServerAsync(IUnitOfWork unitOfWork, Guid deviceId,
-            string deviceName, string deviceType, string registrationToken, Models.RsaKeys rsaKeys)
+            string deviceName, string deviceType, string registrationToken, SyncServer.Contracts.Models.RsaKeys rsaKeys)
         {
             var userId = await _rightsRestClient.RegisterDeviceAsync(new Dtos.RegisterDeviceRequest
             {

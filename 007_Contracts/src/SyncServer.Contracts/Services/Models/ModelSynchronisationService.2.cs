@@ -12,7 +12,7 @@ namespace SyncServer.Contracts.Services.Models
     public async Task<IEnumerable<ISyncModelBase>> GetModelsToCreate(IUnitOfWork unitOfWork, Guid customerId)
     {
       var models = new List<ISyncModelBase>();
-      foreach (var appModel in _syncConfigService.GetDefaultAppModels())
+      foreach (dynamic appModel in _syncConfigService.GetDefaultAppModels())
       {
         var model = await GetModelsToCreate(unitOfWork, appModel, customerId);
         if (model?.Count > 0)
@@ -25,7 +25,7 @@ namespace SyncServer.Contracts.Services.Models
     public async Task<IEnumerable<ISyncModelBase>> GetModelsToPush(IUnitOfWork unitOfWork, Guid customerId)
     {
       var models = new List<ISyncModelBase>();
-      foreach (var appModel in _syncConfigService.GetDefaultAppModels())
+      foreach (dynamic appModel in _syncConfigService.GetDefaultAppModels())
       {
         var model = await GetModelsToPush(unitOfWork, appModel, customerId);
         if (model?.Count > 0)

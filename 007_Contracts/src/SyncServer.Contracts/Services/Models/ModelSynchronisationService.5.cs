@@ -11,12 +11,12 @@ namespace SyncServer.Contracts.Services.Models
     {
         public async Task ConfigureCustomerAsync(IUnitOfWork unitOfWork, Guid customerId)
         {
-            foreach (var modelType in _syncConfigService.GetDefaultAppModels())
+            foreach (dynamic modelType in _syncConfigService.GetDefaultAppModels())
             {
                 await CreateModelIfNotExists(unitOfWork, modelType, customerId);
             }
 
-            foreach (var modelType in _syncConfigService.GetDefaultServiceModels())
+            foreach (dynamic modelType in _syncConfigService.GetDefaultServiceModels())
             {
                 await CreateModelIfNotExists(unitOfWork, modelType, customerId);
             }

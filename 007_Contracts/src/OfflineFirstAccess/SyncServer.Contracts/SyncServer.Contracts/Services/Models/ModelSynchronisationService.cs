@@ -4,8 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SyncServer.Contracts.Dtos;
 using SyncServer.Contracts.Interfaces;
-using SyncServer.Contracts.Rest.Models;
-using SyncServer.Contracts.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +46,7 @@ namespace SyncServer.Contracts.Services.Models
 
                     savedModels.Add(model.GetType());
 
-                    LogSaveEntity(unitOfWork, "Pushed to Server: ", model);
+                    LogSaveEntity("Pushed to Server: ", model);
                 }
 
                 await unitOfWork.SaveChangesAsync(_cancellationTokenSource.Token);

@@ -14,7 +14,7 @@ namespace SyncServer.Contracts.Interfaces
 
         Task UpdateUserLicenseAsync(IUnitOfWork unitOfWork, string licenceId);
 
-        Task<(RsaKeys rsaKeys, string pin)> GetRsaKeysAsync(string qrCode, string qrCodePin);
+        Task<(RsaKeys rsaKeys, string registrationToken)> GetRsaKeysAsync(string qrCode, string qrCodePin);
 
         Task<Guid> RegisterCustomerDeviceBySyncServerAsync(IUnitOfWork unitOfWork, Guid deviceId, string deviceName, string deviceType, string registrationToken, RsaKeys rsaKeys);
     }

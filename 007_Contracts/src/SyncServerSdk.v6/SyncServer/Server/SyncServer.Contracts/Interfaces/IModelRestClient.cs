@@ -1,4 +1,5 @@
 using SyncServer.Contracts.Dtos;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace SyncServer.Contracts.Interfaces
@@ -8,5 +9,7 @@ namespace SyncServer.Contracts.Interfaces
         Task<GetModelsResponse> GetUpdatesAsync(GetModelsRequest request);
 
         Task<UpdateModelsResponse> UpdateModelsAsync(UpdateModelsRequest updateModelRequest);
+
+        Task<UpdateModelsResponse> PushModelsToServerAsync(IEnumerable<EncryptedModel> encryptedModels);
     }
 }

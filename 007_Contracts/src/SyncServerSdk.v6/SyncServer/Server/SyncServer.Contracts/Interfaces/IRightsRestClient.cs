@@ -1,5 +1,6 @@
 using Common.Interfaces;
 using SyncServer.Contracts.Dtos;
+using SyncServer.Contracts.Entities;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -47,5 +48,7 @@ namespace SyncServer.Contracts.Interfaces
         Task TryAuthenticateAsync(IUnitOfWork unitOfWork);
 
         Task<string> GetUserRegistrationTokenFromIdentityTokenAsync(string identityToken);
+
+        Task<IList<ModelEntity>> SearchModelsAsync(Guid userId, List<string> modelTypes);
     }
 }

@@ -1,0 +1,9 @@
+namespace Common.Interfaces
+{
+    public interface ISyncItemBase : IEntityBase
+    {
+        bool IsDeleted { get; set; }
+        bool ShouldSync { get; set; }
+        int ServerIndex { get; set; }
+    }
+}
