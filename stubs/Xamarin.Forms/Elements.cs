@@ -1,0 +1,406 @@
+// Stand-in for Xamarin.Forms' element tree: elements with parents and children, visual elements, layouts and controls.
+// Nothing is drawn: the tree holds the values that a screen would show.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows.Input;
+
+namespace Xamarin.Forms
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ContentPropertyAttribute : Attribute
+    {
+        public ContentPropertyAttribute(string name) => Name = name;
+        public string Name { get; }
+    }
+
+    public interface INameScope
+    {
+        object FindByName(string name);
+    }
+
+    public abstract class Element : BindableObject
+    {
+        private Element _parent;
+        internal Dictionary<string, object> Names { get; set; }
+
+        public string StyleId { get; set; }
+        public string AutomationId { get; set; }
+
+        public Element Parent
+        {
+            get => _parent;
+            set
+            {
+                _parent = value;
+                if (value != null)
+                {
+                    SetInheritedBindingContext(value.BindingContext);
+                }
+                foreach (var element in DescendantsAndSelf())
+                {
+                    element.ReapplyBindings();
+                }
+                OnParentSet();
+            }
+        }
+
+        public Element RealParent => _parent;
+
+        /// <summary>The children a screen shows below this element.</summary>
+        public virtual IEnumerable<Element> LogicalChildren => Enumerable.Empty<Element>();
+
+        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
+
+        protected virtual void OnParentSet() { }
+
+        protected override void OnBindingContextChanged()
+        {
+            foreach (var child in LogicalChildren.ToList())
+            {
+                child.SetInheritedBindingContext(BindingContext);
+            }
+            base.OnBindingContextChanged();
+        }
+
+        public IEnumerable<Element> DescendantsAndSelf()
+            => new[] { this }.Concat(LogicalChildren.Where(c => c != null).SelectMany(c => c.DescendantsAndSelf()));
+
+        public object FindByName(string name)
+        {
+            for (var element = this; element != null; element = element.Parent)
+            {
+                if (element.Names != null && element.Names.TryGetValue(name, out var found))
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public T FindByName<T>(string name) => (T)FindByName(name);
+    }
+
+    public class VisualElement : Element
+    {
+        public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
+        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
+        public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
+        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
+        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
+            propertyChanged: (b, o, n) => ((Style)n)?.Apply((VisualElement)b));
+        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(double), typeof(VisualElement), -1d);
+
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
+        public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
+        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
+        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
+        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
+        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
+        public double Width => (double)GetValue(WidthProperty);
+        public double Height => (double)GetValue(HeightProperty);
+        public bool IsFocused { get; private set; }
+
+        public event EventHandler<FocusEventArgs> Focused;
+
+        public INavigation Navigation => (this as Page)?.NavigationProxy ?? (Parent as VisualElement)?.Navigation;
+
+        public bool Focus()
+        {
+            IsFocused = true;
+            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            return true;
+        }
+
+        public void ForceLayout() { }
+    }
+
+    public class FocusEventArgs : EventArgs
+    {
+        public FocusEventArgs(VisualElement visualElement, bool isFocused)
+        {
+            VisualElement = visualElement;
+            IsFocused = isFocused;
+        }
+
+        public VisualElement VisualElement { get; }
+        public bool IsFocused { get; }
+    }
+
+    public class View : VisualElement
+    {
+        public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
+        public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(nameof(VerticalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
+        public static readonly BindableProperty MarginProperty = BindableProperty.Create(nameof(Margin), typeof(Thickness), typeof(View), default(Thickness));
+
+        public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
+        public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
+        public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
+
+        public IList<TapGestureRecognizer> GestureRecognizers { get; } = new List<TapGestureRecognizer>();
+    }
+
+    public class TapGestureRecognizer
+    {
+        public ICommand Command { get; set; }
+        public object CommandParameter { get; set; }
+        public event EventHandler Tapped;
+
+        public void SendTapped(View sender)
+        {
+            Tapped?.Invoke(sender, EventArgs.Empty);
+            if (Command?.CanExecute(CommandParameter) == true)
+            {
+                Command.Execute(CommandParameter);
+            }
+        }
+    }
+
+    /// <summary>A list of child elements that sets itself as their parent.</summary>
+    public class ElementCollection<T> : ObservableCollection<T> where T : Element
+    {
+        private readonly Element _owner;
+
+        public ElementCollection(Element owner)
+        {
+            _owner = owner;
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            foreach (var item in e.NewItems?.OfType<T>() ?? Enumerable.Empty<T>())
+            {
+                item.Parent = _owner;
+            }
+            base.OnCollectionChanged(e);
+        }
+    }
+
+    public abstract class Layout : View
+    {
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
+
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+    }
+
+    [ContentProperty(nameof(Children))]
+    public abstract class Layout<T> : Layout where T : View
+    {
+        protected Layout()
+        {
+            Children = new ElementCollection<T>(this);
+        }
+
+        public IList<T> Children { get; }
+
+        public override IEnumerable<Element> LogicalChildren => Children;
+    }
+
+    public enum StackOrientation
+    {
+        Vertical,
+        Horizontal,
+    }
+
+    public class StackLayout : Layout<View>
+    {
+        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(StackOrientation), typeof(StackLayout), StackOrientation.Vertical);
+        public static readonly BindableProperty SpacingProperty = BindableProperty.Create(nameof(Spacing), typeof(double), typeof(StackLayout), 6d);
+
+        public StackOrientation Orientation { get => (StackOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
+        public double Spacing { get => (double)GetValue(SpacingProperty); set => SetValue(SpacingProperty, value); }
+    }
+
+    public class RowDefinition
+    {
+        public GridLength Height { get; set; } = GridLength.Star;
+    }
+
+    public class ColumnDefinition
+    {
+        public GridLength Width { get; set; } = GridLength.Star;
+    }
+
+    public class Grid : Layout<View>
+    {
+        public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid), 0);
+        public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
+        public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
+        public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
+
+        public List<RowDefinition> RowDefinitions { get; set; } = new List<RowDefinition>();
+        public List<ColumnDefinition> ColumnDefinitions { get; set; } = new List<ColumnDefinition>();
+
+        public static int GetRow(BindableObject view) => (int)view.GetValue(RowProperty);
+        public static void SetRow(BindableObject view, int value) => view.SetValue(RowProperty, value);
+        public static int GetColumn(BindableObject view) => (int)view.GetValue(ColumnProperty);
+        public static void SetColumn(BindableObject view, int value) => view.SetValue(ColumnProperty, value);
+    }
+
+    [ContentProperty(nameof(Content))]
+    public class ContentView : Layout
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView), null,
+            propertyChanged: (b, o, n) => ((Element)b).AdoptChild((Element)n));
+
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+
+        public override IEnumerable<Element> LogicalChildren => Content == null ? Enumerable.Empty<Element>() : new[] { Content };
+    }
+
+    public class Frame : ContentView
+    {
+        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
+
+        public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
+    }
+
+    [ContentProperty(nameof(Content))]
+    public class ScrollView : Layout
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
+            propertyChanged: (b, o, n) => ((Element)b).AdoptChild((Element)n));
+
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+
+        public override IEnumerable<Element> LogicalChildren => Content == null ? Enumerable.Empty<Element>() : new[] { Content };
+    }
+
+    internal static class ElementExtensions
+    {
+        public static void AdoptChild(this Element parent, Element child)
+        {
+            if (child != null)
+            {
+                child.Parent = parent;
+            }
+        }
+    }
+
+    public class Label : View
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Label));
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Label), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Label), -1d);
+        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Label), FontAttributes.None);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
+        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
+        public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
+    }
+
+    public class Button : View
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Button));
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Button), Color.Default);
+        public static readonly BindableProperty FontProperty = BindableProperty.Create(nameof(Font), typeof(Font), typeof(Button), default(Font));
+        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), -1d);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button));
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+        public Font Font { get => (Font)GetValue(FontProperty); set => SetValue(FontProperty, value); }
+        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+
+        public event EventHandler Clicked;
+
+        /// <summary>A tap: raises Clicked and runs the command, as a touch would.</summary>
+        public void SendClicked()
+        {
+            Clicked?.Invoke(this, EventArgs.Empty);
+            if (Command?.CanExecute(CommandParameter) == true)
+            {
+                Command.Execute(CommandParameter);
+            }
+        }
+    }
+
+    public class Entry : View
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Entry), null, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((Entry)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Entry));
+        public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
+        public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(Entry), Keyboard.Default);
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
+        public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
+        public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
+
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler Completed;
+
+        public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
+    }
+
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(string oldTextValue, string newTextValue)
+        {
+            OldTextValue = oldTextValue;
+            NewTextValue = newTextValue;
+        }
+
+        public string OldTextValue { get; }
+        public string NewTextValue { get; }
+    }
+
+    public class Image : View
+    {
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image));
+
+        public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+    }
+
+    public class ActivityIndicator : View
+    {
+        public static readonly BindableProperty IsRunningProperty = BindableProperty.Create(nameof(IsRunning), typeof(bool), typeof(ActivityIndicator), false);
+
+        public bool IsRunning { get => (bool)GetValue(IsRunningProperty); set => SetValue(IsRunningProperty, value); }
+    }
+
+    public class Switch : View
+    {
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay);
+
+        public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
+    }
+
+    public class Picker : View
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Picker));
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker));
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((Picker)b).SelectedIndexChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((Picker)b).SelectedItem = (int)n >= 0 && (int)n < ((Picker)b).ShownItems.Count ? ((Picker)b).ShownItems[(int)n] : null);
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+        public IList<string> Items { get; } = new List<string>();
+        public BindingBase ItemDisplayBinding { get; set; }
+
+        public event EventHandler SelectedIndexChanged;
+
+        /// <summary>The items as the picker lists them.</summary>
+        public IList ShownItems => ItemsSource ?? (IList)Items;
+    }
+}
