@@ -424,3 +424,11 @@ namespace Xamarin.Forms.Platform.Android
         public static Func<string, string, string, string[], Task<string>> ActionSheet { get; set; } = (t, c, d, b) => Task.FromResult(c);
     }
 }
+
+namespace Xamarin.Forms.Internals
+{
+    public static class Log
+    {
+        public static void Warning(string category, string message) => System.Console.Error.WriteLine($"[{category}] {message}");
+    }
+}

@@ -13,6 +13,7 @@ using CalmeTor.Core.ViewModels.TelephoneConsultation;
 using MvvmCross.Navigation;
 
 using Xamarin.Essentials;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 using Xamarin.Forms;
 
 namespace CalmeTor.Forms.Services

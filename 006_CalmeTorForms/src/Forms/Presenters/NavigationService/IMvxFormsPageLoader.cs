@@ -1,4 +1,3 @@
-using MvvmCross.Platforms.XamarinForms.Presenters;
 using MvvmCross.ViewModels;
 using System;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using CalmeTor.Forms.Popovers;
-using MvvmCross.Platforms.XamarinForms.Presenters;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 

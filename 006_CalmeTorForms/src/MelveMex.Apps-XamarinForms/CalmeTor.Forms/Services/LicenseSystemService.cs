@@ -12,6 +12,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 
 namespace CalmeTor.Forms.Services
 {

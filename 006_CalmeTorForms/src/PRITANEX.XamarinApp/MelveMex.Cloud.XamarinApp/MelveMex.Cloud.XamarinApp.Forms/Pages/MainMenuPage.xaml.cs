@@ -25,8 +25,6 @@ namespace CalmeTor.Forms.Pages
         }
 
         private void RecreateToolbarMenu() =>
-            Mvx.IoCProvider.Resolve<IToolbarService>().AddDefaultMenu(this,
-                includeContact: true, includeTransfer: true, includeSync: true,
-                includeHelp: true, includeDarkMode: true, includeFontScale: true, includeSelfTest: true);
+            Mvx.IoCProvider.Resolve<IToolbarService>().AddDefaultMenu(this);
     }
 }

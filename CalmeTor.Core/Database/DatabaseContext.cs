@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using CalmeTor.Core.Services;
+using MvvmCross;
+using SQLite;
+
+namespace CalmeTor.Core.Database
+{
+    /// <summary>
+    /// The app's database, encrypted with the PIN (SQLite3 Multiple Ciphers). It opens once the PIN has logged in.
+    /// </summary>
+    public class DatabaseContext : IDisposable
+    {
+        public const string DatabaseName = "calmetor.db";
+
+        private static string _pin;
+        private readonly string _path;
+        private SQLiteConnection _connection;
+
+        static DatabaseContext()
+        {
+            // sqlite-net sets its own plain SQLite provider when first used; the cipher provider must come after it.
+            RuntimeHelpers.RunClassConstructor(typeof(SQLiteConnection).TypeHandle);
+            SQLitePCL.Batteries_V2.Init();
+        }
+
+        public DatabaseContext() : this(Mvx.IoCProvider.Resolve<IPathsService>().GetDatabasePath(DatabaseName))
+        {
+        }
+
+        public DatabaseContext(string path)
+        {
+            _path = path;
+        }
+
+        public static bool IsLoggedIn => _pin != null;
+
+        public bool Exists => File.Exists(_path);
+
+        /// <summary>The open connection of the logged-in session.</summary>
+        public SQLiteConnection Connection => _connection ??= Connect(_pin ?? throw new InvalidOperationException("Die Datenbank ist gesperrt: bitte mit der PIN anmelden."));
+
+        /// <summary>Opens the database with the PIN; true and logged in if the PIN decrypts it.</summary>
+        public bool Login(string pin)
+        {
+            try
+            {
+                using (var connection = Connect(pin))
+                {
+                    connection.ExecuteScalar<int>("SELECT count(*) FROM sqlite_master");
+                }
+            }
+            catch (SQLiteException)
+            {
+                return false;
+            }
+            _pin = pin;
+            return true;
+        }
+
+        /// <summary>Creates the database with the PIN, or re-encrypts the logged-in one with it.</summary>
+        public void SetPin(string pin)
+        {
+            if (Exists && IsLoggedIn)
+            {
+                Connection.Execute($"PRAGMA rekey = '{pin.Replace("'", "''")}'");
+            }
+            else
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(_path));
+                using (var connection = Connect(pin))
+                {
+                    connection.Execute("CREATE TABLE IF NOT EXISTS Info (Key TEXT PRIMARY KEY, Value TEXT)");
+                }
+            }
+            _pin = pin;
+        }
+
+        public static void Logout() => _pin = null;
+
+        public void Dispose() => _connection?.Dispose();
+
+        private SQLiteConnection Connect(string pin) => new SQLiteConnection(new SQLiteConnectionString(_path, true, key: pin));
+    }
+}

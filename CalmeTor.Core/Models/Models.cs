@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CalmeTor.Core.Models
+{
+    public class Location
+    {
+        public Location(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+        public double Longitude { get; }
+    }
+
+    public class Patient
+    {
+        public string Street { get; set; }
+        public string PostalCode { get; set; }
+        public string City { get; set; }
+        public Location Location { get; set; }
+    }
+
+    public enum GarleLixOperationType
+    {
+        QrCode,
+    }
+
+    public enum GarleLixLicenseType
+    {
+        Undefined,
+        Demo,
+        Licensed,
+        Subscribed,
+        Team,
+        Retired,
+        Quit,
+    }
+
+    public class LicenseInfoRequestFields
+    {
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string LicenseCode { get; set; }
+    }
+
+    /// <summary>The key of an option of the type <typeparamref name="T"/>.</summary>
+    public sealed class OptionIdentifier<T>
+    {
+        public OptionIdentifier(string name, T defaultValue = default)
+        {
+            Name = name;
+            DefaultValue = defaultValue;
+        }
+
+        public string Name { get; }
+        public T DefaultValue { get; }
+    }
+
+    public static class OptionIdentifiers
+    {
+        public static readonly OptionIdentifier<GarleLixLicenseType> GarleLixLicenseStatus = new OptionIdentifier<GarleLixLicenseType>(nameof(GarleLixLicenseStatus));
+        public static readonly OptionIdentifier<string> FirstName = new OptionIdentifier<string>(nameof(FirstName));
+        public static readonly OptionIdentifier<string> LastName = new OptionIdentifier<string>(nameof(LastName));
+        public static readonly OptionIdentifier<string> SubjectId = new OptionIdentifier<string>(nameof(SubjectId));
+        public static readonly OptionIdentifier<string> EmailAddress = new OptionIdentifier<string>(nameof(EmailAddress));
+        public static readonly OptionIdentifier<string> GarleLixLicenseCode = new OptionIdentifier<string>(nameof(GarleLixLicenseCode));
+        public static readonly OptionIdentifier<int> LicenseCounter = new OptionIdentifier<int>(nameof(LicenseCounter));
+        public static readonly OptionIdentifier<DateTime> LicenseCounterValidToDate = new OptionIdentifier<DateTime>(nameof(LicenseCounterValidToDate));
+        public static readonly OptionIdentifier<DateTime> LicenseCounterLastUpdateDate = new OptionIdentifier<DateTime>(nameof(LicenseCounterLastUpdateDate));
+        public static readonly OptionIdentifier<string> AccessToken = new OptionIdentifier<string>(nameof(AccessToken));
+        public static readonly OptionIdentifier<string> IdentityToken = new OptionIdentifier<string>(nameof(IdentityToken));
+        public static readonly OptionIdentifier<string> RefreshToken = new OptionIdentifier<string>(nameof(RefreshToken));
+        public static readonly OptionIdentifier<DateTime> AccessTokenExpiration = new OptionIdentifier<DateTime>(nameof(AccessTokenExpiration));
+        public static readonly OptionIdentifier<string> UrlList = new OptionIdentifier<string>(nameof(UrlList));
+        public static readonly OptionIdentifier<string> LastReleaseNotesVersion = new OptionIdentifier<string>(nameof(LastReleaseNotesVersion));
+    }
+}
+
+namespace CalmeTor.Core.Util
+{
+    using CalmeTor.Core.Models;
+
+    public static class GarleLixLicenseTypeHelper
+    {
+        private static readonly Dictionary<GarleLixLicenseType, (string Value, string Description)> Names = new Dictionary<GarleLixLicenseType, (string, string)>
+        {
+            { GarleLixLicenseType.Undefined, ("undefined", "Nicht angemeldet") },
+            { GarleLixLicenseType.Demo, ("demo", "Demoversion") },
+            { GarleLixLicenseType.Licensed, ("licensed", "Lizenziert") },
+            { GarleLixLicenseType.Subscribed, ("subscribed", "Vollversion (Abonnement)") },
+            { GarleLixLicenseType.Team, ("team", "Team-Lizenz") },
+            { GarleLixLicenseType.Retired, ("retired", "Ruhend") },
+            { GarleLixLicenseType.Quit, ("quit", "Gekündigt") },
+        };
+
+        public static string GetDescription(GarleLixLicenseType type) => Names[type].Description;
+
+        public static GarleLixLicenseType GetEnumValue(string value)
+            => Names.FirstOrDefault(n => string.Equals(n.Value.Value, value, StringComparison.OrdinalIgnoreCase)).Key;
+    }
+}

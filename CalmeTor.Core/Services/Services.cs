@@ -1,0 +1,123 @@
+using System;
+using System.Threading.Tasks;
+using CalmeTor.Core.Models;
+
+namespace CalmeTor.Core.Services
+{
+    public interface IAlertsService
+    {
+        void DisplayToast(string message);
+        void DisplayAlert(string title, string message, string button);
+        Task DisplayAlertAsync(string title, string message, string button);
+        bool DisplayAlert(string title, string message, string accept, string cancel);
+        Task<bool> DisplayAlertAsync(string title, string message, string accept, string cancel);
+        Task<string> Display(string title, string message, string firstButton, string secondButton, string cancel);
+    }
+
+    public interface ILocalisationService
+    {
+        bool IsLanguageChoiceAvailable { get; }
+    }
+
+    public interface ILoginSsoService
+    {
+        Task<bool> LoginAsync(bool refresh = false);
+    }
+
+    public interface ILicenseSystemService
+    {
+        bool IsSubscribed();
+        bool IsUserHaveingNonDemoLicense();
+    }
+
+    public interface IVersionService
+    {
+        string VersionString { get; }
+    }
+
+    public interface INumberPickerService
+    {
+        Task<decimal?> ShowNumberPicker(decimal initialValue, int digits, int decimals = 0, string title = null);
+    }
+
+    public interface ILocationService
+    {
+        Task<Location> GetCurrentLocation();
+    }
+
+    public interface IExternalApplicationsService
+    {
+        Task<bool> DialAsync(string phoneNumber);
+        Task<bool> SendMailToAsync(string emailAddress);
+        Task<bool> ShowOnMapTaskAsync(Patient patient);
+        Task<bool> ShareFile(string path, string title, string contentType = null);
+        Task<bool> OpenFileAsync(string path);
+        Task<bool> OpenUriAsync(Uri uri);
+    }
+
+    public interface IUptimeService
+    {
+        TimeSpan Uptime { get; }
+    }
+
+    public interface IPathsService
+    {
+        string GetDatabasePath(string databaseName);
+        string GetFailedLoginAttemptsPath();
+        string GetTelemetryIdPath();
+    }
+
+    public interface IRequestPermissionService
+    {
+        Task<bool> RequestCameraAccess();
+        Task<bool> RequestBluetoothAccess();
+    }
+
+    public interface IStartupService
+    {
+        void VerifySystemRequirements();
+    }
+
+    public interface IBarcodeService
+    {
+    }
+
+    public enum NetworkAccess
+    {
+        Unknown,
+        None,
+        Local,
+        ConstrainedInternet,
+        Internet,
+    }
+
+    public interface IDeviceService
+    {
+        Task<Guid> GetDeviceId();
+        string GetDeviceName();
+        string GetDeviceType();
+        string GetOSInfo();
+        NetworkAccess NetworkAccess { get; }
+    }
+
+    public interface IReleaseNotesService
+    {
+    }
+
+    public interface ITelemetryIdService
+    {
+        string TelemetryId { get; }
+    }
+
+    public interface IGarleLixAuthenticationService
+    {
+        bool CheckUserAuthentication(GarleLixOperationType operationType);
+        Task Authenticate();
+    }
+
+    public interface ISentryService
+    {
+        Task ShareDataWithMelveMex();
+        void SendMelvemexDataToSentry();
+    }
+}
