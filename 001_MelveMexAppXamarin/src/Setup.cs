@@ -35,7 +35,7 @@ namespace CalmeTor.Droid
             Mvx.IoCProvider.RegisterType<IAlertsService, AlertsService>();
             Mvx.IoCProvider.RegisterType<ILoginSsoService, LoginSsoService>();
             Mvx.IoCProvider.RegisterType<ILicenseSystemService, LicenseSystemService>();
-            Mvx.IoCProvider.RegisterType<ICryptoService, CryptoService>();
+            Mvx.IoCProvider.RegisterType<ICryptoService, Services.CryptoService>();
             Mvx.IoCProvider.RegisterType<IConnectionsService, HttpConnectionsService>();
             Mvx.IoCProvider.RegisterType<IAppPairingService, AppPairingService>();
             Mvx.IoCProvider.RegisterType<IAppTransferService, AppTransferService>();

@@ -121,3 +121,24 @@ namespace CalmeTor.Core.Services
         void SendMelvemexDataToSentry();
     }
 }
+
+namespace CalmeTor.Core.Services
+{
+    public abstract class AbstractLocationService : ILocationService
+    {
+        /// <summary>The name of the device's location service, as the user knows it.</summary>
+        public abstract string LocationServiceName { get; }
+
+        public abstract Task<Location> GetCurrentLocation();
+    }
+}
+
+namespace CalmeTor.Core.Services.Exceptions
+{
+    public class LocationServiceDisabledException : Exception
+    {
+        public LocationServiceDisabledException() : base("Die Standortdienste sind ausgeschaltet.")
+        {
+        }
+    }
+}

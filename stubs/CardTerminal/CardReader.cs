@@ -223,6 +223,13 @@ namespace CardTerminal
                     _requested = false;
                     status = (byte)(Card == null ? 0x02 : 0x01);
                     break;
+                case 0x65: // PC_to_RDR_GetSlotStatus
+                    type = 0x81;
+                    status = (byte)(Card == null ? 0x02 : _requested ? 0x00 : 0x01);
+                    break;
+                case 0x6B: // PC_to_RDR_Escape: vendor commands are taken without effect
+                    type = 0x83;
+                    break;
                 case 0x6F: // PC_to_RDR_XfrBlock
                     if (!_requested)
                     {

@@ -112,3 +112,11 @@ namespace MvvmCross.IoC
     {
     }
 }
+
+namespace MvvmCross.Base
+{
+    public static class MvxDisposableExtensions
+    {
+        public static void DisposeIfDisposable(this object thing) => (thing as IDisposable)?.Dispose();
+    }
+}

@@ -59,8 +59,8 @@ namespace CalmeTor.Droid.SmartCard
 
             return result.Content[0] switch
             {
-                0 => CardType.Contact,
-                1 => CardType.Contactless,
+                0 => CardType.Kvk,
+                1 => CardType.Egk,
                 _ => throw new SmartCardException($"Unbekannter Kartentyp: {result.Content[0]}")
             };
         }

@@ -203,6 +203,42 @@ namespace CalmeTor.Droid.SmartCard
             }
         }
 
+        /// <summary>Features of the reader that the app uses, announced to it by a vendor escape command.</summary>
+        private enum Usage : byte
+        {
+            Vendor = 0x01,
+            DisplayAndKeyboardInput = 0x02,
+            Mifare = 0x04,
+            DisplayInput = 0x08,
+        }
+
+        private void WriteUsageHint(Usage usage)
+        {
+            // PC_to_RDR_Escape with the usage as its one data byte; the answer is dropped before the first card request.
+            SendAsync(new byte[] { 0x6B, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, (byte)usage }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>Confirms that the device answers CCID: PC_to_RDR_GetSlotStatus must be answered by RDR_to_PC_SlotStatus.</summary>
+        private async Task BeginCcidConfirmation()
+        {
+            await SendAsync(new byte[] { 0x65, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
+            var received = new List<byte>();
+            for (var attempt = 0; attempt < 50; attempt++)
+            {
+                received.AddRange(await ReceiveAsync());
+                while (received.Count >= 10)
+                {
+                    var length = received[1] | received[2] << 8 | received[3] << 16 | received[4] << 24;
+                    if (received[0] == 0x81)
+                    {
+                        return;
+                    }
+                    received.RemoveRange(0, Math.Min(received.Count, 10 + length));
+                }
+            }
+            throw new TerminalErrorException("Kann nicht mit Kartenterminal kommunizieren.");
+        }
+
         public void Dispose()
         {
             Dispose(true);
