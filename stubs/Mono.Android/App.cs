@@ -310,9 +310,19 @@ namespace Android.App
 
         public virtual void Finish() => IsFinishing = true;
 
-        public bool MoveTaskToBack(bool nonRoot) => true;
+        /// <summary>Set by the host: sends the app's task to the background.</summary>
+        public static Action<Activity> TaskMovedToBack { get; set; } = _ => { };
+
+        public bool MoveTaskToBack(bool nonRoot)
+        {
+            TaskMovedToBack(this);
+            return true;
+        }
 
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+
+        /// <summary>The back key: by default the activity goes to the background.</summary>
+        public virtual void OnBackPressed() => MoveTaskToBack(true);
 
         public Permission CheckSelfPermission(string permission) => _granted.Contains(permission) ? Permission.Granted : Permission.Denied;
 

@@ -70,7 +70,7 @@ namespace Xamarin.Essentials
 
     public static class FileSystem
     {
-        public static string AppDataDirectory => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "files");
+        public static string AppDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
     }
 
     /// <summary>Key/value settings of the app, kept in a JSON file of the app's data folder.</summary>

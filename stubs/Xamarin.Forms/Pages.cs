@@ -356,13 +356,26 @@ namespace Xamarin.Forms
             }
         }
 
-        public static Task InvokeOnMainThreadAsync(Action action)
+        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() =>
         {
-            var done = new TaskCompletionSource<bool>();
-            BeginInvokeOnMainThread(() =>
+            action();
+            return Task.CompletedTask;
+        });
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            BeginInvokeOnMainThread(async () =>
             {
-                action();
-                done.SetResult(true);
+                try
+                {
+                    await funcTask();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
             });
             return done.Task;
         }

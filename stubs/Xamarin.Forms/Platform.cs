@@ -40,6 +40,14 @@ namespace Xamarin.Forms.Platform.Android
     {
         public global::Xamarin.Forms.Application CurrentApplication { get; private set; }
 
+        public override void OnBackPressed()
+        {
+            if (CurrentApplication?.MainPage?.SendBackButtonPressed() != true)
+            {
+                MoveTaskToBack(true);
+            }
+        }
+
         protected void LoadApplication(global::Xamarin.Forms.Application application)
         {
             CurrentApplication = application;

@@ -99,6 +99,10 @@ namespace Xamarin.Forms.Xaml
                 }
                 return Font.SystemFontOfSize(size, attributes);
             }
+            if (type.IsAssignableFrom(typeof(List<string>)))
+            {
+                return text.Split(',').Select(p => p.Trim()).ToList();
+            }
             if (type == typeof(ImageSource))
             {
                 return ImageSource.FromFile(text);
@@ -239,7 +243,7 @@ namespace Xamarin.Forms.Xaml
                         {
                             values.ForEach(v => Add(list, v, instance));
                         }
-                        else if (target is ResourceDictionary dictionary)
+                        else if (target is ResourceDictionary dictionary && !(values.Count == 1 && values[0] is ResourceDictionary))
                         {
                             child.Elements().Zip(values, (e, v) => (e, v)).ToList().ForEach(p => AddResource(dictionary, p.e, p.v));
                         }
