@@ -116,7 +116,10 @@ namespace MelveMex.Sync.Client.Tests
         public async Task UrlListSettingPicksTheNewerList()
         {
             using var listServer = new HttpListener();
-            var port = Random.Shared.Next(20000, 60000);
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
             listServer.Prefixes.Add($"http://127.0.0.1:{port}/");
             listServer.Start();
             var newer = List("20991231000000", new string[0], _relay.BaseUrl);

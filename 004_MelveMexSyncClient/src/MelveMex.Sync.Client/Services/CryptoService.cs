@@ -60,7 +60,7 @@ namespace MelveMex.Sync.Client.Services
             var exponent = GetBigInteger(key.Exponent.Reverse().ToArray());
             var modulus = GetBigInteger(key.Modulus.Reverse().ToArray());
             var plaintextBigNum = BigInteger.ModPow(ciphertext, exponent, modulus);
-            var fullPlaintext = plaintextBigNum.ToByteArray().Reverse().ToArray();
+            var fullPlaintext = plaintextBigNum.ToByteArray(isUnsigned: true, isBigEndian: true);
 
             // Make sure the resulting plaintext is as long as the ciphertext
             var fullLength = data.Length;
