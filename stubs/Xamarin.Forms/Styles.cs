@@ -175,6 +175,17 @@ namespace Xamarin.Forms
         object Value { get; }
     }
 
+    /// <summary>A value by app theme; the device shows the light theme.</summary>
+    public sealed class AppThemeBinding : IChosenValue
+    {
+        public object Light { get; set; }
+        public object Dark { get; set; }
+        public object Default { get; set; }
+
+        bool IChosenValue.HasValue => Light != null || Default != null;
+        object IChosenValue.Value => Light ?? Default;
+    }
+
     [ContentProperty(nameof(Value))]
     public sealed class On
     {

@@ -65,6 +65,11 @@ namespace Xamarin.Forms.Xaml
             }
             if (type == typeof(Color))
             {
+                if (text.StartsWith("rgb"))
+                {
+                    var rgba = text.Substring(text.IndexOf('(') + 1).TrimEnd(')').Split(',').Select(p => double.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+                    return new Color(rgba[0] / 255, rgba[1] / 255, rgba[2] / 255, rgba.Length > 3 ? rgba[3] : 1);
+                }
                 return text.StartsWith("#") ? Color.FromHex(text) : typeof(Color).GetProperty(text)?.GetValue(null) ?? throw new FormatException($"Farbe {text} unbekannt.");
             }
             if (type == typeof(Thickness))
@@ -363,11 +368,10 @@ namespace Xamarin.Forms.Xaml
             }
 
             var bindable = BindableProperty.Find(owner ?? instance.GetType(), name);
-            if (instance is Setter setter && name == nameof(Setter.Property) && value is string propertyName)
+            if (instance.GetType().GetProperty(name)?.PropertyType == typeof(BindableProperty) && value is string propertyName)
             {
-                var targetType = _parents.OfType<Style>().LastOrDefault()?.TargetType ?? _parents.OfType<TriggerBase>().LastOrDefault()?.TargetType;
-                setter.Property = BindableProperty.Find(targetType, propertyName) ?? throw new XamlParseException($"{targetType?.Name} hat keine Eigenschaft {propertyName}.");
-                return;
+                var targetType = _parents.Select(p => (p as TriggerBase)?.TargetType ?? (p as Style)?.TargetType).LastOrDefault(t => t != null);
+                value = BindableProperty.Find(targetType, propertyName) ?? throw new XamlParseException($"{targetType?.Name} hat keine Eigenschaft {propertyName}.");
             }
             if (bindable != null && instance is BindableObject target)
             {

@@ -25,6 +25,7 @@ namespace CalmeTor.Droid.Presenters
     public class MvxFormsDroidPagePresenter : IMvxAndroidViewPresenter
     {
         private readonly List<ISubPresenter> _subPresenters = new List<ISubPresenter>();
+        private readonly IMvxFormsPopoverLoader _popoverLoader = new DroidPopoverLoader();
         private readonly IMvxLog _log;
 
         public MvxFormsDroidPagePresenter(IMvxLogProvider logProvider)
@@ -44,6 +45,11 @@ namespace CalmeTor.Droid.Presenters
             if (subPresenter != null)
             {
                 return await subPresenter.Show(request);
+            }
+
+            if (request.PresentationValues.TryGetValue("mode", out var mode) && mode == "popover")
+            {
+                return await ShowPopover(request);
             }
 
             var loader = Mvx.IoCProvider.Resolve<IMvxFormsPageLoader>();
@@ -74,7 +80,11 @@ namespace CalmeTor.Droid.Presenters
             var closed = false;
             await Device.InvokeOnMainThreadAsync(async () =>
             {
-                if (MainPage?.CurrentPage?.BindingContext == viewModel)
+                if ((MainPage?.CurrentPage as PopoverPage)?.Popover?.BindingContext == viewModel)
+                {
+                    closed = await MainPage.PopModalAsync() != null;
+                }
+                else if (MainPage?.CurrentPage?.BindingContext == viewModel)
                 {
                     closed = await MainPage.PopAsync() != null;
                 }
@@ -100,6 +110,26 @@ namespace CalmeTor.Droid.Presenters
                 default:
                     return false;
             }
+        }
+
+        /// <summary>A popover view model shows in a <see cref="PopoverPage"/> above the current page.</summary>
+        private async Task<bool> ShowPopover(MvxViewModelRequest request)
+        {
+            var shown = false;
+            await Device.InvokeOnMainThreadAsync(async () =>
+            {
+                var popover = _popoverLoader.LoadPopover(request);
+                if (popover != null)
+                {
+                    await MainPage.PushModalAsync(new PopoverPage { Popover = popover });
+                    shown = true;
+                }
+            });
+            if (!shown)
+            {
+                _log.Warn($"Für {request.ViewModelType.Name} gibt es noch kein Popover.");
+            }
+            return shown;
         }
 
         private static bool IsLoginPage(Page page) => page?.BindingContext is PinInputViewModel || page?.BindingContext is PinResetViewModel;
