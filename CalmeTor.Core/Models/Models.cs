@@ -76,7 +76,6 @@ namespace CalmeTor.Core.Models
         public static readonly OptionIdentifier<string> RefreshToken = new OptionIdentifier<string>(nameof(RefreshToken));
         public static readonly OptionIdentifier<DateTime> AccessTokenExpiration = new OptionIdentifier<DateTime>(nameof(AccessTokenExpiration));
         public static readonly OptionIdentifier<string> UrlList = new OptionIdentifier<string>(nameof(UrlList));
-        public static readonly OptionIdentifier<string> LastReleaseNotesVersion = new OptionIdentifier<string>(nameof(LastReleaseNotesVersion));
     }
 }
 

@@ -7,9 +7,7 @@ namespace CalmeTor.Core.Services
     public interface IAlertsService
     {
         void DisplayToast(string message);
-        void DisplayAlert(string title, string message, string button);
         Task DisplayAlertAsync(string title, string message, string button);
-        bool DisplayAlert(string title, string message, string accept, string cancel);
         Task<bool> DisplayAlertAsync(string title, string message, string accept, string cancel);
         Task<string> Display(string title, string message, string firstButton, string secondButton, string cancel);
     }

@@ -203,6 +203,6 @@ namespace Xamarin.Essentials
 
     public static class Platform
     {
-        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, object grantResults) { }
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
     }
 }
