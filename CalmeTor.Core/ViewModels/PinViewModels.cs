@@ -87,8 +87,9 @@ namespace CalmeTor.Core.ViewModels
                     await _navigationService.Navigate<AppStartSelectionViewModel>();
                     return;
                 }
-                FailedLoginAttempts++;
-                Hint = string.Format(CultureInfo.CurrentCulture, General.PinHintWrong, FailedLoginAttempts);
+                var failed = FailedLoginAttempts + 1;
+                FailedLoginAttempts = failed;
+                Hint = string.Format(CultureInfo.CurrentCulture, General.PinHintWrong, failed);
                 Pin = string.Empty;
             }
             finally

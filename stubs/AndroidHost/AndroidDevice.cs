@@ -199,7 +199,7 @@ namespace AndroidHost
                 case "pick":
                     var picker = (Picker)Target();
                     var wanted = parts.ElementAtOrDefault(2);
-                    Run(() => picker.SelectedIndex = Enumerable.Range(0, picker.ShownItems.Count).First(i => Display(picker, picker.ShownItems[i]) == wanted || (i + 1).ToString() == wanted));
+                    Run(() => picker.SelectedIndex = Enumerable.Range(0, picker.ShownItems.Count).First(i => picker.ShownItems[i]?.ToString() == wanted || (i + 1).ToString() == wanted));
                     break;
                 case "menu":
                     _menuOpen = !wasMenuOpen;
@@ -315,8 +315,6 @@ namespace AndroidHost
             return _numbered.Count;
         }
 
-        private static string Display(Picker picker, object item) => item?.ToString();
-
         private void Describe(Element element, StringBuilder text, string indent)
         {
             if (element is VisualElement visual && !visual.IsVisible)
@@ -339,8 +337,8 @@ namespace AndroidHost
                     text.AppendLine($"{indent}[{Number(toggle)}] Schalter: {(toggle.IsToggled ? "an" : "aus")}");
                     break;
                 case Picker picker:
-                    var items = picker.ShownItems.Cast<object>().Select(i => Display(picker, i));
-                    text.AppendLine($"{indent}[{Number(picker)}] Auswahl {picker.Title}: {Display(picker, picker.SelectedItem)}  ({string.Join(" | ", items)})");
+                    var items = picker.ShownItems.Cast<object>().Select(i => i?.ToString());
+                    text.AppendLine($"{indent}[{Number(picker)}] Auswahl {picker.Title}: {picker.SelectedItem}  ({string.Join(" | ", items)})");
                     break;
                 case ActivityIndicator indicator when indicator.IsRunning:
                     text.AppendLine(indent + "(bitte warten …)");

@@ -130,6 +130,8 @@ namespace Java.Util
 
 namespace Java.Math
 {
+    using System.Linq;
+
     public class BigInteger : Java.Lang.Object
     {
         private readonly byte[] _bigEndian;
@@ -138,18 +140,7 @@ namespace Java.Math
 
         /// <summary>Two's complement, big-endian, with a leading zero byte when the top bit is set (as Java does).</summary>
         public byte[] ToByteArray()
-            => _bigEndian.Length > 0 && _bigEndian[0] >= 0x80 ? new byte[] { 0 }.Concat(_bigEndian) : (byte[])_bigEndian.Clone();
-    }
-
-    internal static class ArrayExtensions
-    {
-        public static byte[] Concat(this byte[] first, byte[] second)
-        {
-            var result = new byte[first.Length + second.Length];
-            first.CopyTo(result, 0);
-            second.CopyTo(result, first.Length);
-            return result;
-        }
+            => _bigEndian.Length > 0 && _bigEndian[0] >= 0x80 ? new byte[] { 0 }.Concat(_bigEndian).ToArray() : (byte[])_bigEndian.Clone();
     }
 }
 

@@ -27,10 +27,6 @@ namespace Xamarin.Forms
             Context = activity;
             IsInitialized = true;
         }
-
-        /// <summary>Reports a view as shown on the screen, as the renderers do.</summary>
-        public static void SendViewInitialized(VisualElement view, Android.Views.View nativeView)
-            => ViewInitialized?.Invoke(null, new ViewInitializedEventArgs { View = view, NativeView = nativeView });
     }
 }
 

@@ -246,7 +246,7 @@ namespace Xamarin.Forms.Xaml
                         var target = GetProperty(instance, propertyName);
                         if (target is IList list && !(target is Array) && (values.Count != 1 || !(values[0] is IList)))
                         {
-                            values.ForEach(v => Add(list, v, instance));
+                            values.ForEach(v => Add(list, v));
                         }
                         else if (target is ResourceDictionary dictionary && !(values.Count == 1 && values[0] is ResourceDictionary))
                         {
@@ -286,7 +286,7 @@ namespace Xamarin.Forms.Xaml
             {
                 if (instance is IList ownList)
                 {
-                    Add(ownList, value, instance);
+                    Add(ownList, value);
                     return;
                 }
                 throw new XamlParseException($"{instance.GetType().Name} nimmt keinen Inhalt {child.Name.LocalName} auf.");
@@ -294,7 +294,7 @@ namespace Xamarin.Forms.Xaml
             var current = GetProperty(instance, contentProperty);
             if (current is IList list && !(value is IList))
             {
-                Add(list, value, instance);
+                Add(list, value);
             }
             else if (current is ResourceDictionary resources)
             {
@@ -306,7 +306,7 @@ namespace Xamarin.Forms.Xaml
             }
         }
 
-        private static void Add(IList list, object value, object owner)
+        private static void Add(IList list, object value)
         {
             if (value is IChosenValue chosen)
             {
