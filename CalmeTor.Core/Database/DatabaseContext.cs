@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using CalmeTor.Core.Models;
 using CalmeTor.Core.Services;
 using MvvmCross;
 using SQLite;
@@ -13,6 +14,9 @@ namespace CalmeTor.Core.Database
     public class DatabaseContext : IDisposable
     {
         public const string DatabaseName = "calmetor.db";
+
+        /// <summary>The app's tables, created when the database is created or opened.</summary>
+        private static readonly Type[] Tables = { typeof(Patient), typeof(Insurant), typeof(MedicalCase) };
 
         private static string _pin;
         private readonly string _path;
@@ -49,6 +53,7 @@ namespace CalmeTor.Core.Database
                 using (var connection = Connect(pin))
                 {
                     connection.ExecuteScalar<int>("SELECT count(*) FROM sqlite_master");
+                    connection.CreateTables(CreateFlags.None, Tables);
                 }
             }
             catch (SQLiteException)
@@ -72,6 +77,7 @@ namespace CalmeTor.Core.Database
                 using (var connection = Connect(pin))
                 {
                     connection.Execute("CREATE TABLE IF NOT EXISTS Info (Key TEXT PRIMARY KEY, Value TEXT)");
+                    connection.CreateTables(CreateFlags.None, Tables);
                 }
             }
             _pin = pin;

@@ -16,14 +16,6 @@ namespace CalmeTor.Core.Models
         public double Longitude { get; }
     }
 
-    public class Patient
-    {
-        public string Street { get; set; }
-        public string PostalCode { get; set; }
-        public string City { get; set; }
-        public Location Location { get; set; }
-    }
-
     public enum GarleLixOperationType
     {
         QrCode,
@@ -76,6 +68,8 @@ namespace CalmeTor.Core.Models
         public static readonly OptionIdentifier<string> RefreshToken = new OptionIdentifier<string>(nameof(RefreshToken));
         public static readonly OptionIdentifier<DateTime> AccessTokenExpiration = new OptionIdentifier<DateTime>(nameof(AccessTokenExpiration));
         public static readonly OptionIdentifier<string> UrlList = new OptionIdentifier<string>(nameof(UrlList));
+        /// <summary>The radius in km within which the contacts list finds patients nearby.</summary>
+        public static readonly OptionIdentifier<int> GpsRadius = new OptionIdentifier<int>(nameof(GpsRadius), 10);
     }
 }
 

@@ -71,13 +71,6 @@ namespace CalmeTor.Core.ViewModels
     }
 }
 
-namespace CalmeTor.Core.ViewModels.Contacts
-{
-    public class PatientsListViewModel : MvxViewModel
-    {
-    }
-}
-
 namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
 {
     public class PatientListViewModel : MvxViewModel

@@ -116,7 +116,7 @@ namespace AndroidHost
             while (DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(20);
-                if (Volatile.Read(ref _busy) > 0 || _dialog == null && !ThreadPoolIdle())
+                if (Volatile.Read(ref _busy) > 0 || _dialog == null && (!ThreadPoolIdle() || ShowsActivity()))
                 {
                     quietSince = DateTime.UtcNow;
                 }
@@ -244,6 +244,22 @@ namespace AndroidHost
 
         private static bool ThreadPoolIdle() => ThreadPool.PendingWorkItemCount == 0;
 
+        /// <summary>Whether the page shows that the app is at work (a running activity indicator).</summary>
+        private bool ShowsActivity()
+            => CurrentPage?.DescendantsAndSelf().OfType<ActivityIndicator>().Any(i => i.IsRunning && Shown(i)) == true;
+
+        private static bool Shown(Element element)
+        {
+            for (; element != null; element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsVisible)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         private Task<string> Ask(string text, string[] choices)
         {
             var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -321,6 +337,11 @@ namespace AndroidHost
             {
                 return;
             }
+            if (element is View tappable && tappable.GestureRecognizers.Count > 0)
+            {
+                text.AppendLine($"{indent}[{Number(tappable)}] (antippen)");
+                indent += "  ";
+            }
             switch (element)
             {
                 case Label label when !string.IsNullOrEmpty(label.Text):
@@ -331,7 +352,7 @@ namespace AndroidHost
                     text.AppendLine($"{indent}[{Number(entry)}] Eingabe{(entry.IsEnabled ? "" : " (gesperrt)")}: {shown}{(string.IsNullOrEmpty(entry.Placeholder) ? "" : "  (" + entry.Placeholder + ")")}");
                     break;
                 case Button button:
-                    text.AppendLine($"{indent}[{Number(button)}] ({button.Text})");
+                    text.AppendLine($"{indent}[{Number(button)}] ({button.Text}){(button.IsEnabled ? "" : " (gesperrt)")}");
                     break;
                 case Switch toggle:
                     text.AppendLine($"{indent}[{Number(toggle)}] Schalter: {(toggle.IsToggled ? "an" : "aus")}");

@@ -1,5 +1,5 @@
 // The start of the app on this machine: plays Android's part (see AndroidDevice) and reads the user's commands.
-// Usage: AndroidHost [--data DIR] [--card PATH] [--relay URL] [--syncserver URL]
+// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL]
 using System;
 using System.IO;
 using System.Linq;
@@ -48,10 +48,19 @@ namespace AndroidHost
             var usb = new UsbManager();
             if (Option("--card") is string card)
             {
-                var reader = new CardReader(CardImage.Load(card));
+                // "none": the reader is plugged in with no card in it
+                var reader = new CardReader(card == "none" ? null : CardImage.Load(card));
                 usb.DeviceList["/dev/bus/usb/001/002"] = new UsbDevice("/dev/bus/usb/001/002", 0x04E6, new UsbCardReader(reader));
             }
-            Android.Content.Context.SystemServices = name => name == Android.Content.Context.UsbService ? usb : null;
+            // The phone's position, as its location provider gives it.
+            var location = new Android.Locations.LocationManager();
+            if (Option("--location")?.Split(',') is { Length: 2 } position)
+            {
+                location.Position = new Android.Locations.Location(double.Parse(position[0], System.Globalization.CultureInfo.InvariantCulture),
+                    double.Parse(position[1], System.Globalization.CultureInfo.InvariantCulture));
+            }
+            Android.Content.Context.SystemServices = name => name == Android.Content.Context.UsbService ? usb
+                : name == Android.Content.Context.LocationService ? location : null;
 
             var device = new AndroidDevice(typeof(CalmeTor.Droid.Setup).Assembly);
             device.Start();

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.CommunityToolkit: its initialisation call.
+// Stand-in for Xamarin.CommunityToolkit: its initialisation call (the Markup helpers are in Markup.cs).
 namespace Xamarin.CommunityToolkit.Helpers
 {
     public static class XCT

@@ -153,6 +153,9 @@ namespace Xamarin.Forms
             expression.Apply();
         }
 
+        public void SetBinding(BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null)
+            => SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+
         public void RemoveBinding(BindableProperty property)
         {
             if (_bindings.TryGetValue(property, out var binding))
@@ -443,6 +446,21 @@ namespace Xamarin.Forms
                 return bindable.GetValue(bindableProperty);
             }
             return source.GetType().GetProperty(part, BindingFlags.Public | BindingFlags.Instance)?.GetValue(source);
+        }
+    }
+
+    public static class BindableObjectExtensions
+    {
+        /// <summary>The value for the app theme: the device shows the light theme.</summary>
+        public static void SetOnAppTheme<T>(this BindableObject self, BindableProperty targetProperty, T light, T dark) => self.SetValue(targetProperty, light);
+
+        /// <summary>The application's resource of the key, if it has one.</summary>
+        public static void SetDynamicResource(this BindableObject self, BindableProperty property, string key)
+        {
+            if (Application.Current?.Resources.TryGetValue(key, out var value) == true)
+            {
+                self.SetValue(property, value);
+            }
         }
     }
 }

@@ -22,7 +22,13 @@ namespace Xamarin.Forms
         object FindByName(string name);
     }
 
-    public abstract class Element : BindableObject
+    public interface IResourcesProvider
+    {
+        bool IsResourcesCreated { get; }
+        ResourceDictionary Resources { get; set; }
+    }
+
+    public abstract class Element : BindableObject, IResourcesProvider
     {
         private Element _parent;
         internal Dictionary<string, object> Names { get; set; }
@@ -55,6 +61,8 @@ namespace Xamarin.Forms
 
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
+        public bool IsResourcesCreated => true;
+
         protected virtual void OnParentSet() { }
 
         protected override void OnBindingContextChanged()
@@ -67,7 +75,8 @@ namespace Xamarin.Forms
         }
 
         public IEnumerable<Element> DescendantsAndSelf()
-            => new[] { this }.Concat(LogicalChildren.Where(c => c != null).SelectMany(c => c.DescendantsAndSelf()));
+            => new[] { this }.Concat((this as View)?.GestureRecognizers ?? Enumerable.Empty<Element>())
+                .Concat(LogicalChildren.Where(c => c != null).SelectMany(c => c.DescendantsAndSelf()));
 
         public object FindByName(string name)
         {
@@ -92,6 +101,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
+        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((Style)n)?.Apply((VisualElement)b));
@@ -105,6 +115,7 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
+        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
@@ -146,13 +157,30 @@ namespace Xamarin.Forms
         public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
         public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
 
-        public IList<TapGestureRecognizer> GestureRecognizers { get; } = new List<TapGestureRecognizer>();
+        public View()
+        {
+            GestureRecognizers = new ElementCollection<TapGestureRecognizer>(this);
+        }
+
+        public IList<TapGestureRecognizer> GestureRecognizers { get; }
+
+        protected override void OnBindingContextChanged()
+        {
+            foreach (var recognizer in GestureRecognizers)
+            {
+                recognizer.SetInheritedBindingContext(BindingContext);
+            }
+            base.OnBindingContextChanged();
+        }
     }
 
-    public class TapGestureRecognizer
+    public class TapGestureRecognizer : Element
     {
-        public ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer));
+
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler Tapped;
 
         public void SendTapped(View sender)
@@ -190,6 +218,13 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
 
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+
+        /// <summary>Raised when the layout's children have changed.</summary>
+        public event EventHandler LayoutChanged;
+
+        protected void UpdateChildrenLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
+
+        protected void InvalidateLayout() { }
     }
 
     [ContentProperty(nameof(Children))]
@@ -197,7 +232,9 @@ namespace Xamarin.Forms
     {
         protected Layout()
         {
-            Children = new ElementCollection<T>(this);
+            var children = new ElementCollection<T>(this);
+            children.CollectionChanged += (s, e) => UpdateChildrenLayout();
+            Children = children;
         }
 
         public IList<T> Children { get; }
@@ -237,6 +274,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
 
+        public double RowSpacing { get; set; } = 6;
+        public double ColumnSpacing { get; set; } = 6;
         public List<RowDefinition> RowDefinitions { get; set; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; set; } = new List<ColumnDefinition>();
 
@@ -244,6 +283,17 @@ namespace Xamarin.Forms
         public static void SetRow(BindableObject view, int value) => view.SetValue(RowProperty, value);
         public static int GetColumn(BindableObject view) => (int)view.GetValue(ColumnProperty);
         public static void SetColumn(BindableObject view, int value) => view.SetValue(ColumnProperty, value);
+    }
+
+    public static class GridChildrenExtensions
+    {
+        /// <summary>Adds a view to a grid's children in a column and row.</summary>
+        public static void Add(this IList<View> children, View view, int left, int top)
+        {
+            Grid.SetColumn(view, left);
+            Grid.SetRow(view, top);
+            children.Add(view);
+        }
     }
 
     [ContentProperty(nameof(Content))]
@@ -296,12 +346,14 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Label), -1d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Label), FontAttributes.None);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
+        public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
+        public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
     }
 
     public class Button : View
@@ -312,6 +364,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), -1d);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button));
+        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(Button));
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button), default(Thickness));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -319,6 +373,8 @@ namespace Xamarin.Forms
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 
         public event EventHandler Clicked;
 
@@ -369,6 +425,14 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image));
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+        public Aspect Aspect { get; set; }
+    }
+
+    public enum Aspect
+    {
+        AspectFit,
+        AspectFill,
+        Fill,
     }
 
     public class ActivityIndicator : View
@@ -405,5 +469,77 @@ namespace Xamarin.Forms
 
         /// <summary>The items as the picker lists them.</summary>
         public IList ShownItems => ItemsSource ?? (IList)Items;
+    }
+
+    public struct SizeRequest
+    {
+        public SizeRequest(Size request, Size minimum)
+        {
+            Request = request;
+            Minimum = minimum;
+        }
+
+        public Size Request { get; set; }
+        public Size Minimum { get; set; }
+    }
+
+    /// <summary>A search field: typed like an entry.</summary>
+    public class SearchBar : Entry
+    {
+        protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(widthConstraint, 0), new Size(0, 0));
+    }
+
+    public class BoxView : View
+    {
+    }
+
+    public abstract class Cell : Element
+    {
+    }
+
+    [ContentProperty(nameof(View))]
+    public class ViewCell : Cell
+    {
+        private View _view;
+
+        public View View
+        {
+            get => _view;
+            set
+            {
+                _view = value;
+                this.AdoptChild(value);
+            }
+        }
+
+        public override IEnumerable<Element> LogicalChildren => View == null ? Enumerable.Empty<Element>() : new[] { View };
+    }
+
+    /// <summary>A list: a cell from the item template for each item of the source.</summary>
+    public class ListView : View
+    {
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView),
+            propertyChanged: (b, o, n) => ((ListView)b).CreateCells());
+        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView),
+            propertyChanged: (b, o, n) => ((ListView)b).CreateCells());
+
+        private List<Element> _cells = new List<Element>();
+
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+        public bool HasUnevenRows { get; set; }
+
+        public override IEnumerable<Element> LogicalChildren => _cells;
+
+        private void CreateCells()
+        {
+            _cells = ItemsSource == null || ItemTemplate == null ? new List<Element>() : ItemsSource.Cast<object>().Select(item =>
+            {
+                var cell = (Element)ItemTemplate.CreateContent();
+                cell.BindingContext = item;
+                cell.Parent = this;
+                return cell;
+            }).ToList();
+        }
     }
 }

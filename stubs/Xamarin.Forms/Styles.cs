@@ -28,7 +28,14 @@ namespace Xamarin.Forms
             BasedOn?.Apply(element);
             foreach (var setter in Setters)
             {
-                element.SetValue(setter.Property, setter.Value);
+                if (setter.Value is BindingBase binding)
+                {
+                    element.SetBinding(setter.Property, binding);
+                }
+                else
+                {
+                    element.SetValue(setter.Property, setter.Value);
+                }
             }
             foreach (var trigger in Triggers)
             {
@@ -55,13 +62,21 @@ namespace Xamarin.Forms
                 foreach (var setter in Setters)
                 {
                     saved[setter.Property] = element.GetValue(setter.Property);
-                    element.SetValue(setter.Property, setter.Value);
+                    if (setter.Value is BindingBase binding)
+                    {
+                        element.SetBinding(setter.Property, binding);
+                    }
+                    else
+                    {
+                        element.SetValue(setter.Property, setter.Value);
+                    }
                 }
             }
             else if (!active && saved.Count > 0)
             {
                 foreach (var pair in saved)
                 {
+                    element.RemoveBinding(pair.Key);
                     element.SetValue(pair.Key, pair.Value);
                 }
                 saved.Clear();
@@ -151,6 +166,7 @@ namespace Xamarin.Forms
     public class DataTemplate
     {
         private readonly Func<object> _loadTemplate;
+        private readonly Dictionary<BindableProperty, object> _values = new Dictionary<BindableProperty, object>();
 
         public DataTemplate() { }
 
@@ -158,7 +174,25 @@ namespace Xamarin.Forms
 
         public DataTemplate(Type type) => _loadTemplate = () => Activator.CreateInstance(type);
 
-        public virtual object CreateContent() => _loadTemplate();
+        /// <summary>A value that each content created from the template gets.</summary>
+        public void SetValue(BindableProperty property, object value) => _values[property] = value;
+
+        public virtual object CreateContent()
+        {
+            var content = _loadTemplate();
+            foreach (var pair in _values.Where(p => content is BindableObject))
+            {
+                if (pair.Key == BindableObject.BindingContextProperty)
+                {
+                    ((BindableObject)content).BindingContext = pair.Value;
+                }
+                else
+                {
+                    ((BindableObject)content).SetValue(pair.Key, pair.Value);
+                }
+            }
+            return content;
+        }
     }
 
     public abstract class DataTemplateSelector : DataTemplate

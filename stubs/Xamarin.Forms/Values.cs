@@ -213,7 +213,9 @@ namespace Xamarin.Forms
 
     public sealed class FileImageSource : ImageSource
     {
-        public string File { get; set; }
+        public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource));
+
+        public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
 
         public override string ToString() => File;
     }

@@ -371,6 +371,13 @@ namespace Xamarin.Forms.Xaml
             if (instance.GetType().GetProperty(name)?.PropertyType == typeof(BindableProperty) && value is string propertyName)
             {
                 var targetType = _parents.Select(p => (p as TriggerBase)?.TargetType ?? (p as Style)?.TargetType).LastOrDefault(t => t != null);
+                var dot = propertyName.LastIndexOf('.');
+                if (dot > 0)
+                {
+                    // an attached property: "prefix:Owner.Property"
+                    targetType = TypeOf(context, propertyName.Substring(0, dot));
+                    propertyName = propertyName.Substring(dot + 1);
+                }
                 value = BindableProperty.Find(targetType, propertyName) ?? throw new XamlParseException($"{targetType?.Name} hat keine Eigenschaft {propertyName}.");
             }
             if (bindable != null && instance is BindableObject target)
@@ -455,6 +462,7 @@ namespace Xamarin.Forms.Xaml
                     "Object" => typeof(object),
                     "TimeSpan" => typeof(TimeSpan),
                     "DateTime" => typeof(DateTime),
+                    "Guid" => typeof(Guid),
                     _ => throw new XamlParseException($"x:{name} unbekannt."),
                 };
             }

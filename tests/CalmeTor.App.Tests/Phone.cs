@@ -12,10 +12,10 @@ namespace CalmeTor.App.Tests
     {
         private readonly Process _process;
 
-        public Phone(string dataDirectory)
+        public Phone(string dataDirectory, string options = "")
         {
             var host = typeof(Phone).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "AndroidHost").Value;
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{dataDirectory}\"")
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{dataDirectory}\" {options}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -32,6 +32,61 @@ namespace CalmeTor.App.Tests
         {
             _process.StandardInput.WriteLine(command);
             return Screen = ReadScreen();
+        }
+
+        /// <summary>Taps the control that shows the text (a button, or the tappable area above the text).</summary>
+        public string Tap(string text) => Do("tap " + Number(text));
+
+        /// <summary>Types into the entry below a title.</summary>
+        public string Type(string title, string text)
+        {
+            var lines = Lines();
+            var entry = lines.SkipWhile(l => l.Trim() != title).Skip(1).First();
+            return Do($"type {NumberOf(entry)} {text}");
+        }
+
+        /// <summary>The number of the control that shows the text.</summary>
+        public int Number(string text)
+        {
+            var tappable = 0;
+            foreach (var line in Lines())
+            {
+                var number = NumberOf(line);
+                if (number > 0 && line.Contains(text))
+                {
+                    return number;
+                }
+                if (line.Contains("(antippen)"))
+                {
+                    tappable = number;
+                }
+                else if (line.Contains(text) && tappable > 0)
+                {
+                    return tappable;
+                }
+            }
+            throw new InvalidOperationException($"{text} ist nicht zu sehen:\n{Screen}");
+        }
+
+        /// <summary>A phone whose app has the PIN set and shows the main menu.</summary>
+        public static Phone AtMainMenu(string dataDirectory, string pin, string options = "")
+        {
+            var phone = new Phone(dataDirectory, options);
+            phone.Do("type 1 " + pin);
+            if (phone.Screen.Contains("Bitte wiederholen Sie die PIN."))
+            {
+                phone.Do("type 1 " + pin);
+            }
+            phone.Tap("MelveMex App öffnen");
+            return phone;
+        }
+
+        private string[] Lines() => Screen.Split('\n');
+
+        private static int NumberOf(string line)
+        {
+            var trimmed = line.Trim();
+            return trimmed.StartsWith("[") && int.TryParse(trimmed.Substring(1, trimmed.IndexOf(']') - 1), out var number) ? number : 0;
         }
 
         public void Dispose()

@@ -9,14 +9,14 @@ namespace CalmeTor.Forms.Controls.Behaviors
     public class FirstAndLastVisibleChildBehavior
     {
         public static readonly BindableProperty IdentifyFirstAndLastChildProperty =
-            BindableProperty.CreateAttached(nameof(IdentifyFirstAndLastChild), typeof(bool), typeof(FirstAndLastVisibleChildBehavior), false,
+            BindableProperty.CreateAttached("IdentifyFirstAndLastChild", typeof(bool), typeof(FirstAndLastVisibleChildBehavior), false,
                 propertyChanged: OnIdentifyFirstAndLastChildPropertyChanged);
 
         public static readonly BindableProperty IsFirstVisibleChildProperty =
-            BindableProperty.CreateAttached(nameof(IsFirstVisibleChild), typeof(bool), typeof(FirstAndLastVisibleChildBehavior), false);
+            BindableProperty.CreateAttached("IsFirstVisibleChild", typeof(bool), typeof(FirstAndLastVisibleChildBehavior), false);
 
         public static readonly BindableProperty IsLastVisibleChildProperty =
-            BindableProperty.CreateAttached(nameof(IsLastVisibleChild), typeof(bool), typeof(FirstAndLastVisibleChildBehavior), false);
+            BindableProperty.CreateAttached("IsLastVisibleChild", typeof(bool), typeof(FirstAndLastVisibleChildBehavior), false);
 
         public static void UpdateChildFirstLastProperties(Layout<View> layout)
         {

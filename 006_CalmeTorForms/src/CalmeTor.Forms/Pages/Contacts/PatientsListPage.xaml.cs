@@ -6,7 +6,6 @@ using CalmeTor.Forms.Controls;
 using CalmeTor.Forms.Services;
 using MvvmCross;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace CalmeTor.Forms.Pages.Contacts

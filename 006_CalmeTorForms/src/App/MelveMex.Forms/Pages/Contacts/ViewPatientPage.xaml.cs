@@ -9,7 +9,6 @@ using ValueConverters = CalmeTor.Forms.Converters.Converters;
 
 namespace CalmeTor.Forms.Pages.Contacts
 {
-    [PresentedAsChild]
     public partial class ViewPatientPage : ContentPage
     {
         private void InitializeComponent()

@@ -11,7 +11,7 @@ namespace CalmeTor.Forms.Pages.Contacts {
     /// ViewPatientPage
     /// </summary>
     public partial class ViewPatientPage : ContentPage {
-        private sealed partial class InsurantTemplate {
+        private sealed partial class InsurantItemTemplate {
             internal object[] parentValues;
 
             internal object LoadDataTemplate() {

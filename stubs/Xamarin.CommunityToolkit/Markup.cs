@@ -1,0 +1,40 @@
+// Stand-in for Xamarin.CommunityToolkit.Markup: the fluent helpers that set bindings, grid cells and resources in code.
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.Markup
+{
+    public static class ElementExtensions
+    {
+        public static TBindable Bind<TBindable>(this TBindable bindable, BindableProperty targetProperty, string path = Binding.SelfPath, BindingMode mode = BindingMode.Default,
+            IValueConverter converter = null, object converterParameter = null, string stringFormat = null, object source = null)
+            where TBindable : BindableObject
+        {
+            bindable.SetBinding(targetProperty, new Binding(path, mode, converter, converterParameter, stringFormat, source));
+            return bindable;
+        }
+
+        public static TView Row<TView>(this TView view, int row) where TView : View
+        {
+            Grid.SetRow(view, row);
+            return view;
+        }
+
+        public static TView Column<TView>(this TView view, int column) where TView : View
+        {
+            Grid.SetColumn(view, column);
+            return view;
+        }
+
+        public static TView ColumnSpan<TView>(this TView view, int span) where TView : View
+        {
+            view.SetValue(Grid.ColumnSpanProperty, span);
+            return view;
+        }
+
+        public static TElement DynamicResource<TElement>(this TElement element, BindableProperty property, string key) where TElement : Element
+        {
+            element.SetDynamicResource(property, key);
+            return element;
+        }
+    }
+}
