@@ -57,10 +57,11 @@ namespace CalmeTor.Core.Converters
             => value == null ? null : value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
     }
 
+    /// <summary>Whether a tour is locked (finished or transferred), as the user reads it.</summary>
     public class TourLockStringConverter : MvxValueConverter<bool, string>
     {
         protected override string Convert(bool value, Type targetType, object parameter, CultureInfo culture)
-            => value ? "Übertragen (gesperrt)" : "Offen";
+            => value ? "Abgeschlossen, nicht mehr änderbar" : "Läuft";
     }
 
     public class TourStartConverter : MvxValueConverter<Tour, string>

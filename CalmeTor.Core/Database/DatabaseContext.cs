@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Runtime.CompilerServices;
 using CalmeTor.Core.Models;
@@ -16,7 +18,10 @@ namespace CalmeTor.Core.Database
         public const string DatabaseName = "calmetor.db";
 
         /// <summary>The app's tables, created when the database is created or opened.</summary>
-        private static readonly Type[] Tables = { typeof(Patient), typeof(Insurant), typeof(MedicalCase) };
+        private static readonly Type[] Tables =
+        {
+            typeof(Patient), typeof(Insurant), typeof(MedicalCase), typeof(Tour), typeof(Visit), typeof(Service), typeof(Medicine), typeof(MedicineType),
+        };
 
         private static string _pin;
         private readonly string _path;
@@ -88,5 +93,28 @@ namespace CalmeTor.Core.Database
         public void Dispose() => _connection?.Dispose();
 
         private SQLiteConnection Connect(string pin) => new SQLiteConnection(new SQLiteConnectionString(_path, true, key: pin));
+    }
+
+    /// <summary>Reads models with the models they belong to.</summary>
+    public static class Queries
+    {
+        public static MedicalCase WithPatient(this SQLiteConnection connection, MedicalCase medicalCase)
+        {
+            medicalCase.Patient = connection.Find<Patient>(medicalCase.PatientId);
+            return medicalCase;
+        }
+
+        /// <summary>The open care cases, each with its patient.</summary>
+        public static List<MedicalCase> OpenMedicalCases(this SQLiteConnection connection)
+            => connection.Table<MedicalCase>().Where(m => m.IsOpen).ToList().Select(connection.WithPatient).Where(m => m.Patient != null).ToList();
+
+        /// <summary>A visit with its tour and its care case with the patient.</summary>
+        public static Visit WithTourAndCase(this SQLiteConnection connection, Visit visit)
+        {
+            visit.Tour = connection.Find<Tour>(visit.TourId);
+            var medicalCase = connection.Find<MedicalCase>(visit.MedicalCaseId);
+            visit.MedicalCase = medicalCase == null ? null : connection.WithPatient(medicalCase);
+            return visit;
+        }
     }
 }

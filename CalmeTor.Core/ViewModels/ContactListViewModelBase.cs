@@ -27,7 +27,7 @@ namespace CalmeTor.Core.ViewModels.BaseClasses
     }
 
     /// <summary>
-    /// A list of contacts that the user filters: all of them, or those nearby (within the search radius of the settings,
+    /// A list of contacts (the open care cases, unless a list loads other ones) that the user filters: all of them, or those nearby (within the search radius of the settings,
     /// nearest first), and searches by name.
     /// </summary>
     public abstract class ContactListViewModelBase : MvxViewModel, IRefreshableViewModel
@@ -39,6 +39,8 @@ namespace CalmeTor.Core.ViewModels.BaseClasses
         private string _searchTerm;
         private bool _isLoading;
         private Location _currentLocation;
+        private List<MedicalCase> _medicalCases = new List<MedicalCase>();
+        private IList<ContactWrapper> _filteredContacts = new List<ContactWrapper>();
 
         protected ContactListViewModelBase(Func<DatabaseContext> databaseFactory, ILocationService locationService, IOptionsService optionsService, IAlertsService alertsService)
         {
@@ -82,6 +84,12 @@ namespace CalmeTor.Core.ViewModels.BaseClasses
             set => SetProperty(ref _isLoading, value);
         }
 
+        public IList<ContactWrapper> FilteredContacts
+        {
+            get => _filteredContacts;
+            set => SetProperty(ref _filteredContacts, value);
+        }
+
         public override Task Initialize() => RefreshAsync();
 
         /// <summary>Loads the contacts anew; for "nearby" it first finds the phone's position.</summary>
@@ -113,10 +121,18 @@ namespace CalmeTor.Core.ViewModels.BaseClasses
         }
 
         /// <summary>Reads the contacts from the database.</summary>
-        protected abstract Task LoadAsync();
+        protected virtual async Task LoadAsync()
+        {
+            _medicalCases = await Task.Run(() =>
+            {
+                using var database = DatabaseFactory();
+                return database.Connection.OpenMedicalCases();
+            });
+        }
 
         /// <summary>Shows the loaded contacts that pass the filter and the search.</summary>
-        protected abstract void ApplyFilter();
+        protected virtual void ApplyFilter()
+            => FilteredContacts = Filter(_medicalCases, m => m.Patient).Select(m => new ContactWrapper(m.Item, m.Distance)).ToList();
 
         /// <summary>The items whose patient passes the filter and the search, in the list's order, with the distance when nearby.</summary>
         protected IEnumerable<(T Item, double? Distance)> Filter<T>(IEnumerable<T> items, Func<T, Patient> patientOf)

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using CalmeTor.Core.Database;
 using CalmeTor.Core.Models;
 using CalmeTor.Core.Resources;
 using CalmeTor.Core.ViewModels.Contacts;
@@ -28,9 +29,21 @@ namespace CalmeTor.Core.ViewModels
 
     public class MainMenuViewModel : MvxViewModel
     {
-        public MainMenuViewModel(IMvxNavigationService navigationService)
+        public MainMenuViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory)
         {
-            ToursCommand = new MvxAsyncCommand(() => navigationService.Navigate<NewTourViewModel>());
+            // a running tour goes on; else a new one starts
+            ToursCommand = new MvxAsyncCommand(async () =>
+            {
+                using (var database = databaseFactory())
+                {
+                    if (TourListViewModelBase.RunningTour(database) != null)
+                    {
+                        await navigationService.Navigate<ContinueTourViewModel>();
+                        return;
+                    }
+                }
+                await navigationService.Navigate<NewTourViewModel>();
+            });
             ContactsCommand = new MvxAsyncCommand(() => navigationService.Navigate<PatientsListViewModel>());
             TelephoneConsultationCommand = new MvxAsyncCommand(() => navigationService.Navigate<SelectContactViewModel>());
             TransferCommand = new MvxAsyncCommand(() => navigationService.Navigate<PairingCodeViewModel>());
@@ -81,20 +94,6 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
 namespace CalmeTor.Core.ViewModels.Sync
 {
     public class PairingCodeViewModel : MvxViewModel
-    {
-    }
-}
-
-namespace CalmeTor.Core.ViewModels.TelephoneConsultation
-{
-    public class SelectContactViewModel : MvxViewModel
-    {
-    }
-}
-
-namespace CalmeTor.Core.ViewModels.Tours
-{
-    public class NewTourViewModel : MvxViewModel
     {
     }
 }

@@ -31,6 +31,7 @@ namespace AndroidHost
         private int _busy;
         private bool _menuOpen;
         private (string Text, string[] Choices, TaskCompletionSource<string> Answer)? _dialog;
+        private Android.Views.ViewGroup _numberPicker;
 
         public AndroidDevice(Assembly app)
         {
@@ -85,7 +86,11 @@ namespace AndroidHost
                 await Ask($"{title}: {message}", new[] { accept, cancel }.Where(b => b != null).ToArray()) == accept;
             Xamarin.Forms.Platform.Android.Dialogs.ActionSheet = (title, cancel, destruction, buttons)
                 => Ask(title, new[] { destruction }.Concat(buttons).Concat(new[] { cancel }).Where(b => b != null).ToArray());
-            AlertDialog.Presenter = dialog => Ask($"{dialog.Title}: {dialog.Message}", dialog.Buttons.Select(b => b.Text).ToArray());
+            AlertDialog.Presenter = dialog =>
+            {
+                _numberPicker = dialog.View as Android.Views.ViewGroup;
+                return Ask($"{dialog.Title}: {dialog.Message}", dialog.Buttons.Select(b => b.Text).ToArray());
+            };
 
             var manifest = XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
             Android.Content.PM.PackageManager.VersionName = (string)manifest.Root.Attribute(XName.Get("versionName", "http://schemas.android.com/apk/res/android"));
@@ -136,6 +141,10 @@ namespace AndroidHost
             if (_dialog is { } dialog)
             {
                 text.AppendLine("*** " + dialog.Text);
+                if (NumberPickerDigits().Any(d => d != null))
+                {
+                    text.AppendLine($"  Zahl: {string.Concat(NumberPickerDigits().Select(d => d?.Value.ToString() ?? ","))}  (zahl WERT)");
+                }
                 for (var i = 0; i < dialog.Choices.Length; i++)
                 {
                     text.AppendLine($"  [{i + 1}] {dialog.Choices[i]}");
@@ -172,8 +181,14 @@ namespace AndroidHost
         public void Input(string line)
         {
             var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (_dialog != null && parts.FirstOrDefault() == "zahl")
+            {
+                SetNumber(decimal.Parse(parts.ElementAtOrDefault(1)?.Replace(',', '.') ?? "0", System.Globalization.CultureInfo.InvariantCulture));
+                return;
+            }
             if (_dialog is { } dialog)
             {
+                _numberPicker = null;
                 var answer = int.TryParse(parts.FirstOrDefault(), out var choice) && choice >= 1 && choice <= dialog.Choices.Length
                     ? dialog.Choices[choice - 1] : line.Trim();
                 _dialog = null;
@@ -192,8 +207,15 @@ namespace AndroidHost
                     Run(() => Tap(target));
                     break;
                 case "type":
-                    var entry = (Entry)Target();
+                    var field = Target();
                     var typed = parts.ElementAtOrDefault(2) ?? string.Empty;
+                    if (field is DatePicker datePicker)
+                    {
+                        var date = DateTime.ParseExact(typed, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                        Run(() => datePicker.Pick(date));
+                        break;
+                    }
+                    var entry = (Entry)field;
                     Run(() => entry.Text = typed);
                     break;
                 case "pick":
@@ -215,6 +237,27 @@ namespace AndroidHost
                     break;
                 default:
                     throw new ArgumentException("Befehle: tap N, type N TEXT, pick N EINTRAG, menu, back, sleep MINUTEN, quit");
+            }
+        }
+
+        /// <summary>The digit wheels of a number dialog, a null for the decimal separator.</summary>
+        private IEnumerable<Android.Widget.NumberPicker> NumberPickerDigits()
+            => _numberPicker?.Children.Select(c => c as Android.Widget.NumberPicker) ?? Enumerable.Empty<Android.Widget.NumberPicker>();
+
+        /// <summary>Turns the wheels of a number dialog to a value.</summary>
+        private void SetNumber(decimal value)
+        {
+            var wheels = NumberPickerDigits().ToList();
+            var digits = wheels.TakeWhile(w => w != null).Count();
+            var decimals = wheels.Count - digits - (wheels.Count > digits ? 1 : 0);
+            var text = Math.Round(value * (decimal)Math.Pow(10, decimals)).ToString("0", System.Globalization.CultureInfo.InvariantCulture).PadLeft(digits + decimals, '0');
+            if (text.Length > digits + decimals)
+            {
+                throw new ArgumentException($"Höchstens {digits} Stellen vor dem Komma.");
+            }
+            foreach (var (wheel, digit) in wheels.Where(w => w != null).Zip(text, (w, d) => (w, d - '0')))
+            {
+                wheel.Value = digit;
             }
         }
 
@@ -316,6 +359,9 @@ namespace AndroidHost
                 case Entry entry:
                     entry.Focus();
                     break;
+                case Cell cell:
+                    cell.SendTapped();
+                    break;
                 case View view when view.GestureRecognizers.Count > 0:
                     foreach (var recognizer in view.GestureRecognizers)
                     {
@@ -337,13 +383,19 @@ namespace AndroidHost
             {
                 return;
             }
-            if (element is View tappable && tappable.GestureRecognizers.Count > 0)
+            if (element is View tappable && tappable.GestureRecognizers.Count > 0 || element is Cell cell && cell.IsTappable)
             {
-                text.AppendLine($"{indent}[{Number(tappable)}] (antippen)");
+                text.AppendLine($"{indent}[{Number(element)}] (antippen)");
                 indent += "  ";
             }
             switch (element)
             {
+                case TextCell textCell:
+                    text.AppendLine(indent + textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " · " + textCell.Detail));
+                    break;
+                case DatePicker datePicker:
+                    text.AppendLine($"{indent}[{Number(datePicker)}] Datum{(datePicker.IsEnabled ? "" : " (gesperrt)")}: {datePicker.DisplayText}");
+                    break;
                 case Label label when !string.IsNullOrEmpty(label.Text):
                     text.AppendLine(indent + label.Text);
                     break;

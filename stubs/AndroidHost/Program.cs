@@ -26,6 +26,10 @@ namespace AndroidHost
         {
             string Option(string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
 
+            // The phone's language: German.
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture
+                = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+
             // The app's private storage: Android's data folder of the app.
             var data = Path.GetFullPath(Option("--data") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".melvemex-android"));
             // As on Android, the app's "Personal" folder is <data>/files; its database folder is beside it.

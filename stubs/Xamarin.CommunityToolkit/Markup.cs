@@ -1,4 +1,5 @@
-// Stand-in for Xamarin.CommunityToolkit.Markup: the fluent helpers that set bindings, grid cells and resources in code.
+// Stand-in for Xamarin.CommunityToolkit.Markup (the fluent helpers that set bindings, grid cells and resources in code)
+// and the Expander of Xamarin.CommunityToolkit.UI.Views.
 using Xamarin.Forms;
 
 namespace Xamarin.CommunityToolkit.Markup
@@ -36,5 +37,16 @@ namespace Xamarin.CommunityToolkit.Markup
             element.SetDynamicResource(property, key);
             return element;
         }
+    }
+}
+
+namespace Xamarin.CommunityToolkit.UI.Views
+{
+    /// <summary>A header that shows or hides its content.</summary>
+    public class Expander : ContentView
+    {
+        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay);
+
+        public bool IsExpanded { get => (bool)GetValue(IsExpandedProperty); set => SetValue(IsExpandedProperty, value); }
     }
 }

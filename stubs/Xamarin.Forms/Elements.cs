@@ -133,6 +133,9 @@ namespace Xamarin.Forms
         }
 
         public void ForceLayout() { }
+
+        /// <summary>The size the element asks for; nothing is laid out here.</summary>
+        protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(widthConstraint, 0), new Size(0, 0));
     }
 
     public class FocusEventArgs : EventArgs
@@ -354,6 +357,17 @@ namespace Xamarin.Forms
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
+        public LineBreakMode LineBreakMode { get; set; }
+    }
+
+    public enum LineBreakMode
+    {
+        NoWrap,
+        WordWrap,
+        CharacterWrap,
+        HeadTruncation,
+        TailTruncation,
+        MiddleTruncation,
     }
 
     public class Button : View
@@ -362,7 +376,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Button), Color.Default);
         public static readonly BindableProperty FontProperty = BindableProperty.Create(nameof(Font), typeof(Font), typeof(Button), default(Font));
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), -1d);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button),
+            propertyChanged: (b, o, n) => ((Button)b).OnCommandChanged((ICommand)o, (ICommand)n));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button));
         public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(Button));
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button), default(Thickness));
@@ -377,6 +392,22 @@ namespace Xamarin.Forms
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 
         public event EventHandler Clicked;
+
+        /// <summary>As in Xamarin.Forms, a button is enabled while its command can execute.</summary>
+        private void OnCommandChanged(ICommand oldCommand, ICommand newCommand)
+        {
+            if (oldCommand != null)
+            {
+                oldCommand.CanExecuteChanged -= OnCanExecuteChanged;
+            }
+            if (newCommand != null)
+            {
+                newCommand.CanExecuteChanged += OnCanExecuteChanged;
+            }
+            OnCanExecuteChanged(this, EventArgs.Empty);
+        }
+
+        private void OnCanExecuteChanged(object sender, EventArgs e) => IsEnabled = Command?.CanExecute(CommandParameter) ?? true;
 
         /// <summary>A tap: raises Clicked and runs the command, as a touch would.</summary>
         public void SendClicked()
@@ -486,15 +517,168 @@ namespace Xamarin.Forms
     /// <summary>A search field: typed like an entry.</summary>
     public class SearchBar : Entry
     {
-        protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(widthConstraint, 0), new Size(0, 0));
     }
 
     public class BoxView : View
     {
     }
 
+    public class ImageButton : Button
+    {
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton));
+
+        public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+    }
+
+    public class DatePicker : View
+    {
+        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)));
+        public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1));
+        public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31));
+
+        public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
+        public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
+        public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
+
+        public event EventHandler<DateChangedEventArgs> DateSelected;
+
+        /// <summary>The date as the picker shows it.</summary>
+        public virtual string DisplayText => Date.ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The user picks a date.</summary>
+        public virtual void Pick(DateTime date) => Date = date;
+    }
+
+    public class DateChangedEventArgs : EventArgs
+    {
+        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
+        {
+            OldDate = oldDate;
+            NewDate = newDate;
+        }
+
+        public DateTime OldDate { get; }
+        public DateTime NewDate { get; }
+    }
+
     public abstract class Cell : Element
     {
+        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
+
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public double Height { get; set; } = -1;
+
+        public event EventHandler Tapped;
+
+        /// <summary>Whether a tap on the cell does something.</summary>
+        public virtual bool IsTappable => Tapped != null;
+
+        public virtual void SendTapped() => Tapped?.Invoke(this, EventArgs.Empty);
+    }
+
+    public class TextCell : Cell
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell));
+        public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell));
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
+        public static readonly BindableProperty DetailColorProperty = BindableProperty.Create(nameof(DetailColor), typeof(Color), typeof(TextCell), Color.Default);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TextCell));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TextCell));
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
+        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+        public Color DetailColor { get => (Color)GetValue(DetailColorProperty); set => SetValue(DetailColorProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+
+        public override bool IsTappable => base.IsTappable || Command != null;
+
+        public override void SendTapped()
+        {
+            base.SendTapped();
+            if (Command?.CanExecute(CommandParameter) == true)
+            {
+                Command.Execute(CommandParameter);
+            }
+        }
+    }
+
+    /// <summary>A section of a table: a title and cells (or, for the root, sections).</summary>
+    public abstract class TableSectionBase : Element
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(TableSectionBase));
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+    }
+
+    [ContentProperty(nameof(Items))]
+    public abstract class TableSectionBase<T> : TableSectionBase, IEnumerable<T> where T : Element
+    {
+        protected TableSectionBase()
+        {
+            Items = new ElementCollection<T>(this);
+        }
+
+        public ElementCollection<T> Items { get; }
+        public int Count => Items.Count;
+        public T this[int index] => Items[index];
+
+        public override IEnumerable<Element> LogicalChildren => Items;
+
+        public void Add(T item) => Items.Add(item);
+
+        public void Clear() => Items.Clear();
+
+        public IEnumerator<T> GetEnumerator() => Items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class TableSection : TableSectionBase<Cell>
+    {
+        public TableSection() { }
+
+        public TableSection(string title) => Title = title;
+    }
+
+    public class TableRoot : TableSectionBase<TableSection>
+    {
+    }
+
+    public enum TableIntent
+    {
+        Menu,
+        Settings,
+        Form,
+        Data,
+    }
+
+    [ContentProperty(nameof(Root))]
+    public class TableView : View
+    {
+        private TableRoot _root;
+
+        public TableView()
+        {
+            Root = new TableRoot();
+        }
+
+        public TableRoot Root
+        {
+            get => _root;
+            set
+            {
+                _root = value;
+                this.AdoptChild(value);
+            }
+        }
+
+        public TableIntent Intent { get; set; }
+        public bool HasUnevenRows { get; set; }
+
+        public override IEnumerable<Element> LogicalChildren => new[] { Root };
     }
 
     [ContentProperty(nameof(View))]
@@ -515,9 +699,12 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => View == null ? Enumerable.Empty<Element>() : new[] { View };
     }
 
-    /// <summary>A list: a cell from the item template for each item of the source.</summary>
+    /// <summary>A list: a cell from the item template for each item of the source; grouped, a header cell before each group's items.</summary>
     public class ListView : View
     {
+        public bool IsGroupingEnabled { get; set; }
+        public BindingBase GroupDisplayBinding { get; set; }
+
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView),
             propertyChanged: (b, o, n) => ((ListView)b).CreateCells());
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView),
@@ -533,13 +720,30 @@ namespace Xamarin.Forms
 
         private void CreateCells()
         {
-            _cells = ItemsSource == null || ItemTemplate == null ? new List<Element>() : ItemsSource.Cast<object>().Select(item =>
+            Element Cell(object item, Element cell)
             {
-                var cell = (Element)ItemTemplate.CreateContent();
                 cell.BindingContext = item;
                 cell.Parent = this;
                 return cell;
-            }).ToList();
+            }
+
+            if (ItemsSource == null || ItemTemplate == null)
+            {
+                _cells = new List<Element>();
+            }
+            else if (IsGroupingEnabled)
+            {
+                _cells = ItemsSource.Cast<IEnumerable>().SelectMany(group =>
+                {
+                    var header = new TextCell();
+                    header.SetBinding(TextCell.TextProperty, GroupDisplayBinding);
+                    return new[] { Cell(group, header) }.Concat(group.Cast<object>().Select(item => Cell(item, (Element)ItemTemplate.CreateContent())));
+                }).ToList();
+            }
+            else
+            {
+                _cells = ItemsSource.Cast<object>().Select(item => Cell(item, (Element)ItemTemplate.CreateContent())).ToList();
+            }
         }
     }
 }

@@ -73,6 +73,8 @@ namespace Xamarin.Forms
         public double Top { get; }
         public double Right { get; }
         public double Bottom { get; }
+        public double HorizontalThickness => Left + Right;
+        public double VerticalThickness => Top + Bottom;
 
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
     }
@@ -192,7 +194,7 @@ namespace Xamarin.Forms
             => new Font(attributes, Device.GetNamedSize(size, typeof(Label)));
     }
 
-    public readonly struct Size
+    public struct Size
     {
         public Size(double width, double height)
         {
@@ -200,8 +202,8 @@ namespace Xamarin.Forms
             Height = height;
         }
 
-        public double Width { get; }
-        public double Height { get; }
+        public double Width { get; set; }
+        public double Height { get; set; }
     }
 
     public abstract class ImageSource : Element

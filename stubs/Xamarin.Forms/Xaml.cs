@@ -134,6 +134,7 @@ namespace Xamarin.Forms.Xaml
         private readonly Assembly _localAssembly;
         private readonly List<object> _parents = new List<object>();
         private Dictionary<string, object> _names = new Dictionary<string, object>();
+        private Dictionary<string, object> _outerNames = new Dictionary<string, object>();
         private object _root;
 
         public XamlLoader(Assembly localAssembly) => _localAssembly = localAssembly;
@@ -197,7 +198,7 @@ namespace Xamarin.Forms.Xaml
             var content = element.Elements().Single();
             return new DataTemplate(() =>
             {
-                var loader = new XamlLoader(_localAssembly) { _root = _root };
+                var loader = new XamlLoader(_localAssembly) { _root = _root, _outerNames = _names };
                 loader._parents.AddRange(parents);
                 var created = loader.Create(content);
                 if (created is Element createdElement)
@@ -526,7 +527,7 @@ namespace Xamarin.Forms.Xaml
                         ?? type.GetField(memberName, BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
                 case "x:Reference":
                     var reference = (string)Arg("Name", 0);
-                    return _names.TryGetValue(reference, out var found) ? found : throw new XamlParseException($"x:Reference {reference} nicht gefunden.");
+                    return _names.TryGetValue(reference, out var found) || _outerNames.TryGetValue(reference, out found) ? found : throw new XamlParseException($"x:Reference {reference} nicht gefunden.");
                 case "x:Type":
                     return TypeOf(context, (string)Arg("TypeName", 0));
                 case "x:Null":

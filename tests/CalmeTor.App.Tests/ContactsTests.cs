@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using CalmeTor.Core.Database;
 using CalmeTor.Core.Models;
 
 namespace CalmeTor.App.Tests
@@ -116,19 +115,11 @@ namespace CalmeTor.App.Tests
         [Fact]
         public void ListFiltersAllOrNearbyWithinTheRadiusAndSearchesByName()
         {
-            var data = Phone.NewDataDirectory();
-            using (var database = new DatabaseContext(Path.Combine(data, "app_database", DatabaseContext.DatabaseName)))
-            {
-                database.SetPin(Pin);
-                database.Connection.InsertAll(new[]
-                {
-                    new Patient { Id = Guid.NewGuid(), FirstName = "Jördis", LastName = "Weißenfels", Latitude = 51.3397, Longitude = 12.3731 },
-                    new Patient { Id = Guid.NewGuid(), FirstName = "Clara", LastName = "Albrecht", Latitude = 51.40, Longitude = 12.40 },
-                    new Patient { Id = Guid.NewGuid(), FirstName = "Berta", LastName = "Zander", Latitude = 51.48, Longitude = 11.97 },
-                    new Patient { Id = Guid.NewGuid(), FirstName = "Doris", LastName = "Nowak" },
-                });
-            }
-            DatabaseContext.Logout();
+            var data = Phone.SeededDataDirectory(Pin,
+                new Patient { Id = Guid.NewGuid(), FirstName = "Jördis", LastName = "Weißenfels", Latitude = 51.3397, Longitude = 12.3731 },
+                new Patient { Id = Guid.NewGuid(), FirstName = "Clara", LastName = "Albrecht", Latitude = 51.40, Longitude = 12.40 },
+                new Patient { Id = Guid.NewGuid(), FirstName = "Berta", LastName = "Zander", Latitude = 51.48, Longitude = 11.97 },
+                new Patient { Id = Guid.NewGuid(), FirstName = "Doris", LastName = "Nowak" });
 
             using var phone = Phone.AtMainMenu(data, Pin, "--location 51.3397,12.3731");
             var all = phone.Tap("Kontakte");
@@ -145,8 +136,8 @@ namespace CalmeTor.App.Tests
 
             var nearby = phone.Do($"pick {phone.Number("Auswahl")} In der Nähe");
             Assert.True(nearby.IndexOf("Weißenfels", StringComparison.Ordinal) < nearby.IndexOf("Albrecht", StringComparison.Ordinal));
-            Assert.Matches(@"\(0[.,]0 km\)", nearby);
-            Assert.Matches(@"\(7[.,]\d km\)", nearby);
+            Assert.Contains("(0,0 km)", nearby);
+            Assert.Matches(@"\(7,\d km\)", nearby);
             Assert.DoesNotContain("Zander", nearby);
             Assert.DoesNotContain("Nowak", nearby);
 

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using CalmeTor.Core.Database;
 
 namespace CalmeTor.App.Tests
 {
@@ -27,6 +29,29 @@ namespace CalmeTor.App.Tests
         public string Screen { get; private set; }
 
         public static string NewDataDirectory() => Path.Combine(Path.GetTempPath(), "melvemex-phone-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>A new data directory whose database, encrypted with the PIN, holds the rows.</summary>
+        public static string SeededDataDirectory(string pin, params object[] rows)
+        {
+            var data = NewDataDirectory();
+            using (var database = new DatabaseContext(Path.Combine(data, "app_database", DatabaseContext.DatabaseName)))
+            {
+                database.SetPin(pin);
+                database.Connection.InsertAll(rows, false);
+            }
+            DatabaseContext.Logout();
+            return data;
+        }
+
+        /// <summary>The rows of a table in the database of a data directory.</summary>
+        public static List<T> Rows<T>(string dataDirectory, string pin) where T : new()
+        {
+            using var database = new DatabaseContext(Path.Combine(dataDirectory, "app_database", DatabaseContext.DatabaseName));
+            database.Login(pin);
+            var rows = database.Connection.Table<T>().ToList();
+            DatabaseContext.Logout();
+            return rows;
+        }
 
         public string Do(string command)
         {

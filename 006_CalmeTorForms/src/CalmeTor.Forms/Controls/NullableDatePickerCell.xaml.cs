@@ -27,7 +27,7 @@ namespace CalmeTor.Forms.Controls
             typeof(DateTime?),
             typeof(NullableDatePickerCell),
             defaultValue: null,
-            defaultBindingMode: BindingMode.OneWay,
+            defaultBindingMode: BindingMode.TwoWay,
             propertyChanged: OnDateChanged);
 
         public static readonly BindableProperty DefaultDateProperty =

@@ -17,7 +17,7 @@ namespace CalmeTor.Forms.Pages.Tours
         {
             InitializeComponent();
 
-		    Mvx.IoCProvider.Resolve<IToolbarService>().AddDefaultMenu(this, visitDetails:true, contactInfoExists:true,documentation:true,charting:true,resistances:true,finishTour:true,measurements:true);
+		    Mvx.IoCProvider.Resolve<IToolbarService>().AddDefaultMenu(this, true, true, true, true, true, true, true);
 		}
 
     }

@@ -9,7 +9,7 @@ namespace CalmeTor.Forms.Pages.Tours
         public NewTourPage()
 		{
 			InitializeComponent();
-            MvvmCross.Mvx.IoCProvider.Resolve<IToolbarService>().AddDefaultMenu(this, moveLast: true, currentTour: true, everyTours: true, history: true, report: true, groupsAndTools: true, settings: true);
+            MvvmCross.Mvx.IoCProvider.Resolve<IToolbarService>().AddDefaultMenu(this, true, true, true, true, true, true, true);
         }
     }
 }
