@@ -39,6 +39,16 @@ namespace CalmeTor.Core.Models
         public string LicenseCode { get; set; }
     }
 
+    /// <summary>What the app keeps of its pairing with MelveMex PC: where and with which keys it transfers.</summary>
+    public class PcPairing
+    {
+        public string CustomerId { get; set; }
+        public string TransferConnectionId { get; set; }
+        public MelveMex.Sync.Client.Data.RsaKey PcPublicKey { get; set; }
+        public MelveMex.Sync.Client.Data.RsaKey AppPrivateKey { get; set; }
+        public string PcName { get; set; }
+    }
+
     /// <summary>The key of an option of the type <typeparamref name="T"/>.</summary>
     public sealed class OptionIdentifier<T>
     {
@@ -70,6 +80,12 @@ namespace CalmeTor.Core.Models
         public static readonly OptionIdentifier<string> UrlList = new OptionIdentifier<string>(nameof(UrlList));
         /// <summary>The radius in km within which the contacts list finds patients nearby.</summary>
         public static readonly OptionIdentifier<int> GpsRadius = new OptionIdentifier<int>(nameof(GpsRadius), 10);
+        /// <summary>The pairing with MelveMex PC, kept for the transfers.</summary>
+        public static readonly OptionIdentifier<PcPairing> PcPairing = new OptionIdentifier<PcPairing>(nameof(PcPairing));
+        /// <summary>The number of the last transfer to the PC.</summary>
+        public static readonly OptionIdentifier<int> SyncId = new OptionIdentifier<int>(nameof(SyncId));
+        /// <summary>The data version of the PC's last transfer.</summary>
+        public static readonly OptionIdentifier<int> PcDataVersion = new OptionIdentifier<int>(nameof(PcDataVersion));
     }
 }
 

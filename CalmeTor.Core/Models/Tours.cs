@@ -48,6 +48,8 @@ namespace CalmeTor.Core.Models
         public Guid TourId { get; set; }
         public Guid MedicalCaseId { get; set; }
         public DateTime CreatedAt { get; set; }
+        /// <summary>Transferred to the PC (a visit without a tour; those of a tour go with it).</summary>
+        public bool IsTransferred { get; set; }
 
         [Ignore]
         public Tour Tour { get; set; }

@@ -91,13 +91,6 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
     }
 }
 
-namespace CalmeTor.Core.ViewModels.Sync
-{
-    public class PairingCodeViewModel : MvxViewModel
-    {
-    }
-}
-
 namespace CalmeTor.Core.ViewModels.Documentation
 {
     using System.Collections.Generic;
