@@ -74,7 +74,7 @@ namespace CalmeTor.Core.Database
         {
             if (Exists && IsLoggedIn)
             {
-                Connection.Execute($"PRAGMA rekey = '{pin.Replace("'", "''")}'");
+                Connection.ExecuteScalar<string>($"PRAGMA rekey = '{pin.Replace("'", "''")}'");
             }
             else
             {

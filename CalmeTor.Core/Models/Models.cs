@@ -39,6 +39,18 @@ namespace CalmeTor.Core.Models
         public string LicenseCode { get; set; }
     }
 
+    public class ReleaseNote
+    {
+        public ReleaseNote(string versionString, string changes)
+        {
+            VersionString = versionString;
+            Changes = changes;
+        }
+
+        public string VersionString { get; }
+        public string Changes { get; }
+    }
+
     /// <summary>What the app keeps of its pairing with MelveMex PC: where and with which keys it transfers.</summary>
     public class PcPairing
     {
@@ -86,6 +98,12 @@ namespace CalmeTor.Core.Models
         public static readonly OptionIdentifier<int> SyncId = new OptionIdentifier<int>(nameof(SyncId));
         /// <summary>The data version of the PC's last transfer.</summary>
         public static readonly OptionIdentifier<int> PcDataVersion = new OptionIdentifier<int>(nameof(PcDataVersion));
+        /// <summary>Whether an e-mail to a patient is preceded by the hint on the duty of confidentiality.</summary>
+        public static readonly OptionIdentifier<bool> ShowEmailConfidentialityHint = new OptionIdentifier<bool>(nameof(ShowEmailConfidentialityHint), true);
+        /// <summary>The SyncServer's address (ending in /).</summary>
+        public static readonly OptionIdentifier<string> SyncServerBaseUrl = new OptionIdentifier<string>(nameof(SyncServerBaseUrl), "https://syncserver.melvemex.example/");
+        /// <summary>Where error reports go, when another address than the built-in one is set.</summary>
+        public static readonly OptionIdentifier<string> SentryDsn = new OptionIdentifier<string>(nameof(SentryDsn));
     }
 }
 

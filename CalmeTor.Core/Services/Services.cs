@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
+using System.Collections.Generic;
 using CalmeTor.Core.Models;
+using Sentry;
 
 namespace CalmeTor.Core.Services
 {
@@ -24,6 +26,11 @@ namespace CalmeTor.Core.Services
 
     public interface ILicenseSystemService
     {
+        string FirstName { get; }
+        string LastName { get; }
+        string EmailAddress { get; }
+        string GarleLixLicenseCode { get; }
+        string GetCurrentStatusDescription();
         bool IsSubscribed();
         bool IsUserHaveingNonDemoLicense();
     }
@@ -63,6 +70,8 @@ namespace CalmeTor.Core.Services
         string GetDatabasePath(string databaseName);
         string GetFailedLoginAttemptsPath();
         string GetTelemetryIdPath();
+        string SentryEventsPath { get; }
+        string GarleLixQrCodePath { get; }
     }
 
     public interface IRequestPermissionService
@@ -78,6 +87,8 @@ namespace CalmeTor.Core.Services
 
     public interface IBarcodeService
     {
+        /// <summary>Writes the text as a QR code picture (PNG) to the path.</summary>
+        void CreateQrCode(string text, string path);
     }
 
     public enum NetworkAccess
@@ -100,11 +111,13 @@ namespace CalmeTor.Core.Services
 
     public interface IReleaseNotesService
     {
+        IList<ReleaseNote> GetReleaseNotes();
     }
 
     public interface ITelemetryIdService
     {
         string TelemetryId { get; }
+        void ResetTelemetryId();
     }
 
     public interface IGarleLixAuthenticationService
@@ -117,6 +130,7 @@ namespace CalmeTor.Core.Services
     {
         Task ShareDataWithMelveMex();
         void SendMelvemexDataToSentry();
+        void SendFeedback(SentryId eventId, string email, string description);
     }
 }
 

@@ -90,7 +90,7 @@ namespace CalmeTor.Core.ViewModels.Contacts
         private IList<InsurantWrapper> _insurants = new List<InsurantWrapper>();
 
         public ViewPatientViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService,
-            IExternalApplicationsService externalApplicationsService)
+            IExternalApplicationsService externalApplicationsService, IOptionsService optionsService)
         {
             _navigationService = navigationService;
             _databaseFactory = databaseFactory;
@@ -101,7 +101,15 @@ namespace CalmeTor.Core.ViewModels.Contacts
             ShowMapCommand = new MvxAsyncCommand(() => externalApplicationsService.ShowOnMapTaskAsync(Patient));
             CallFirstPhoneNumberCommand = new MvxAsyncCommand(() => externalApplicationsService.DialAsync(Patient.PhoneNumber));
             CallSecondPhoneNumberCommand = new MvxAsyncCommand(() => externalApplicationsService.DialAsync(Patient.SecondPhoneNumber));
-            SendMailCommand = new MvxAsyncCommand(() => externalApplicationsService.SendMailToAsync(Patient.Email));
+            SendMailCommand = new MvxAsyncCommand(async () =>
+            {
+                if (optionsService.GetOption(OptionIdentifiers.ShowEmailConfidentialityHint))
+                {
+                    await _alertsService.DisplayAlertAsync(Resources.Contacts.Mail,
+                        "Bitte beachten Sie die Schweigepflicht: schreiben Sie keine Gesundheitsdaten in eine unverschlüsselte E-Mail.", General.Ok);
+                }
+                await externalApplicationsService.SendMailToAsync(Patient.Email);
+            });
             CreateMedicalCaseCommand = new MvxAsyncCommand(() => NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(new MedicalCase { PatientId = Patient.Id }));
             EditMedicalCaseCommand = new MvxAsyncCommand<MedicalCase>(medicalCase => NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(medicalCase));
             DeleteMedicalCaseCommand = new MvxAsyncCommand<MedicalCaseWrapper>(wrapper => DeleteAsync(wrapper.MedicalCase, "Betreuungsfall löschen"));

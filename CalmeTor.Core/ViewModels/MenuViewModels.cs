@@ -68,20 +68,6 @@ namespace CalmeTor.Core.ViewModels
         public Action RefreshToolbarMenuCallback { get; set; }
     }
 
-    public class SettingsViewModel : MvxViewModel
-    {
-    }
-
-    public class ShowQrCodeViewModel : MvxViewModel
-    {
-    }
-
-    public class LicenseInfoViewModel : MvxViewModel<LicenseInfoRequestFields, LicenseInfoRequestFields>
-    {
-        public override void Prepare(LicenseInfoRequestFields parameter)
-        {
-        }
-    }
 }
 
 namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection

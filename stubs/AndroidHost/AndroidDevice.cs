@@ -177,7 +177,7 @@ namespace AndroidHost
             return text.ToString();
         }
 
-        /// <summary>The user's command: tap N, type N TEXT, pick N ITEM, menu, back, sleep MINUTES; during a dialog the answer.</summary>
+        /// <summary>The user's command: tap N, type N TEXT, pick N ITEM, menu, back, wait, sleep MINUTES; during a dialog the answer.</summary>
         public void Input(string line)
         {
             var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -226,6 +226,12 @@ namespace AndroidHost
                 case "menu":
                     _menuOpen = !wasMenuOpen;
                     break;
+                case "wait":
+                    // the app works on (e.g. a network call): look again after a moment
+                    _menuOpen = wasMenuOpen;
+                    Thread.Sleep(1000);
+                    Settle();
+                    break;
                 case "back":
                     Run(() => ForegroundActivity?.OnBackPressed());
                     break;
@@ -236,7 +242,7 @@ namespace AndroidHost
                     Run(() => Xamarin.Forms.Application.Current?.SendResume());
                     break;
                 default:
-                    throw new ArgumentException("Befehle: tap N, type N TEXT, pick N EINTRAG, menu, back, sleep MINUTEN, quit");
+                    throw new ArgumentException("Befehle: tap N, type N TEXT, pick N EINTRAG, menu, back, wait, sleep MINUTEN, quit");
             }
         }
 
@@ -285,7 +291,13 @@ namespace AndroidHost
             _uiQueue.Add(action);
         }
 
-        private static bool ThreadPoolIdle() => ThreadPool.PendingWorkItemCount == 0;
+        /// <summary>No work queued in the thread pool, and none of its threads at work.</summary>
+        private static bool ThreadPoolIdle()
+        {
+            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
+            ThreadPool.GetAvailableThreads(out var availableWorkers, out _);
+            return ThreadPool.PendingWorkItemCount == 0 && maxWorkers == availableWorkers;
+        }
 
         /// <summary>Whether the page shows that the app is at work (a running activity indicator).</summary>
         private bool ShowsActivity()
@@ -390,6 +402,15 @@ namespace AndroidHost
             }
             switch (element)
             {
+                case TableSection section when !string.IsNullOrEmpty(section.Title):
+                    text.AppendLine(indent + "— " + section.Title);
+                    break;
+                case SwitchCell switchCell:
+                    text.AppendLine($"{indent}{switchCell.Text}: {(switchCell.On ? "an" : "aus")}");
+                    break;
+                case WebView webView when webView.Source is HtmlWebViewSource html:
+                    text.AppendLine(indent + System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(html.Html, "<[^>]+>", " "), @"\s+", " ").Trim());
+                    break;
                 case TextCell textCell:
                     text.AppendLine(indent + textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " · " + textCell.Detail));
                     break;

@@ -1,5 +1,5 @@
 // The start of the app on this machine: plays Android's part (see AndroidDevice) and reads the user's commands.
-// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL]
+// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--sentry DSN] [--offline]
 using System;
 using System.IO;
 using System.Linq;
@@ -47,6 +47,14 @@ namespace AndroidHost
             if (Option("--syncserver") is string syncServer)
             {
                 Xamarin.Essentials.Preferences.Set("SyncServerBaseUrl", Newtonsoft.Json.JsonConvert.SerializeObject(syncServer));
+            }
+            if (Option("--sentry") is string sentryDsn)
+            {
+                Xamarin.Essentials.Preferences.Set("SentryDsn", Newtonsoft.Json.JsonConvert.SerializeObject(sentryDsn));
+            }
+            if (args.Contains("--offline"))
+            {
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
             }
 
             var usb = new UsbManager();

@@ -332,7 +332,7 @@ namespace Xamarin.Forms
             }
 
             var value = source == null ? _binding.FallbackValue : current ?? _binding.TargetNullValue;
-            if (_binding.Converter != null)
+            if (_binding.Converter != null && source != null)
             {
                 value = _binding.Converter.Convert(value, _property.ReturnType, _binding.ConverterParameter, CultureInfo.CurrentCulture);
             }

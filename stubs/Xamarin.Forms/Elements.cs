@@ -116,6 +116,8 @@ namespace Xamarin.Forms
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
+        public Color Background { get; set; }
+        public double MinimumHeightRequest { get; set; } = -1;
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
@@ -133,6 +135,8 @@ namespace Xamarin.Forms
         }
 
         public void ForceLayout() { }
+
+        public void Unfocus() => IsFocused = false;
 
         /// <summary>The size the element asks for; nothing is laid out here.</summary>
         protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(widthConstraint, 0), new Size(0, 0));
@@ -320,9 +324,18 @@ namespace Xamarin.Forms
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
     }
 
+    public enum ScrollOrientation
+    {
+        Vertical,
+        Horizontal,
+        Both,
+    }
+
     [ContentProperty(nameof(Content))]
     public class ScrollView : Layout
     {
+        public ScrollOrientation Orientation { get; set; }
+
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
             propertyChanged: (b, o, n) => ((Element)b).AdoptChild((Element)n));
 
@@ -358,6 +371,8 @@ namespace Xamarin.Forms
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public LineBreakMode LineBreakMode { get; set; }
+        public Thickness Padding { get; set; }
+        public int MaxLines { get; set; } = -1;
     }
 
     public enum LineBreakMode
@@ -523,6 +538,59 @@ namespace Xamarin.Forms
     {
     }
 
+    public enum EditorAutoSizeOption
+    {
+        Disabled,
+        TextChanges,
+    }
+
+    public class Editor : Entry
+    {
+        public EditorAutoSizeOption AutoSize { get; set; }
+    }
+
+    public enum FlowDirection
+    {
+        MatchParent,
+        LeftToRight,
+        RightToLeft,
+    }
+
+    public class ItemTappedEventArgs : EventArgs
+    {
+        public ItemTappedEventArgs(object group, object item)
+        {
+            Group = group;
+            Item = item;
+        }
+
+        public object Group { get; }
+        public object Item { get; }
+    }
+
+    public abstract class WebViewSource : BindableObject
+    {
+    }
+
+    public class HtmlWebViewSource : WebViewSource
+    {
+        public string Html { get; set; }
+    }
+
+    public class WebView : View
+    {
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView));
+
+        public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+    }
+
+    /// <summary>Shell's attached properties that pages set.</summary>
+    public static class Shell
+    {
+        public static readonly BindableProperty NavBarIsVisibleProperty = BindableProperty.CreateAttached("NavBarIsVisible", typeof(bool), typeof(Shell), true);
+        public static readonly BindableProperty TabBarIsVisibleProperty = BindableProperty.CreateAttached("TabBarIsVisible", typeof(bool), typeof(Shell), true);
+    }
+
     public class ImageButton : Button
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton));
@@ -577,6 +645,24 @@ namespace Xamarin.Forms
         public virtual void SendTapped() => Tapped?.Invoke(this, EventArgs.Empty);
     }
 
+    public class SwitchCell : Cell
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SwitchCell));
+        public static readonly BindableProperty OnProperty = BindableProperty.Create(nameof(On), typeof(bool), typeof(SwitchCell), false, BindingMode.TwoWay);
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public bool On { get => (bool)GetValue(OnProperty); set => SetValue(OnProperty, value); }
+
+        public override bool IsTappable => true;
+
+        /// <summary>A tap turns the switch.</summary>
+        public override void SendTapped()
+        {
+            On = !On;
+            base.SendTapped();
+        }
+    }
+
     public class TextCell : Cell
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell));
@@ -610,7 +696,10 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(TableSectionBase));
 
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TableSectionBase), Color.Default);
+
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
     }
 
     [ContentProperty(nameof(Items))]
@@ -628,6 +717,8 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => Items;
 
         public void Add(T item) => Items.Add(item);
+
+        public void Insert(int index, T item) => Items.Insert(index, item);
 
         public void Clear() => Items.Clear();
 
@@ -703,6 +794,15 @@ namespace Xamarin.Forms
     public class ListView : View
     {
         public bool IsGroupingEnabled { get; set; }
+        public object SelectedItem { get; set; }
+        public FlowDirection FlowDirection { get; set; }
+
+        public event EventHandler<ItemTappedEventArgs> ItemTapped;
+
+        public void BeginRefresh() { }
+
+        public void EndRefresh() { }
+
         public BindingBase GroupDisplayBinding { get; set; }
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView),

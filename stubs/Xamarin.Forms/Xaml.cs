@@ -70,7 +70,9 @@ namespace Xamarin.Forms.Xaml
                     var rgba = text.Substring(text.IndexOf('(') + 1).TrimEnd(')').Split(',').Select(p => double.Parse(p, CultureInfo.InvariantCulture)).ToArray();
                     return new Color(rgba[0] / 255, rgba[1] / 255, rgba[2] / 255, rgba.Length > 3 ? rgba[3] : 1);
                 }
-                return text.StartsWith("#") ? Color.FromHex(text) : typeof(Color).GetProperty(text)?.GetValue(null) ?? throw new FormatException($"Farbe {text} unbekannt.");
+                var named = System.Drawing.Color.FromName(text);
+                return text.StartsWith("#") ? Color.FromHex(text) : typeof(Color).GetProperty(text)?.GetValue(null)
+                    ?? (named.IsKnownColor ? Color.FromRgb(named.R, named.G, named.B) : throw new FormatException($"Farbe {text} unbekannt."));
             }
             if (type == typeof(Thickness))
             {
@@ -82,6 +84,13 @@ namespace Xamarin.Forms.Xaml
                 return text == "Auto" ? GridLength.Auto : text.EndsWith("*")
                     ? new GridLength(text.Length == 1 ? 1 : double.Parse(text.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star)
                     : new GridLength(double.Parse(text, CultureInfo.InvariantCulture));
+            }
+            if (type == typeof(List<RowDefinition>) || type == typeof(List<ColumnDefinition>))
+            {
+                var lengths = text.Split(',').Select(p => (GridLength)FromString(p.Trim(), typeof(GridLength)));
+                return type == typeof(List<RowDefinition>)
+                    ? lengths.Select(l => new RowDefinition { Height = l }).ToList()
+                    : (object)lengths.Select(l => new ColumnDefinition { Width = l }).ToList();
             }
             if (type == typeof(LayoutOptions) || type == typeof(Keyboard))
             {

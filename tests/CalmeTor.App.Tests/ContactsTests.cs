@@ -43,7 +43,8 @@ namespace CalmeTor.App.Tests
             Assert.Contains("Hund im Haus", card);
             Assert.DoesNotContain("Mobil", card);
             Assert.Contains("Öffnen: tel:030123", phone.Tap("030123"));
-            Assert.Contains("Öffnen: mailto:anna@example.org", phone.Tap("anna@example.org"));
+            Assert.Contains("Schweigepflicht", phone.Tap("anna@example.org"));
+            Assert.Contains("Öffnen: mailto:anna@example.org", phone.Do("1"));
             Assert.Contains("Öffnen: http://maps.google.de/maps?q=Hauptstr. 1%2C 10115 Berlin", phone.Tap("Hauptstr. 1"));
 
             phone.Tap("Symbolleiste) Bearbeiten");

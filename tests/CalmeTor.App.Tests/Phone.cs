@@ -59,6 +59,16 @@ namespace CalmeTor.App.Tests
             return Screen = ReadScreen();
         }
 
+        /// <summary>Looks at the screen until it shows the text (the app waits for a server).</summary>
+        public string WaitFor(string text)
+        {
+            for (var i = 0; i < 30 && !Screen.Contains(text); i++)
+            {
+                Do("wait");
+            }
+            return Screen;
+        }
+
         /// <summary>Taps the control that shows the text (a button, or the tappable area above the text).</summary>
         public string Tap(string text) => Do("tap " + Number(text));
 

@@ -37,7 +37,8 @@ namespace SyncServer.Contracts.Tests
     {
         private class ModelSyncConfig : IModelSyncConfigService
         {
-            public IEnumerable<object> GetDefaultServiceModels() => new object[0];
+            public IEnumerable<object> ServiceModels { get; set; } = new object[0];
+            public IEnumerable<object> GetDefaultServiceModels() => ServiceModels;
             public IEnumerable<object> GetDefaultAppModels() => new object[0];
         }
 
@@ -235,6 +236,24 @@ namespace SyncServer.Contracts.Tests
 
             var pulled = Assert.Single(await device.Repository<Birth>().GetAllAsync());
             Assert.Equal(("Ida", birth.SynchronizedAt, false), (pulled.ChildName, pulled.SynchronizedAt, pulled.ShouldSync));
+        }
+
+        [Fact]
+        public async Task SynchronizesTheServiceModelsOfItsConfiguredTypes()
+        {
+            var customerId = Guid.NewGuid();
+            var (service, customer) = await ServiceWithCustomer(customerId);
+            customer.LastSyncedAt = DateTime.UtcNow.AddDays(-1);
+            var birth = new Birth { Id = Guid.NewGuid(), CustomerId = customerId, ShouldSync = true, CreatedAt = DateTime.UtcNow, ChildName = "Ida" };
+            await service.Repository<Birth>().InsertAsync(birth);
+            var sync = new ModelSynchronisationService(NullLogger<ModelSynchronisationService>.Instance, new ModelSyncConfig { ServiceModels = new object[] { new Birth() } },
+                _rights, new ModelRestClient(NullLogger<RestClientBase>.Instance, _fixture.Http), _serialization, _aes, _rsa, service);
+
+            var (error, types) = await sync.SynchronizeServiceAsync(service, customerId);
+
+            Assert.Null(error);
+            Assert.Equal(new[] { typeof(Birth) }, types);
+            Assert.True(customer.LastSyncedAt > DateTime.Now.AddMinutes(-1));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace CalmeTor.Forms.Controls
         // there are other ways to write to a file
         //  But this one is good enough for our purpose
         // We use the Using method so there is no need to close the connection after use
-        public static void WriteToGivenPath(string removeString, string path)
+        public static void WriteToGivenPath(this string removeString, string path)
         {
             string systemPath = PathResolver(path);
             using (FileStream fs = new FileStream(systemPath, FileMode.Append, FileAccess.Write, FileShare.Write))

@@ -150,7 +150,7 @@ namespace CalmeTor.Droid
             SentrySdk.Init(o =>
             {
                 o.AttachStacktrace = true;
-                o.Dsn = "https://00000000000000000000000000000000@o0.ingest.sentry.io/0";
+                o.Dsn = new CalmeTor.Core.Services.OptionsService().GetOption(CalmeTor.Core.Models.OptionIdentifiers.SentryDsn) ?? "https://00000000000000000000000000000000@o0.ingest.sentry.io/0";
                 o.SendDefaultPii = true;
                 o.AddInAppExclude("Polly");
                 o.AddInAppExclude("Mono");

@@ -9,10 +9,20 @@ namespace CalmeTor.Forms.Popovers
         public static readonly BindableProperty ConfirmCommandProperty =
             BindableProperty.Create(nameof(ConfirmCommand), typeof(ICommand), typeof(Popover));
 
+        public static readonly BindableProperty CancelCommandProperty =
+            BindableProperty.Create(nameof(CancelCommand), typeof(ICommand), typeof(Popover));
+
         public ICommand ConfirmCommand
         {
             get => (ICommand)GetValue(ConfirmCommandProperty);
             set => SetValue(ConfirmCommandProperty, value);
+        }
+
+        /// <summary>Runs when the popover is left without confirming (the back button).</summary>
+        public ICommand CancelCommand
+        {
+            get => (ICommand)GetValue(CancelCommandProperty);
+            set => SetValue(CancelCommandProperty, value);
         }
     }
 }

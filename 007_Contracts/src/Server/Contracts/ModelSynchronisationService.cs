@@ -1,6 +1,7 @@
 namespace SyncServer.Contracts.Services.Models
 {
     using System;
+using System.Reflection;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
@@ -102,11 +103,16 @@ namespace SyncServer.Contracts.Services.Models
             return await this._rightsRestClient.GetPublicKeysForModelAsync(customerId, models.First().Id);
         }
 
+        /// <summary>The generic one of the methods of that name (the reflection calls below make it for a type).</summary>
+        private MethodInfo GenericMethod(string name) => typeof(ModelSynchronisationService)
+            .GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
+            .Single(m => m.Name == name && m.IsGenericMethodDefinition);
+
         private async Task TryCreateModelsLocal(IUnitOfWork unitOfWork, Guid customerId)
         {
             foreach (var type in this._syncConfigService.SyncTypes)
             {
-                if (GetType().GetMethod(nameof(this.TryCreateModelsLocal))!
+                if (GenericMethod(nameof(this.TryCreateModelsLocal))
                         .MakeGenericMethod(type).Invoke(this, new object[] { unitOfWork, customerId }) is not Task task)
                     continue;
                 await task;
@@ -152,11 +158,11 @@ namespace SyncServer.Contracts.Services.Models
 
             foreach (var type in this._syncConfigService.SyncTypes)
             {
-                var task = (Task)GetType().GetMethod(nameof(this.GetModelsToCreate))!
+                var task = (Task)GenericMethod(nameof(this.GetModelsToCreate))
                     .MakeGenericMethod(type)
                         .Invoke(this, new object[] { unitOfWork, null!, customerId})!;
                 await task;
-                var result = (List<ISyncModelBase>)task.GetType().GetProperty("Result")!.GetValue(task)!;
+                var result = ((System.Collections.IEnumerable)task.GetType().GetProperty("Result")!.GetValue(task)!).Cast<ISyncModelBase>();
                 models.AddRange(result);
             }
 
@@ -179,11 +185,11 @@ namespace SyncServer.Contracts.Services.Models
             {
                 try
                 {
-                    var task = (Task)GetType().GetMethod(nameof(this.GetModelsToPush))!
+                    var task = (Task)GenericMethod(nameof(this.GetModelsToPush))
                         .MakeGenericMethod(type)
                         .Invoke(this, new object[] {unitOfWork, null!, customerId,})!;
                     await task;
-                    var result = (List<ISyncModelBase>)task.GetType().GetProperty("Result")!.GetValue(task)!;
+                    var result = ((System.Collections.IEnumerable)task.GetType().GetProperty("Result")!.GetValue(task)!).Cast<ISyncModelBase>();
                     models.AddRange(result);
                 }
                 catch (Exception e)
@@ -201,11 +207,11 @@ namespace SyncServer.Contracts.Services.Models
             var models = new List<ISyncModelBase>();
             foreach (var type in this._syncConfigService.AppTypes)
             {
-                var task = (Task)GetType().GetMethod(nameof(this.GetModelsToPush))!
+                var task = (Task)GenericMethod(nameof(this.GetModelsToPush))
                     .MakeGenericMethod(type)
                     .Invoke(this, new object[] { unitOfWork, null!, customerId })!;
                 await task;
-                var result = (List<ISyncModelBase>)task.GetType().GetProperty("Result")!.GetValue(task)!;
+                var result = ((System.Collections.IEnumerable)task.GetType().GetProperty("Result")!.GetValue(task)!).Cast<ISyncModelBase>();
                 models.AddRange(result);
             }
 

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 
-using CalmeTor.Core.ApplicationData.Components;
 using CalmeTor.Core.Resources;
 
 
