@@ -29,6 +29,7 @@ namespace CalmeTor.Core.ViewModels
         private readonly ILicenseSystemService _licenseSystemService;
         private readonly IDeviceService _deviceService;
         private readonly Func<DatabaseContext> _databaseFactory;
+        private readonly IMvxNavigationService _navigationService;
 
         public SettingsViewModel(IMvxNavigationService navigationService, IOptionsService optionsService, ITelemetryIdService telemetryIdService,
             IAlertsService alertsService, ILicenseSystemService licenseSystemService, IDeviceService deviceService, IVersionService versionService,
@@ -40,6 +41,7 @@ namespace CalmeTor.Core.ViewModels
             _licenseSystemService = licenseSystemService;
             _deviceService = deviceService;
             _databaseFactory = databaseFactory;
+            _navigationService = navigationService;
             AppVersion = versionService.VersionString;
             ShowReleaseNotesCommand = new MvxAsyncCommand(() => navigationService.Navigate<ReleaseNotesViewModel>());
             ShowLicenseListCommand = new MvxAsyncCommand(() => navigationService.Navigate<LicenseListViewModel>());
@@ -141,6 +143,17 @@ namespace CalmeTor.Core.ViewModels
                 if (await registration.IsDeviceRegisteredBySyncServer(unitOfWork))
                 {
                     await _alertsService.DisplayAlertAsync("Cloud-Synchronisierung", "Dieses Gerät ist bereits registriert.", General.Ok);
+                    return;
+                }
+                var choice = await _alertsService.Display("Cloud-Synchronisierung", "Neu registrieren, oder mit dem QR-Code Ihrer Datensicherung den Zugang übernehmen?",
+                    "Neu registrieren", "QR-Code scannen", General.Cancel);
+                if (choice == "QR-Code scannen")
+                {
+                    await _navigationService.Navigate<ScanQrCodeViewModel>();
+                    return;
+                }
+                if (choice != "Neu registrieren")
+                {
                     return;
                 }
                 var token = await registration.RegisterUserBySyncServerAsync(unitOfWork, Guid.NewGuid(), string.Empty);
@@ -324,6 +337,48 @@ namespace CalmeTor.Core.ViewModels
             _barcodeService.CreateQrCode(Newtonsoft.Json.JsonConvert.SerializeObject(new BackupAccess { UserId = credentials.UserId, RegistrationToken = credentials.RegistrationToken }), path);
             QrCodePath = path;
         }
+    }
+
+    /// <summary>Takes over the access to the backup from its QR code: this device joins the user of the code at the SyncServer.</summary>
+    public class ScanQrCodeViewModel : MvxViewModel
+    {
+        private bool _isScanning = true;
+
+        public ScanQrCodeViewModel(IMvxNavigationService navigationService, IOptionsService optionsService, IDeviceService deviceService,
+            Func<DatabaseContext> databaseFactory, IAlertsService alertsService)
+        {
+            ScanResultCommand = new MvxAsyncCommand<ZXing.Result>(async result =>
+            {
+                IsScanning = false;
+                try
+                {
+                    var access = Newtonsoft.Json.JsonConvert.DeserializeObject<BackupAccess>(result.Text);
+                    var (registration, _) = SyncServerClient.Create(optionsService.GetOption(OptionIdentifiers.SyncServerBaseUrl));
+                    using var database = databaseFactory();
+                    var userId = await registration.RegisterDeviceBySyncServerAsync(new SqliteUnitOfWork(database.Connection), await deviceService.GetDeviceId(),
+                        deviceService.GetDeviceName(), deviceService.GetDeviceType(), access.RegistrationToken, new RsaEncryptionService().GenerateRsaKeys());
+                    await alertsService.DisplayAlertAsync("QR-Code", $"Der Zugang zur Datensicherung ist eingerichtet (Benutzer {userId}).", General.Ok);
+                    await navigationService.Close(this);
+                }
+                catch (Exception e) when (e is Newtonsoft.Json.JsonException || e is HttpRequestException || e is TaskCanceledException || e is UnauthorizedAccessException)
+                {
+                    await alertsService.DisplayAlertAsync("QR-Code", "Der QR-Code gibt keinen Zugang: " + e.Message, General.Ok);
+                    IsScanning = true;
+                }
+            });
+        }
+
+        public string PleaseScanQrCode => "Bitte scannen Sie den QR-Code Ihrer GarleLix Datensicherung.";
+        public string NoteForScanQrCode => "Den QR-Code finden Sie auf dem Gerät, mit dem Sie bisher dokumentiert haben: Menü > Zugang zur Datensicherung.";
+        public bool IsScannerVisible => true;
+
+        public bool IsScanning
+        {
+            get => _isScanning;
+            set => SetProperty(ref _isScanning, value);
+        }
+
+        public IMvxAsyncCommand ScanResultCommand { get; }
     }
 
     /// <summary>What the backup-access QR code holds.</summary>

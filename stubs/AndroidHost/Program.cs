@@ -1,5 +1,5 @@
 // The start of the app on this machine: plays Android's part (see AndroidDevice) and reads the user's commands.
-// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--sentry DSN] [--offline]
+// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--sentry DSN] [--offline] [--camera PNG]
 using System;
 using System.IO;
 using System.Linq;
@@ -52,6 +52,8 @@ namespace AndroidHost
             {
                 Xamarin.Essentials.Preferences.Set("SentryDsn", Newtonsoft.Json.JsonConvert.SerializeObject(sentryDsn));
             }
+            // The picture in front of the phone's camera.
+            ZXing.Net.Mobile.Forms.ZXingScannerView.CameraPicture = Option("--camera");
             if (args.Contains("--offline"))
             {
                 Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;

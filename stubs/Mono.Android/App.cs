@@ -285,6 +285,8 @@ namespace Android.App
 
     public class Activity : Context
     {
+        public string Title { get; set; }
+
         /// <summary>Set by the host: asks the user for a permission and answers with the result.</summary>
         public static Func<string, Permission> PermissionPrompt { get; set; } = _ => Permission.Granted;
 

@@ -54,6 +54,8 @@ namespace Android.Views
 
         public Context Context { get; }
         public string ContentDescription { get; set; }
+
+        public event EventHandler Click;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
@@ -117,7 +119,56 @@ namespace Android.Widget
         public TextView(Context context) : base(context) { }
 
         public string Text { get; set; }
+        public string Hint { get; set; }
         public GravityFlags Gravity { get; set; }
+
+        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context) { }
+    }
+
+    public class CheckedTextView : TextView
+    {
+        public CheckedTextView(Context context) : base(context) { }
+    }
+
+    public class CompoundButton : Button
+    {
+        public CompoundButton(Context context) : base(context) { }
+
+        public bool Checked { get; set; }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+        }
+    }
+
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+    }
+
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+    }
+
+    public class SeekBar : View
+    {
+        public SeekBar(Context context) : base(context) { }
+
+        public int Progress { get; set; }
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        public class ProgressChangedEventArgs : EventArgs
+        {
+        }
     }
 
     public class NumberPicker : LinearLayout
@@ -440,5 +491,12 @@ namespace AndroidX.Browser.CustomTabs
             public Builder EnableUrlBarHiding() => this;
             public CustomTabsIntent Build() => new CustomTabsIntent();
         }
+    }
+}
+
+namespace Android.Text
+{
+    public class TextChangedEventArgs : System.EventArgs
+    {
     }
 }

@@ -104,45 +104,60 @@ namespace CalmeTor.App.Tests
             try
             {
                 var dsn = "http://key@" + sentry.Urls.First().Substring("http://".Length) + "/1";
-                using var phone = Phone.AtMainMenu(Phone.NewDataDirectory(), Pin, $"--syncserver {syncServer.Urls.First()}/ --sentry {dsn}");
-                var settings = Settings(phone);
-                Assert.Contains(syncServer.Urls.First() + "/", settings);
-                Assert.Contains("Nicht registriert", phone.Tap("Status anzeigen"));
-                phone.Do("back");
-                phone.Tap("Registrieren");
-                Assert.Contains("Das Gerät ist registriert (Benutzer ", phone.WaitFor("registriert"));
-                phone.Do("1");
-                phone.Tap("Registrieren");
-                Assert.Contains("Dieses Gerät ist bereits registriert.", phone.WaitFor("registriert"));
-                phone.Do("1");
-                phone.Tap("Status anzeigen");
-                Assert.Contains("Anmeldung am SyncServer · Angemeldet (Benutzer ", phone.WaitFor("Angemeldet (Benutzer"));
-                phone.Do("back");
-                phone.Do("back");
+                var data = Phone.NewDataDirectory();
+                using (var phone = Phone.AtMainMenu(data, Pin, $"--syncserver {syncServer.Urls.First()}/ --sentry {dsn}"))
+                {
+                    Assert.Contains(syncServer.Urls.First() + "/", Settings(phone));
+                    Assert.Contains("Nicht registriert", phone.Tap("Status anzeigen"));
+                    phone.Do("back");
+                    phone.Tap("Registrieren");
+                    phone.Do("1");
+                    Assert.Contains("Das Gerät ist registriert (Benutzer ", phone.WaitFor("registriert"));
+                    phone.Do("1");
+                    phone.Tap("Registrieren");
+                    Assert.Contains("Dieses Gerät ist bereits registriert.", phone.WaitFor("registriert"));
+                    phone.Do("1");
+                    phone.Tap("Status anzeigen");
+                    Assert.Contains("Anmeldung am SyncServer · Angemeldet (Benutzer ", phone.WaitFor("Angemeldet (Benutzer"));
+                    phone.Do("back");
+                    phone.Do("back");
 
-                phone.Do("menu");
-                phone.Tap("Zur Vollversion wechseln");
-                phone.Do("1");
-                Assert.Contains("Die Anmeldung bei GarleLix ist fehlgeschlagen.", phone.WaitFor("fehlgeschlagen"));
-                phone.Do("1");
+                    phone.Do("menu");
+                    phone.Tap("Zur Vollversion wechseln");
+                    phone.Do("1");
+                    Assert.Contains("Die Anmeldung bei GarleLix ist fehlgeschlagen.", phone.WaitFor("fehlgeschlagen"));
+                    phone.Do("1");
 
-                phone.Do("menu");
-                phone.Tap("Datensicherung an MelveMex senden");
-                phone.Do("1");
-                Assert.Contains("Datensicherung wurde erzeugt!", phone.WaitFor("Datensicherung wurde erzeugt!"));
-                phone.Do("menu");
-                phone.Tap("Fehlerbericht an MelveMex senden");
-                phone.Do("1");
-                Assert.Contains("(Was ist passiert?)", phone.WaitFor("(Was ist passiert?)"));
-                phone.Do("type 1 anna@example.org");
-                phone.Do("type 2 Die App hing beim Speichern.");
-                phone.Tap("(OK)");
-                await Task.Delay(2000);
-                var received = SentryServer.Program.Received.ToList();
-                Assert.Contains("event: Datensicherung an MelveMex", received);
-                Assert.Contains("attachment: calmetor.db", received);
-                Assert.Contains("event: Fehlerbericht an MelveMex", received);
-                Assert.Contains("feedback: Die App hing beim Speichern. (anna@example.org)", received);
+                    phone.Do("menu");
+                    phone.Tap("Datensicherung an MelveMex senden");
+                    phone.Do("1");
+                    Assert.Contains("Datensicherung wurde erzeugt!", phone.WaitFor("Datensicherung wurde erzeugt!"));
+                    phone.Do("menu");
+                    phone.Tap("Fehlerbericht an MelveMex senden");
+                    phone.Do("1");
+                    Assert.Contains("(Was ist passiert?)", phone.WaitFor("(Was ist passiert?)"));
+                    phone.Do("type 1 anna@example.org");
+                    phone.Do("type 2 Die App hing beim Speichern.");
+                    phone.Tap("(OK)");
+                    await Task.Delay(2000);
+                    var received = SentryServer.Program.Received.ToList();
+                    Assert.Contains("event: Datensicherung an MelveMex", received);
+                    Assert.Contains("attachment: calmetor.db", received);
+                    Assert.Contains("event: Fehlerbericht an MelveMex", received);
+                    Assert.Contains("feedback: Die App hing beim Speichern. (anna@example.org)", received);
+                }
+
+                // a new phone takes the access over from the QR code of the first one
+                var credentials = Assert.Single(Phone.Rows<SyncCredentialsEntity>(data, Pin));
+                var qrCode = Path.Combine(data, "qrcode.png");
+                new BarcodeService().CreateQrCode(JsonConvert.SerializeObject(new BackupAccess { UserId = credentials.UserId, RegistrationToken = credentials.RegistrationToken }), qrCode);
+                using (var phone = Phone.AtMainMenu(Phone.NewDataDirectory(), Pin, $"--syncserver {syncServer.Urls.First()}/ --camera {qrCode}"))
+                {
+                    Settings(phone);
+                    phone.Tap("Registrieren");
+                    phone.Do("2");
+                    Assert.Contains($"Der Zugang zur Datensicherung ist eingerichtet (Benutzer {credentials.UserId}).", phone.WaitFor("eingerichtet"));
+                }
             }
             finally
             {
