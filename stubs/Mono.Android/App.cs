@@ -36,6 +36,8 @@ namespace Android.Content
         public virtual string PackageName => "de.melvemex.mobil";
         public virtual PackageManager PackageManager { get; } = new PackageManager();
         public virtual Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
+        public virtual Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
+        public const string InputMethodService = "input_method";
 
         public virtual void StartActivity(Intent intent) => ActivityStarter?.Invoke(this, intent);
 
@@ -152,6 +154,26 @@ namespace Android.Content.Res
     public class Resources
     {
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
+
+        /// <summary>The theme's attributes: the light theme's foreground is black.</summary>
+        public class Theme : Java.Lang.Object
+        {
+            public bool ResolveAttribute(int resid, Android.Util.TypedValue outValue, bool resolveRefs)
+            {
+                outValue.Data = unchecked((int)0xFF000000);
+                return true;
+            }
+        }
+    }
+}
+
+namespace Android.Content
+{
+    public enum DialogButtonType
+    {
+        Negative = -2,
+        Neutral = -3,
+        Positive = -1,
     }
 }
 
@@ -397,6 +419,26 @@ namespace Android.App
     }
 
     /// <summary>A dialog with up to three buttons; the host shows it and answers with the tapped button.</summary>
+    /// <summary>The date dialog of a native date field (the host picks dates in the Forms view instead).</summary>
+    public class DatePickerDialog : Java.Lang.Object, IDialogInterface
+    {
+        public DatePickerDialog(Context context, IOnDateSetListener listener, int year, int month, int dayOfMonth)
+        {
+            DatePicker = new Android.Widget.DatePicker(context);
+        }
+
+        public Android.Widget.DatePicker DatePicker { get; }
+
+        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) { }
+        public void Show() { }
+        public void Dismiss() { }
+
+        public interface IOnDateSetListener
+        {
+            void OnDateSet(Android.Widget.DatePicker view, int year, int month, int dayOfMonth);
+        }
+    }
+
     public class AlertDialog : Java.Lang.Object, IDialogInterface
     {
         /// <summary>Set by the host: shows the dialog and returns the tapped button's text, or null when cancelled.</summary>
@@ -487,6 +529,11 @@ namespace Android
         public static class Id
         {
             public const int Home = 16908332;
+        }
+
+        public static class Attribute
+        {
+            public const int ColorForeground = 16842800;
         }
 
         public static class Color

@@ -54,10 +54,13 @@ namespace Android.Views
 
         public Context Context { get; }
         public string ContentDescription { get; set; }
+        public bool Focusable { get; set; }
+        public Java.Lang.Object WindowToken { get; } = new Java.Lang.Object();
 
         public event EventHandler Click;
+
+        public void ClearFocus() { }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
         public DescendantFocusability DescendantFocusability { get; set; }
 
@@ -123,6 +126,40 @@ namespace Android.Widget
         public GravityFlags Gravity { get; set; }
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+
+        public Java.Lang.Object KeyListener { get; set; }
+    }
+
+    public enum ScrollState
+    {
+        Idle,
+        TouchScroll,
+        Fling,
+    }
+
+    public class ListView : ViewGroup
+    {
+        public ListView(Context context) : base(context) { }
+
+        public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
+
+        public class ScrollStateChangedEventArgs : EventArgs
+        {
+            public ScrollState ScrollState { get; set; }
+        }
+    }
+
+    public class DatePicker : View
+    {
+        public DatePicker(Context context) : base(context) { }
+
+        public long MinDate { get; set; }
+        public long MaxDate { get; set; }
     }
 
     public class Button : TextView
@@ -396,6 +433,11 @@ namespace Android.Bluetooth
 
 namespace Android.Util
 {
+    public class TypedValue : Java.Lang.Object
+    {
+        public int Data { get; set; }
+    }
+
     public static class Log
     {
         public static int Debug(string tag, string message)
@@ -446,8 +488,12 @@ namespace Android.Graphics
 {
     public readonly struct Color
     {
-        private Color(int argb) => ToArgb = argb;
+        public Color(int argb) => ToArgb = argb;
         public int ToArgb { get; }
+        public byte A => (byte)(ToArgb >> 24);
+        public byte R => (byte)(ToArgb >> 16);
+        public byte G => (byte)(ToArgb >> 8);
+        public byte B => (byte)ToArgb;
         public static Color Argb(int a, int r, int g, int b) => new Color(a << 24 | r << 16 | g << 8 | b);
     }
 }
@@ -498,5 +544,13 @@ namespace Android.Text
 {
     public class TextChangedEventArgs : System.EventArgs
     {
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public class InputMethodManager : Java.Lang.Object
+    {
+        public bool HideSoftInputFromWindow(Java.Lang.Object windowToken, int flags) => true;
     }
 }

@@ -51,3 +51,46 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 }
+
+namespace Xamarin.Forms.Platform.Android
+{
+    using System.ComponentModel;
+    using global::Android.Content;
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    /// <summary>The native view of a Forms view; nothing is drawn here.</summary>
+    public class ViewRenderer<TView, TNativeView> where TView : View where TNativeView : global::Android.Views.View
+    {
+        public ViewRenderer(Context context) { }
+
+        public TView Element { get; private set; }
+        public TNativeView Control { get; private set; }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
+
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+
+        protected void SetNativeControl(TNativeView control) => Control = control;
+    }
+
+    public class TableViewRenderer : ViewRenderer<TableView, global::Android.Widget.ListView>
+    {
+        public TableViewRenderer(Context context) : base(context) { }
+    }
+
+    public class TextCellRenderer
+    {
+        protected virtual void OnCellPropertyChanged(object sender, PropertyChangedEventArgs args) { }
+    }
+}

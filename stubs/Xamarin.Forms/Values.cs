@@ -38,6 +38,7 @@ namespace Xamarin.Forms
         public static Color Accent { get; } = FromHex("#3498DB");
 
         public static Color FromRgb(int r, int g, int b) => new Color(r / 255d, g / 255d, b / 255d);
+        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
 
         public static Color FromHex(string hex)
         {
