@@ -181,6 +181,13 @@ namespace AndroidHost
         public void Input(string line)
         {
             var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.FirstOrDefault() == "wait")
+            {
+                // the app works on (e.g. a network call): look again after a moment, a dialog left open
+                Thread.Sleep(1000);
+                Settle();
+                return;
+            }
             if (_dialog != null && parts.FirstOrDefault() == "zahl")
             {
                 SetNumber(decimal.Parse(parts.ElementAtOrDefault(1)?.Replace(',', '.') ?? "0", System.Globalization.CultureInfo.InvariantCulture));
@@ -225,12 +232,6 @@ namespace AndroidHost
                     break;
                 case "menu":
                     _menuOpen = !wasMenuOpen;
-                    break;
-                case "wait":
-                    // the app works on (e.g. a network call): look again after a moment
-                    _menuOpen = wasMenuOpen;
-                    Thread.Sleep(1000);
-                    Settle();
                     break;
                 case "back":
                     Run(() => ForegroundActivity?.OnBackPressed());

@@ -143,7 +143,8 @@ namespace CalmeTor.App.Tests
             Assert.DoesNotContain("Nowak", nearby);
 
             phone.Tap("Aus Karte");
-            Assert.Contains("Das Terminal konnte nicht gefunden werden.", phone.Tap("Lesen"));
+            phone.Tap("Lesen");
+            Assert.Contains("Das Terminal konnte nicht gefunden werden.", phone.WaitFor("***"));
         }
 
         [Fact]
@@ -152,7 +153,8 @@ namespace CalmeTor.App.Tests
             using var phone = Phone.AtMainMenu(Phone.NewDataDirectory(), Pin, $"--card \"{Card("egk")}\"");
             phone.Tap("Kontakte");
             Assert.Contains("=== eGK lesen ===", phone.Tap("Aus Karte"));
-            var read = phone.Tap("Lesen");
+            phone.Tap("Lesen");
+            var read = phone.WaitFor("Neue Versichertendaten");
             Assert.Contains("Jördis Weißenfels", read);
             Assert.Contains("16.03.1988", read);
             Assert.Contains("04109 Leipzig", read);
@@ -164,6 +166,7 @@ namespace CalmeTor.App.Tests
             phone.Tap("Weißenfels, Jördis");
             Assert.Contains("=== Aus eGK aktualisieren ===", phone.Tap("Aus Karte aktualisieren"));
             phone.Tap("Lesen");
+            phone.WaitFor("Neue Versichertendaten");
             var card = phone.Tap("Speichern");
             Assert.Contains("=== Jördis Weißenfels ===", card);
             Assert.Equal(1, Count(card, "X110452329"));
@@ -175,7 +178,8 @@ namespace CalmeTor.App.Tests
             using var phone = Phone.AtMainMenu(Phone.NewDataDirectory(), Pin, $"--card \"{Card("kvk.txt")}\"");
             phone.Tap("Kontakte");
             phone.Tap("Aus Karte");
-            var read = phone.Tap("Lesen");
+            phone.Tap("Lesen");
+            var read = phone.WaitFor("Neue Versichertendaten");
             Assert.Contains("Jördis Weißenfels", read);
             Assert.Contains("452329117", read);
             Assert.Contains("Weißenfels, Jördis", phone.Tap("Speichern"));
@@ -187,7 +191,8 @@ namespace CalmeTor.App.Tests
             using var phone = Phone.AtMainMenu(Phone.NewDataDirectory(), Pin, "--card none");
             phone.Tap("Kontakte");
             phone.Tap("Aus Karte");
-            Assert.Contains("*** eGK lesen: APDU Fehlercode 254", phone.Tap("Lesen"));
+            phone.Tap("Lesen");
+            Assert.Contains("*** eGK lesen: APDU Fehlercode 254", phone.WaitFor("***"));
             Assert.Contains("(Lesen)", phone.Do("1"));
         }
     }

@@ -139,7 +139,10 @@ namespace CalmeTor.App.Tests
                     phone.Do("type 1 anna@example.org");
                     phone.Do("type 2 Die App hing beim Speichern.");
                     phone.Tap("(OK)");
-                    await Task.Delay(2000);
+                    for (var i = 0; i < 50 && !SentryServer.Program.Received.Any(r => r.StartsWith("feedback:")); i++)
+                    {
+                        await Task.Delay(200);
+                    }
                     var received = SentryServer.Program.Received.ToList();
                     Assert.Contains("event: Datensicherung an MelveMex", received);
                     Assert.Contains("attachment: calmetor.db", received);

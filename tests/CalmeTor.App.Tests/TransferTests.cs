@@ -90,12 +90,14 @@ namespace CalmeTor.App.Tests
                 phone.Tap("Datenübertragung");
                 phone.Type("Kundennummer", "kunde-0");
                 phone.Type("Kopplungscode", "1234");
-                Assert.Contains("*** Kopplung fehlgeschlagen: ", phone.Tap("Koppeln und übertragen"));
+                phone.Tap("Koppeln und übertragen");
+                Assert.Contains("*** Kopplung fehlgeschlagen: ", phone.WaitFor("***"));
                 phone.Do("1");
 
                 phone.Type("Kundennummer", "kunde-7");
                 phone.Type("Kopplungscode", "2468");
-                var paired = phone.Tap("Koppeln und übertragen");
+                phone.Tap("Koppeln und übertragen");
+                var paired = phone.WaitFor("Übertragung abgeschlossen");
                 Assert.Contains("Gekoppelt mit Hebammenpraxis Leipzig (Kunde kunde-7)", paired);
                 Assert.Contains("Übertragung abgeschlossen: 1 Patientinnen, 1 Touren gesendet; 1 Patientinnen empfangen.", paired);
                 var first = Assert.Single(received);
@@ -122,7 +124,8 @@ namespace CalmeTor.App.Tests
                 phone.Do("back");
 
                 phone.Tap("Datenübertragung");
-                Assert.Contains("Übertragung abgeschlossen: 2 Patientinnen, 0 Touren gesendet", phone.Tap("Daten übertragen"));
+                phone.Tap("Daten übertragen");
+                Assert.Contains("Übertragung abgeschlossen: 2 Patientinnen, 0 Touren gesendet", phone.WaitFor("Übertragung abgeschlossen"));
                 await pc;
                 Assert.Equal(2, received[1].SyncId);
                 Assert.Empty(received[1].Tours);
