@@ -70,13 +70,6 @@ namespace CalmeTor.Core.ViewModels
 
 }
 
-namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
-{
-    public class PatientListViewModel : MvxViewModel
-    {
-    }
-}
-
 namespace CalmeTor.Core.ViewModels.Documentation
 {
     using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using CalmeTor.Core.ViewModels.Documentation.CaseSelection;
 using CalmeTor.Forms.Attributes;
-using CalmeTor.Forms.Pages.Documentation.Cases;
 using CalmeTor.Forms.Services;
 using MvvmCross;
 using Xamarin.CommunityToolkit.Markup;
