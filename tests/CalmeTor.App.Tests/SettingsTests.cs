@@ -247,3 +247,21 @@ namespace CalmeTor.App.Tests
         }
     }
 }
+
+namespace CalmeTor.App.Tests
+{
+    public class LicenceStatusTests
+    {
+        [Fact]
+        public void LicenceServerValuesMapToTheirStatusAndDescriptionsAndUnknownOnesToNotSignedIn()
+        {
+            Assert.Equal(GarleLixLicenseType.Demo, GarleLixLicenseTypeHelper.GetEnumValue("demo"));
+            Assert.Equal(GarleLixLicenseType.Subscribed, GarleLixLicenseTypeHelper.GetEnumValue("SUBSCRIBED"));
+            Assert.Equal(GarleLixLicenseType.Undefined, GarleLixLicenseTypeHelper.GetEnumValue("gold"));
+            Assert.Equal("Nicht angemeldet", GarleLixLicenseTypeHelper.GetDescription(GarleLixLicenseType.Undefined));
+            Assert.Equal("Vollversion (Abonnement)", GarleLixLicenseTypeHelper.GetDescription(GarleLixLicenseType.Subscribed));
+            Assert.Equal(Enum.GetValues<GarleLixLicenseType>().Length,
+                Enum.GetValues<GarleLixLicenseType>().Select(GarleLixLicenseTypeHelper.GetDescription).Distinct().Count());
+        }
+    }
+}
