@@ -6,8 +6,15 @@ using SQLite;
 
 namespace CalmeTor.Core.Models
 {
+    /// <summary>A record the app stores: a new one gets its id and creation time when it is saved.</summary>
+    public interface IStoredModel
+    {
+        Guid Id { get; set; }
+        DateTime? CreatedAt { get; set; }
+    }
+
     /// <summary>A patient of the midwife; her location is the place where she was last visited.</summary>
-    public class Patient
+    public class Patient : IStoredModel
     {
         [PrimaryKey]
         public Guid Id { get; set; }
@@ -71,7 +78,7 @@ namespace CalmeTor.Core.Models
     }
 
     /// <summary>The insurance data of a patient: who pays, and for a statutory health insurance its IK and the insurant number.</summary>
-    public class Insurant
+    public class Insurant : IStoredModel
     {
         [PrimaryKey]
         public Guid Id { get; set; }
@@ -88,7 +95,7 @@ namespace CalmeTor.Core.Models
     }
 
     /// <summary>A care case of a patient: a pregnancy and the time after the birth.</summary>
-    public class MedicalCase : MvxNotifyPropertyChanged
+    public class MedicalCase : MvxNotifyPropertyChanged, IStoredModel
     {
         private DateTime? _childBirthday;
 

@@ -137,7 +137,7 @@ namespace CalmeTor.Core.Models
     }
 
     /// <summary>A medicine handed over at a visit.</summary>
-    public class Medicine
+    public class Medicine : IStoredModel
     {
         [PrimaryKey]
         public Guid Id { get; set; }

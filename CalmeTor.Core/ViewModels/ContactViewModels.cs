@@ -288,19 +288,24 @@ namespace CalmeTor.Core.ViewModels.Contacts
     }
 
     /// <summary>Edits a model; saving writes it to the database and closes with true.</summary>
-    public abstract class EditViewModelBase<T> : MvxViewModel<T, bool> where T : class, new()
+    public abstract class EditViewModelBase<T> : MvxViewModel<T, bool> where T : class, IStoredModel, new()
     {
         protected EditViewModelBase(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory)
         {
             NavigationService = navigationService;
             DatabaseFactory = databaseFactory;
-            SaveCommand = new MvxAsyncCommand(SaveAsync);
+            SaveCommand = new MvxAsyncCommand(SaveAsync, () => CanSave);
             CancelCommand = new MvxAsyncCommand(() => NavigationService.Close(this, false));
         }
 
         protected IMvxNavigationService NavigationService { get; }
         protected Func<DatabaseContext> DatabaseFactory { get; }
         protected T Item { get; private set; }
+
+        /// <summary>An item not yet stored.</summary>
+        protected bool IsNew => Item.Id == Guid.Empty;
+
+        protected virtual bool CanSave => true;
 
         public IMvxAsyncCommand SaveCommand { get; }
         public IMvxAsyncCommand CancelCommand { get; }
@@ -314,19 +319,24 @@ namespace CalmeTor.Core.ViewModels.Contacts
         /// <summary>Checks the input; false keeps the page open.</summary>
         protected virtual Task<bool> ValidateAsync() => Task.FromResult(true);
 
-        /// <summary>Completes the item before it is stored: a new item gets its id and creation time.</summary>
-        protected abstract void Complete(T item, bool isNew);
+        /// <summary>Completes the item before it is stored.</summary>
+        protected virtual void Complete(T item)
+        {
+        }
 
-        protected abstract Guid IdOf(T item);
-
+        /// <summary>Stores the item; a new one gets its id and creation time.</summary>
         private async Task SaveAsync()
         {
             if (!await ValidateAsync())
             {
                 return;
             }
-            var isNew = IdOf(Item) == Guid.Empty;
-            Complete(Item, isNew);
+            Complete(Item);
+            if (IsNew)
+            {
+                Item.Id = Guid.NewGuid();
+                Item.CreatedAt = DateTime.Now;
+            }
             await Task.Run(() =>
             {
                 using var database = DatabaseFactory();
@@ -358,16 +368,6 @@ namespace CalmeTor.Core.ViewModels.Contacts
             return false;
         }
 
-        protected override Guid IdOf(Patient item) => item.Id;
-
-        protected override void Complete(Patient item, bool isNew)
-        {
-            if (isNew)
-            {
-                item.Id = Guid.NewGuid();
-                item.CreatedAt = DateTime.Now;
-            }
-        }
     }
 
     /// <summary>Insurance data: the paying authority type; IK and insurant number belong to a statutory health insurance only.</summary>
@@ -397,20 +397,13 @@ namespace CalmeTor.Core.ViewModels.Contacts
             _selectedPayingAuthorityType = PayingAuthorityTypes.First(t => t.Type == Insurant.PayingAuthorityType);
         }
 
-        protected override Guid IdOf(Insurant item) => item.Id;
-
-        protected override void Complete(Insurant item, bool isNew)
+        protected override void Complete(Insurant item)
         {
             item.PayingAuthorityType = SelectedPayingAuthorityType.Type;
             if (item.PayingAuthorityType != PayingAuthorityType.Shi)
             {
                 item.CardIk = null;
                 item.InsurantNumber = null;
-            }
-            if (isNew)
-            {
-                item.Id = Guid.NewGuid();
-                item.CreatedAt = DateTime.Now;
             }
         }
     }
@@ -447,16 +440,6 @@ namespace CalmeTor.Core.ViewModels.Contacts
             MedicalCase.PropertyChanged += (s, e) => RaisePropertyChanged(nameof(AskForNameOfChild));
         }
 
-        protected override Guid IdOf(MedicalCase item) => item.Id;
-
-        protected override void Complete(MedicalCase item, bool isNew)
-        {
-            if (isNew)
-            {
-                item.Id = Guid.NewGuid();
-                item.CreatedAt = DateTime.Now;
-            }
-        }
     }
 
     /// <summary>Edits a comment; closes with the new text, or null when cancelled.</summary>

@@ -717,67 +717,45 @@ namespace CalmeTor.Core.ViewModels.Tours
     }
 
     /// <summary>A medicine handed over at a visit: date and quantity.</summary>
-    public class EditMedicineViewModel : MvxViewModel<Medicine, bool>
+    public class EditMedicineViewModel : EditViewModelBase<Medicine>
     {
-        private readonly IMvxNavigationService _navigationService;
-        private readonly Func<DatabaseContext> _databaseFactory;
         private readonly IAlertsService _alertsService;
-        private bool _isNew;
 
         public EditMedicineViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService)
+            : base(navigationService, databaseFactory)
         {
-            _navigationService = navigationService;
-            _databaseFactory = databaseFactory;
             _alertsService = alertsService;
-            CancelCommand = new MvxAsyncCommand(() => _navigationService.Close(this, false));
-            SaveCommand = new MvxAsyncCommand(SaveAsync, () => IsEditable);
             DeleteCommand = new MvxAsyncCommand(async () =>
             {
                 await Task.Run(() =>
                 {
-                    using var database = _databaseFactory();
+                    using var database = DatabaseFactory();
                     database.Connection.Delete(Medicine);
                 });
-                await _navigationService.Close(this, true);
+                await NavigationService.Close(this, true);
             }, () => CanDelete);
-            ShowContactInfoCommand = new MvxAsyncCommand(() => _navigationService.Navigate<ViewPatientViewModel, Patient, bool>(Medicine.Visit.MedicalCase.Patient));
+            ShowContactInfoCommand = new MvxAsyncCommand(() => NavigationService.Navigate<ViewPatientViewModel, Patient, bool>(Medicine.Visit.MedicalCase.Patient));
         }
 
-        public Medicine Medicine { get; private set; }
+        public Medicine Medicine => Item;
 
         public bool IsEditable => Medicine.Visit?.Tour?.IsLocked != true;
 
-        public bool CanDelete => !_isNew && IsEditable;
+        public bool CanDelete => !IsNew && IsEditable;
 
-        public IMvxAsyncCommand CancelCommand { get; }
-        public IMvxAsyncCommand SaveCommand { get; }
         public IMvxAsyncCommand DeleteCommand { get; }
         public IMvxAsyncCommand ShowContactInfoCommand { get; }
 
-        public override void Prepare(Medicine parameter)
-        {
-            Medicine = parameter;
-            _isNew = parameter.Id == Guid.Empty;
-        }
+        protected override bool CanSave => IsEditable;
 
-        private async Task SaveAsync()
+        protected override async Task<bool> ValidateAsync()
         {
-            if (Medicine.Quantity <= 0 || Medicine.HandoverDate == null)
+            if (Medicine.Quantity > 0 && Medicine.HandoverDate != null)
             {
-                await _alertsService.DisplayAlertAsync(Medicine.MedicineType?.Name, "Bitte geben Sie das Datum und eine Menge über 0 ein.", General.Ok);
-                return;
+                return true;
             }
-            if (_isNew)
-            {
-                Medicine.Id = Guid.NewGuid();
-                Medicine.CreatedAt = DateTime.Now;
-            }
-            await Task.Run(() =>
-            {
-                using var database = _databaseFactory();
-                database.Connection.InsertOrReplace(Medicine);
-            });
-            await _navigationService.Close(this, true);
+            await _alertsService.DisplayAlertAsync(Medicine.MedicineType?.Name, "Bitte geben Sie das Datum und eine Menge über 0 ein.", General.Ok);
+            return false;
         }
     }
 }
