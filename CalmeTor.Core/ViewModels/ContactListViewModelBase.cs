@@ -61,7 +61,7 @@ namespace CalmeTor.Core.ViewModels.BaseClasses
             {
                 if (SetProperty(ref _contactFilter, value ?? ContactFilter.All))
                 {
-                    _ = RefreshAsync();
+                    _ = FilterAsync();
                 }
             }
         }
@@ -92,10 +92,16 @@ namespace CalmeTor.Core.ViewModels.BaseClasses
 
         public override Task Initialize() => RefreshAsync();
 
-        /// <summary>Loads the contacts anew; for "nearby" it first finds the phone's position.</summary>
+        /// <summary>Loads the contacts anew and filters them.</summary>
         public async Task RefreshAsync()
         {
             await LoadAsync();
+            await FilterAsync();
+        }
+
+        /// <summary>Filters the loaded contacts; for "nearby" it first finds the phone's position.</summary>
+        private async Task FilterAsync()
+        {
             if (ContactFilter == ContactFilter.Nearby)
             {
                 IsLoading = true;
