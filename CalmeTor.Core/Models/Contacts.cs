@@ -13,6 +13,19 @@ namespace CalmeTor.Core.Models
         DateTime? CreatedAt { get; set; }
     }
 
+    public static class StoredModelExtensions
+    {
+        /// <summary>A record not yet stored gets its id and creation time.</summary>
+        public static void IdentifyIfNew(this IStoredModel model, DateTime now)
+        {
+            if (model.Id == Guid.Empty)
+            {
+                model.Id = Guid.NewGuid();
+                model.CreatedAt = now;
+            }
+        }
+    }
+
     /// <summary>A patient of the midwife; her location is the place where she was last visited.</summary>
     public class Patient : IStoredModel
     {

@@ -104,7 +104,7 @@ namespace CalmeTor.Core.Models
         public static ServiceType Find(string id) => All.FirstOrDefault(t => t.Id == id);
     }
 
-    public class Service
+    public class Service : IStoredModel
     {
         [PrimaryKey]
         public Guid Id { get; set; }

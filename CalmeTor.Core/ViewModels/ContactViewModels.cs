@@ -332,11 +332,7 @@ namespace CalmeTor.Core.ViewModels.Contacts
                 return;
             }
             Complete(Item);
-            if (IsNew)
-            {
-                Item.Id = Guid.NewGuid();
-                Item.CreatedAt = DateTime.Now;
-            }
+            Item.IdentifyIfNew(DateTime.Now);
             await Task.Run(() =>
             {
                 using var database = DatabaseFactory();
@@ -667,11 +663,7 @@ namespace CalmeTor.Core.ViewModels.Contacts
         private void Save()
         {
             var now = DateTime.Now;
-            if (Patient.Id == Guid.Empty)
-            {
-                Patient.Id = Guid.NewGuid();
-                Patient.CreatedAt = now;
-            }
+            Patient.IdentifyIfNew(now);
             var target = Insurants.First(i => i.IsSelected).Insurant;
             target.PatientId = Patient.Id;
             target.PayingAuthorityType = Insurant.PayingAuthorityType;
@@ -680,11 +672,7 @@ namespace CalmeTor.Core.ViewModels.Contacts
             target.InsuranceName = Insurant.InsuranceName;
             target.InsuranceEndDate = Insurant.InsuranceEndDate;
             target.CardReadDate = Insurant.CardReadDate;
-            if (target.Id == Guid.Empty)
-            {
-                target.Id = Guid.NewGuid();
-                target.CreatedAt = now;
-            }
+            target.IdentifyIfNew(now);
             using var database = _databaseFactory();
             database.Connection.RunInTransaction(() =>
             {

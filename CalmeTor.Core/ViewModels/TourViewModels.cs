@@ -652,11 +652,7 @@ namespace CalmeTor.Core.ViewModels.Tours
             {
                 wrapper.Store(Service, wrapper.Value);
             }
-            if (_isNew)
-            {
-                Service.Id = Guid.NewGuid();
-                Service.CreatedAt = DateTime.Now;
-            }
+            Service.IdentifyIfNew(DateTime.Now);
             await Task.Run(() =>
             {
                 using var database = _databaseFactory();
