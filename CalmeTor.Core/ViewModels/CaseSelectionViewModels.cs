@@ -28,16 +28,8 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
         {
             _databaseFactory = databaseFactory;
             SelectPatientCommand = new MvxAsyncCommand<PatientGarleLixWrapper>(wrapper => navigationService.Navigate<MedicalCasesListViewModel, Patient>(wrapper.Patient));
-            CreatePatientCommand = new MvxAsyncCommand(async () =>
-            {
-                await navigationService.Navigate<EditPatientViewModel, Patient, bool>(new Patient());
-                await RefreshAsync();
-            });
-            ImportEhealthCardCommand = new MvxAsyncCommand(async () =>
-            {
-                await navigationService.Navigate<ImportEhealthCardViewModel, Patient, bool>(new Patient());
-                await RefreshAsync();
-            });
+            CreatePatientCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditPatientViewModel, Patient>(navigationService, new Patient()));
+            ImportEhealthCardCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<ImportEhealthCardViewModel, Patient>(navigationService, new Patient()));
         }
 
         public IList<string> FilterOptions { get; } = new[] { InCare, AllPatients };
@@ -122,11 +114,7 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
             _databaseFactory = databaseFactory;
             CancelCommand = new MvxAsyncCommand(() => navigationService.Close(this));
             SelectCaseCommand = new MvxAsyncCommand<MedicalCaseGarleLixWrapper>(wrapper => navigationService.Navigate<EncounterListViewModel, MedicalCase>(wrapper.MedicalCase));
-            CreateNewMedicalCaseCommand = new MvxAsyncCommand(async () =>
-            {
-                await navigationService.Navigate<EditMedicalCaseViewModel, MedicalCase, bool>(new MedicalCase { PatientId = _patient.Id });
-                await RefreshAsync();
-            });
+            CreateNewMedicalCaseCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(navigationService, new MedicalCase { PatientId = _patient.Id }));
         }
 
         public string Title => $"Betreuungen: {_patient?.Name}";

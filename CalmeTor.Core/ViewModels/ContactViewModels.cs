@@ -27,21 +27,9 @@ namespace CalmeTor.Core.ViewModels.Contacts
             IOptionsService optionsService, IAlertsService alertsService)
             : base(databaseFactory, locationService, optionsService, alertsService)
         {
-            SelectPatientCommand = new MvxAsyncCommand<PatientWrapper>(async wrapper =>
-            {
-                await navigationService.Navigate<ViewPatientViewModel, Patient, bool>(wrapper.Patient);
-                await RefreshAsync();
-            });
-            CreatePatientCommand = new MvxAsyncCommand(async () =>
-            {
-                await navigationService.Navigate<EditPatientViewModel, Patient, bool>(new Patient());
-                await RefreshAsync();
-            });
-            ImportEhealthCardCommand = new MvxAsyncCommand(async () =>
-            {
-                await navigationService.Navigate<ImportEhealthCardViewModel, Patient, bool>(new Patient());
-                await RefreshAsync();
-            });
+            SelectPatientCommand = new MvxAsyncCommand<PatientWrapper>(wrapper => this.NavigateAndRefresh<ViewPatientViewModel, Patient>(navigationService, wrapper.Patient));
+            CreatePatientCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditPatientViewModel, Patient>(navigationService, new Patient()));
+            ImportEhealthCardCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<ImportEhealthCardViewModel, Patient>(navigationService, new Patient()));
         }
 
         public IList<PatientWrapper> FilteredPatients
@@ -96,8 +84,8 @@ namespace CalmeTor.Core.ViewModels.Contacts
             _databaseFactory = databaseFactory;
             _alertsService = alertsService;
 
-            EditPatientCommand = new MvxAsyncCommand(() => NavigateAndRefresh<EditPatientViewModel, Patient>(Patient));
-            UpdateFromEhealthCardCommand = new MvxAsyncCommand(() => NavigateAndRefresh<ImportEhealthCardViewModel, Patient>(Patient));
+            EditPatientCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditPatientViewModel, Patient>(_navigationService, Patient));
+            UpdateFromEhealthCardCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<ImportEhealthCardViewModel, Patient>(_navigationService, Patient));
             ShowMapCommand = new MvxAsyncCommand(() => externalApplicationsService.ShowOnMapTaskAsync(Patient));
             CallFirstPhoneNumberCommand = new MvxAsyncCommand(() => externalApplicationsService.DialAsync(Patient.PhoneNumber));
             CallSecondPhoneNumberCommand = new MvxAsyncCommand(() => externalApplicationsService.DialAsync(Patient.SecondPhoneNumber));
@@ -110,11 +98,11 @@ namespace CalmeTor.Core.ViewModels.Contacts
                 }
                 await externalApplicationsService.SendMailToAsync(Patient.Email);
             });
-            CreateMedicalCaseCommand = new MvxAsyncCommand(() => NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(new MedicalCase { PatientId = Patient.Id }));
-            EditMedicalCaseCommand = new MvxAsyncCommand<MedicalCase>(medicalCase => NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(medicalCase));
+            CreateMedicalCaseCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(_navigationService, new MedicalCase { PatientId = Patient.Id }));
+            EditMedicalCaseCommand = new MvxAsyncCommand<MedicalCase>(medicalCase => this.NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(_navigationService, medicalCase));
             DeleteMedicalCaseCommand = new MvxAsyncCommand<MedicalCaseWrapper>(wrapper => DeleteAsync(wrapper.MedicalCase, "Betreuungsfall löschen"));
-            CreateInsurantCommand = new MvxAsyncCommand(() => NavigateAndRefresh<EditInsurantViewModel, Insurant>(new Insurant { PatientId = Patient.Id, PayingAuthorityType = PayingAuthorityType.Shi }));
-            EditInsurantCommand = new MvxAsyncCommand<Insurant>(insurant => NavigateAndRefresh<EditInsurantViewModel, Insurant>(insurant));
+            CreateInsurantCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditInsurantViewModel, Insurant>(_navigationService, new Insurant { PatientId = Patient.Id, PayingAuthorityType = PayingAuthorityType.Shi }));
+            EditInsurantCommand = new MvxAsyncCommand<Insurant>(insurant => this.NavigateAndRefresh<EditInsurantViewModel, Insurant>(_navigationService, insurant));
             DeleteInsurantCommand = new MvxAsyncCommand<InsurantWrapper>(wrapper => DeleteAsync(wrapper.Insurant, "Versichertendaten löschen"));
             DeletePatientCommand = new MvxAsyncCommand(DeletePatientAsync, () => CanDeletePatient);
         }
@@ -186,12 +174,6 @@ namespace CalmeTor.Core.ViewModels.Contacts
             Patient = patient;
             await RaisePropertyChanged(nameof(CanDeletePatient));
             DeletePatientCommand.RaiseCanExecuteChanged();
-        }
-
-        private async Task NavigateAndRefresh<TViewModel, TParameter>(TParameter parameter) where TViewModel : IMvxViewModel<TParameter, bool>
-        {
-            await _navigationService.Navigate<TViewModel, TParameter, bool>(parameter);
-            await RefreshAsync();
         }
 
         private async Task DeleteAsync(object item, string title)

@@ -190,11 +190,7 @@ namespace CalmeTor.Core.ViewModels.Tours
         {
             _navigationService = navigationService;
             _databaseFactory = databaseFactory;
-            NewVisitCommand = new MvxAsyncCommand(async () =>
-            {
-                await _navigationService.Navigate<NewVisitViewModel, Tour, bool>(Tour);
-                await RefreshAsync();
-            }, () => !Tour.IsLocked);
+            NewVisitCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<NewVisitViewModel, Tour>(_navigationService, Tour), () => !Tour.IsLocked);
             FinishTourCommand = new MvxAsyncCommand(async () =>
             {
                 if (await _navigationService.Navigate<FinishTourViewModel, Tour, bool>(Tour))
@@ -248,11 +244,7 @@ namespace CalmeTor.Core.ViewModels.Tours
             Tour = tour;
             Visits = visits.Select(v => new ListItem(v.Visit.MedicalCase?.Patient?.NameWithComma,
                 $"{v.Services} Leistungen, {v.Medicines} Medikamente",
-                new MvxAsyncCommand(async () =>
-                {
-                    await _navigationService.Navigate<VisitViewModel, Visit, bool>(v.Visit);
-                    await RefreshAsync();
-                }))).ToList();
+                new MvxAsyncCommand(() => this.NavigateAndRefresh<VisitViewModel, Visit>(_navigationService, v.Visit)))).ToList();
             NewVisitCommand.RaiseCanExecuteChanged();
             FinishTourCommand.RaiseCanExecuteChanged();
         }
@@ -441,8 +433,8 @@ namespace CalmeTor.Core.ViewModels.Tours
         {
             _navigationService = navigationService;
             _databaseFactory = databaseFactory;
-            AddServiceCommand = new MvxAsyncCommand(() => NavigateAndRefresh<SelectServiceTypeViewModel, Visit>(Visit), () => IsEditable);
-            AddMedicineCommand = new MvxAsyncCommand(() => NavigateAndRefresh<SelectMedicineTypeCategoryViewModel, Visit>(Visit), () => IsEditable);
+            AddServiceCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<SelectServiceTypeViewModel, Visit>(_navigationService, Visit), () => IsEditable);
+            AddMedicineCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<SelectMedicineTypeCategoryViewModel, Visit>(_navigationService, Visit), () => IsEditable);
             ShowContactInfoCommand = new MvxAsyncCommand(() => _navigationService.Navigate<ViewPatientViewModel, Patient, bool>(Visit.MedicalCase.Patient));
         }
 
@@ -492,20 +484,14 @@ namespace CalmeTor.Core.ViewModels.Tours
             {
                 service.Visit = Visit;
                 return new ListItem(service.ServiceType?.Name, EditServiceViewModel.Describe(service),
-                    new MvxAsyncCommand(() => NavigateAndRefresh<EditServiceViewModel, Service>(service)));
+                    new MvxAsyncCommand(() => this.NavigateAndRefresh<EditServiceViewModel, Service>(_navigationService, service)));
             }).ToList();
             Medicines = medicines.Select(medicine =>
             {
                 medicine.Visit = Visit;
                 return new ListItem(medicine.MedicineType?.Name, string.Format(CultureInfo.InvariantCulture, "{0} × am {1:dd.MM.yyyy}", medicine.Quantity, medicine.HandoverDate),
-                    new MvxAsyncCommand(() => NavigateAndRefresh<EditMedicineViewModel, Medicine>(medicine)));
+                    new MvxAsyncCommand(() => this.NavigateAndRefresh<EditMedicineViewModel, Medicine>(_navigationService, medicine)));
             }).ToList();
-        }
-
-        private async Task NavigateAndRefresh<TViewModel, TParameter>(TParameter parameter) where TViewModel : IMvxViewModel<TParameter, bool>
-        {
-            await _navigationService.Navigate<TViewModel, TParameter, bool>(parameter);
-            await RefreshAsync();
         }
     }
 
