@@ -51,10 +51,10 @@ namespace CalmeTor.Core.Converters
     }
 
     /// <summary>An enum value by its [Description], or its name.</summary>
-    public class EnumToDescriptionConverter : MvxValueConverter<Enum, string>
+    public class EnumToDescriptionConverter : MvxValueConverter<IConvertible, string>
     {
-        protected override string Convert(Enum value, Type targetType, object parameter, CultureInfo culture)
-            => value == null ? null : value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
+        protected override string Convert(IConvertible value, Type targetType, object parameter, CultureInfo culture)
+            => value is Enum ? value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString() : value?.ToString();
     }
 
     /// <summary>Whether a tour is locked (finished or transferred), as the user reads it.</summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Runtime.CompilerServices;
 using CalmeTor.Core.Models;
+using CalmeTor.Core.Models.Documentation;
 using CalmeTor.Core.Services;
 using MvvmCross;
 using SQLite;
@@ -21,6 +22,7 @@ namespace CalmeTor.Core.Database
         private static readonly Type[] Tables =
         {
             typeof(Patient), typeof(Insurant), typeof(MedicalCase), typeof(Tour), typeof(Visit), typeof(Service), typeof(Medicine), typeof(MedicineType),
+            typeof(Encounter), typeof(Child), typeof(DocumentationValue),
         };
 
         private static string _pin;
@@ -107,6 +109,20 @@ namespace CalmeTor.Core.Database
         /// <summary>The open care cases, each with its patient.</summary>
         public static List<MedicalCase> OpenMedicalCases(this SQLiteConnection connection)
             => connection.Table<MedicalCase>().Where(m => m.IsOpen).ToList().Select(connection.WithPatient).Where(m => m.Patient != null).ToList();
+
+        /// <summary>The children of a care case as the documentation knows them; without any, the child that MelveMex PRO knows.</summary>
+        public static List<Child> Children(this SQLiteConnection connection, MedicalCase medicalCase)
+        {
+            var children = connection.Table<Child>().Where(c => c.MedicalCaseId == medicalCase.Id).OrderBy(c => c.Number).ToList();
+            return children.Count > 0 ? children
+                : new List<Child> { new Child { MedicalCaseId = medicalCase.Id, Number = 1, Name = medicalCase.ChildName, DateOfBirth = medicalCase.ChildBirthday } };
+        }
+
+        /// <summary>The documentation of a care case: the newest value of each field in each visit, for the mother and each child.</summary>
+        public static List<DocumentationValue> CurrentValues(this SQLiteConnection connection, Guid medicalCaseId)
+            => connection.Table<DocumentationValue>().Where(v => v.MedicalCaseId == medicalCaseId).ToList()
+                .GroupBy(v => (v.EncounterId, v.Child, v.Field)).Select(g => g.OrderByDescending(v => v.CreatedAt).First())
+                .Where(v => v.Value != null).OrderBy(v => v.Child).ToList();
 
         /// <summary>A visit with its tour and its care case with the patient.</summary>
         public static Visit WithTourAndCase(this SQLiteConnection connection, Visit visit)

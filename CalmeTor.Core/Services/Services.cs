@@ -60,6 +60,20 @@ namespace CalmeTor.Core.Services
         Task<bool> OpenUriAsync(Uri uri);
     }
 
+    public static class ExternalApplicationsServiceExtensions
+    {
+        /// <summary>Writes a mail to the address; first, unless switched off, a reminder of confidentiality.</summary>
+        public static async Task SendMailWithHintAsync(this IExternalApplicationsService service, IOptionsService optionsService, IAlertsService alertsService, string email)
+        {
+            if (optionsService.GetOption(OptionIdentifiers.ShowEmailConfidentialityHint))
+            {
+                await alertsService.DisplayAlertAsync(Resources.Contacts.Mail,
+                    "Bitte beachten Sie die Schweigepflicht: schreiben Sie keine Gesundheitsdaten in eine unverschlüsselte E-Mail.", Resources.General.Ok);
+            }
+            await service.SendMailToAsync(email);
+        }
+    }
+
     public interface IUptimeService
     {
         TimeSpan Uptime { get; }

@@ -165,14 +165,3 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
         public string DetailText => $"{(MedicalCase.IsOpen ? "läuft" : "abgeschlossen")}, angelegt am {MedicalCase.CreatedAt:dd.MM.yyyy}";
     }
 }
-
-namespace CalmeTor.Core.ViewModels.Documentation
-{
-    /// <summary>The documentation of a care case: its visits (its screens come with the documentation).</summary>
-    public class EncounterListViewModel : MvxViewModel<MedicalCase>
-    {
-        public MedicalCase MedicalCase { get; private set; }
-
-        public override void Prepare(MedicalCase parameter) => MedicalCase = parameter;
-    }
-}

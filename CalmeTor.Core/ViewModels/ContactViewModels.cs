@@ -11,6 +11,7 @@ using MelveMex.Sync.AppData;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
+using SQLite;
 using Insurant = CalmeTor.Core.Models.Insurant;
 using MedicalCase = CalmeTor.Core.Models.MedicalCase;
 using Patient = CalmeTor.Core.Models.Patient;
@@ -89,15 +90,7 @@ namespace CalmeTor.Core.ViewModels.Contacts
             ShowMapCommand = new MvxAsyncCommand(() => externalApplicationsService.ShowOnMapTaskAsync(Patient));
             CallFirstPhoneNumberCommand = new MvxAsyncCommand(() => externalApplicationsService.DialAsync(Patient.PhoneNumber));
             CallSecondPhoneNumberCommand = new MvxAsyncCommand(() => externalApplicationsService.DialAsync(Patient.SecondPhoneNumber));
-            SendMailCommand = new MvxAsyncCommand(async () =>
-            {
-                if (optionsService.GetOption(OptionIdentifiers.ShowEmailConfidentialityHint))
-                {
-                    await _alertsService.DisplayAlertAsync(Resources.Contacts.Mail,
-                        "Bitte beachten Sie die Schweigepflicht: schreiben Sie keine Gesundheitsdaten in eine unverschlüsselte E-Mail.", General.Ok);
-                }
-                await externalApplicationsService.SendMailToAsync(Patient.Email);
-            });
+            SendMailCommand = new MvxAsyncCommand(() => externalApplicationsService.SendMailWithHintAsync(optionsService, alertsService, Patient.Email));
             CreateMedicalCaseCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(_navigationService, new MedicalCase { PatientId = Patient.Id }));
             EditMedicalCaseCommand = new MvxAsyncCommand<MedicalCase>(medicalCase => this.NavigateAndRefresh<EditMedicalCaseViewModel, MedicalCase>(_navigationService, medicalCase));
             DeleteMedicalCaseCommand = new MvxAsyncCommand<MedicalCaseWrapper>(wrapper => DeleteAsync(wrapper.MedicalCase, "Betreuungsfall löschen"));
@@ -306,6 +299,8 @@ namespace CalmeTor.Core.ViewModels.Contacts
         {
         }
 
+        protected virtual void Store(SQLiteConnection connection) => connection.InsertOrReplace(Item);
+
         /// <summary>Stores the item; a new one gets its id and creation time.</summary>
         private async Task SaveAsync()
         {
@@ -318,7 +313,7 @@ namespace CalmeTor.Core.ViewModels.Contacts
             await Task.Run(() =>
             {
                 using var database = DatabaseFactory();
-                database.Connection.InsertOrReplace(Item);
+                Store(database.Connection);
             });
             await NavigationService.Close(this, true);
         }

@@ -1,5 +1,7 @@
 // Stand-in for Xamarin.CommunityToolkit.Markup (the fluent helpers that set bindings, grid cells and resources in code)
 // and the Expander of Xamarin.CommunityToolkit.UI.Views.
+using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace Xamarin.CommunityToolkit.Markup
@@ -45,8 +47,23 @@ namespace Xamarin.CommunityToolkit.UI.Views
     /// <summary>A header that shows or hides its content.</summary>
     public class Expander : ContentView
     {
-        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay);
+        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) =>
+            {
+                // the content shown again takes up the expander's binding context
+                if ((bool)n && ((Expander)b).Content is View content)
+                {
+                    content.Parent = (Element)b;
+                }
+            });
+
+        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(View), typeof(Expander),
+            propertyChanged: (b, o, n) => ((View)n).Parent = (Element)b);
 
         public bool IsExpanded { get => (bool)GetValue(IsExpandedProperty); set => SetValue(IsExpandedProperty, value); }
+        public View Header { get => (View)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+
+        /// <summary>The header, and below it the content while expanded.</summary>
+        public override IEnumerable<Element> LogicalChildren => new Element[] { Header }.Concat(IsExpanded ? base.LogicalChildren : Enumerable.Empty<Element>());
     }
 }

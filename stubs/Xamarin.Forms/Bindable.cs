@@ -347,7 +347,7 @@ namespace Xamarin.Forms
             _updating = true;
             try
             {
-                _target.SetValue(_property, value ?? (source == null ? _property.DefaultValue : null), fromBinding: true);
+                _target.SetValue(_property, value ?? (source == null || _property.ReturnType.IsValueType ? _property.DefaultValue : null), fromBinding: true);
             }
             finally
             {
@@ -453,6 +453,8 @@ namespace Xamarin.Forms
     {
         /// <summary>The value for the app theme: the device shows the light theme.</summary>
         public static void SetOnAppTheme<T>(this BindableObject self, BindableProperty targetProperty, T light, T dark) => self.SetValue(targetProperty, light);
+
+        public static void SetAppThemeColor(this BindableObject self, BindableProperty targetProperty, Color light, Color dark) => self.SetValue(targetProperty, light);
 
         /// <summary>The application's resource of the key, if it has one.</summary>
         public static void SetDynamicResource(this BindableObject self, BindableProperty property, string key)

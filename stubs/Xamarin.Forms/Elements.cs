@@ -20,6 +20,7 @@ namespace Xamarin.Forms
     public interface INameScope
     {
         object FindByName(string name);
+        void RegisterName(string name, object scopedElement);
     }
 
     public interface IResourcesProvider
@@ -32,6 +33,7 @@ namespace Xamarin.Forms
     {
         private Element _parent;
         internal Dictionary<string, object> Names { get; set; }
+        internal INameScope Scope { get; set; }
 
         public string StyleId { get; set; }
         public string AutomationId { get; set; }
@@ -122,8 +124,25 @@ namespace Xamarin.Forms
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
         public bool IsFocused { get; private set; }
+        public IList<TriggerBase> Triggers => _triggers ??= new TriggerCollection(this);
+
+        private TriggerCollection _triggers;
 
         public event EventHandler<FocusEventArgs> Focused;
+
+        /// <summary>Triggers work from when they are added.</summary>
+        private sealed class TriggerCollection : Collection<TriggerBase>
+        {
+            private readonly VisualElement _element;
+
+            public TriggerCollection(VisualElement element) => _element = element;
+
+            protected override void InsertItem(int index, TriggerBase item)
+            {
+                base.InsertItem(index, item);
+                item.Attach(_element);
+            }
+        }
 
         public INavigation Navigation => (this as Page)?.NavigationProxy ?? (Parent as VisualElement)?.Navigation;
 
@@ -188,6 +207,7 @@ namespace Xamarin.Forms
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public int NumberOfTapsRequired { get; set; } = 1;
         public event EventHandler Tapped;
 
         public void SendTapped(View sender)
@@ -264,14 +284,54 @@ namespace Xamarin.Forms
         public double Spacing { get => (double)GetValue(SpacingProperty); set => SetValue(SpacingProperty, value); }
     }
 
+    [Flags]
+    public enum AbsoluteLayoutFlags
+    {
+        None = 0,
+        All = -1,
+    }
+
+    /// <summary>Children placed by bounds; here only their order counts.</summary>
+    public class AbsoluteLayout : Layout<View>
+    {
+        public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.CreateAttached("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout), AbsoluteLayoutFlags.None);
+        public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.CreateAttached("LayoutBounds", typeof(string), typeof(AbsoluteLayout), null);
+    }
+
+    /// <summary>Fills a layout with a view for each item of its items source, made by its item template.</summary>
+    public static class BindableLayout
+    {
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.CreateAttached("ItemsSource", typeof(IEnumerable), typeof(BindableLayout), null,
+            propertyChanged: (b, o, n) => Fill((Layout<View>)b));
+        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout), null,
+            propertyChanged: (b, o, n) => Fill((Layout<View>)b));
+
+        private static void Fill(Layout<View> layout)
+        {
+            layout.Children.Clear();
+            var template = (DataTemplate)layout.GetValue(ItemTemplateProperty);
+            foreach (var item in (IEnumerable)layout.GetValue(ItemsSourceProperty) ?? Enumerable.Empty<object>())
+            {
+                if (template != null)
+                {
+                    var view = (View)template.CreateContent();
+                    view.BindingContext = item;
+                    layout.Children.Add(view);
+                }
+            }
+        }
+    }
+
     public class RowDefinition
     {
         public GridLength Height { get; set; } = GridLength.Star;
     }
 
-    public class ColumnDefinition
+    public class ColumnDefinition : BindableObject
     {
-        public GridLength Width { get; set; } = GridLength.Star;
+        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
+
+        public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
     }
 
     public class Grid : Layout<View>
@@ -290,6 +350,7 @@ namespace Xamarin.Forms
         public static void SetRow(BindableObject view, int value) => view.SetValue(RowProperty, value);
         public static int GetColumn(BindableObject view) => (int)view.GetValue(ColumnProperty);
         public static void SetColumn(BindableObject view, int value) => view.SetValue(ColumnProperty, value);
+        public static void SetColumnSpan(BindableObject view, int value) => view.SetValue(ColumnSpanProperty, value);
     }
 
     public static class GridChildrenExtensions
@@ -373,6 +434,41 @@ namespace Xamarin.Forms
         public LineBreakMode LineBreakMode { get; set; }
         public Thickness Padding { get; set; }
         public int MaxLines { get; set; } = -1;
+
+        public static readonly BindableProperty FormattedTextProperty = BindableProperty.Create(nameof(FormattedText), typeof(FormattedString), typeof(Label),
+            propertyChanged: (b, o, n) => ((FormattedString)n).Shown((Label)b));
+
+        /// <summary>Text in spans: the label shows them one after the other.</summary>
+        public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
+
+        public override IEnumerable<Element> LogicalChildren => FormattedText == null ? Enumerable.Empty<Element>() : new[] { FormattedText };
+    }
+
+    [ContentProperty(nameof(Spans))]
+    public class FormattedString : Element
+    {
+        public IList<Span> Spans { get; } = new List<Span>();
+
+        public override IEnumerable<Element> LogicalChildren => Spans;
+
+        internal void Shown(Label label)
+        {
+            Parent = label;
+            foreach (var span in Spans)
+            {
+                span.Parent = this;
+                span.PropertyChanged += (s, e) => label.Text = string.Concat(Spans.Select(p => p.Text));
+            }
+            label.Text = string.Concat(Spans.Select(p => p.Text));
+        }
+    }
+
+    public class Span : Element
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Span));
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public Color TextColor { get; set; }
     }
 
     public enum LineBreakMode
@@ -398,6 +494,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button), default(Thickness));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public FontAttributes FontAttributes { get; set; }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public Font Font { get => (Font)GetValue(FontProperty); set => SetValue(FontProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
@@ -442,9 +539,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Entry));
         public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(Entry), Keyboard.Default);
+        public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(Entry), int.MaxValue);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
+        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
 
@@ -472,6 +571,7 @@ namespace Xamarin.Forms
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get; set; }
+        public bool IsOpaque { get; set; }
     }
 
     public enum Aspect
@@ -554,6 +654,18 @@ namespace Xamarin.Forms
         MatchParent,
         LeftToRight,
         RightToLeft,
+    }
+
+    public class SelectedItemChangedEventArgs : EventArgs
+    {
+        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex)
+        {
+            SelectedItem = selectedItem;
+            SelectedItemIndex = selectedItemIndex;
+        }
+
+        public object SelectedItem { get; }
+        public int SelectedItemIndex { get; }
     }
 
     public class ItemTappedEventArgs : EventArgs
@@ -793,13 +905,42 @@ namespace Xamarin.Forms
     }
 
     /// <summary>A list: a cell from the item template for each item of the source; grouped, a header cell before each group's items.</summary>
+    public enum ListViewSelectionMode
+    {
+        None,
+        Single,
+    }
+
+    public enum SeparatorVisibility
+    {
+        Default,
+        None,
+    }
+
+    public enum ScrollBarVisibility
+    {
+        Default,
+        Always,
+        Never,
+    }
+
+    /// <summary>A list of cells made from its items by its template (or the template its selector picks); grouped, each group under its header.
+    /// Where the list reacts to a choice, a tap on an item's cell selects the item.</summary>
     public class ListView : View
     {
         public bool IsGroupingEnabled { get; set; }
         public object SelectedItem { get; set; }
         public FlowDirection FlowDirection { get; set; }
+        public ListViewSelectionMode SelectionMode { get; set; } = ListViewSelectionMode.Single;
+        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
+        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
+        public DataTemplate GroupHeaderTemplate { get; set; }
+        public SeparatorVisibility SeparatorVisibility { get; set; }
+        public Color SeparatorColor { get; set; }
+        public int RowHeight { get; set; } = -1;
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
+        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
         public void BeginRefresh() { }
 
@@ -808,13 +949,27 @@ namespace Xamarin.Forms
         public BindingBase GroupDisplayBinding { get; set; }
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView),
-            propertyChanged: (b, o, n) => ((ListView)b).CreateCells());
+            propertyChanged: (b, o, n) =>
+            {
+                var list = (ListView)b;
+                if (o is INotifyCollectionChanged oldItems)
+                {
+                    oldItems.CollectionChanged -= list.OnItemsChanged;
+                }
+                if (n is INotifyCollectionChanged newItems)
+                {
+                    newItems.CollectionChanged += list.OnItemsChanged;
+                }
+                list.CreateCells();
+            });
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView),
             propertyChanged: (b, o, n) => ((ListView)b).CreateCells());
 
         private List<Element> _cells = new List<Element>();
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+
+        private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => CreateCells();
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public bool HasUnevenRows { get; set; }
 
@@ -829,6 +984,21 @@ namespace Xamarin.Forms
                 return cell;
             }
 
+            Element ItemCell(object group, object item, int index)
+            {
+                var cell = Cell(item, (Element)((ItemTemplate as DataTemplateSelector)?.SelectTemplate(item, this) ?? ItemTemplate).CreateContent());
+                if (cell is Cell tappable && (ItemSelected != null || ItemTapped != null))
+                {
+                    tappable.Tapped += (s, e) =>
+                    {
+                        SelectedItem = item;
+                        ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item, index));
+                        ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item));
+                    };
+                }
+                return cell;
+            }
+
             if (ItemsSource == null || ItemTemplate == null)
             {
                 _cells = new List<Element>();
@@ -837,15 +1007,40 @@ namespace Xamarin.Forms
             {
                 _cells = ItemsSource.Cast<IEnumerable>().SelectMany(group =>
                 {
-                    var header = new TextCell();
-                    header.SetBinding(TextCell.TextProperty, GroupDisplayBinding);
-                    return new[] { Cell(group, header) }.Concat(group.Cast<object>().Select(item => Cell(item, (Element)ItemTemplate.CreateContent())));
+                    var header = (Element)GroupHeaderTemplate?.CreateContent();
+                    if (header == null)
+                    {
+                        header = new TextCell();
+                        header.SetBinding(TextCell.TextProperty, GroupDisplayBinding);
+                    }
+                    return new[] { Cell(group, header) }.Concat(group.Cast<object>().Select((item, i) => ItemCell(group, item, i)));
                 }).ToList();
             }
             else
             {
-                _cells = ItemsSource.Cast<object>().Select(item => Cell(item, (Element)ItemTemplate.CreateContent())).ToList();
+                _cells = ItemsSource.Cast<object>().Select((item, i) => ItemCell(null, item, i)).ToList();
             }
         }
+    }
+}
+
+namespace Xamarin.Forms.Internals
+{
+    /// <summary>The names of a page built in code, found by <see cref="Element.FindByName(string)"/>.</summary>
+    public class NameScope : INameScope
+    {
+        private readonly Dictionary<string, object> _names = new Dictionary<string, object>();
+
+        public static INameScope GetNameScope(BindableObject bindable) => ((Element)bindable).Scope;
+
+        public static void SetNameScope(BindableObject bindable, INameScope scope)
+        {
+            ((Element)bindable).Scope = scope;
+            ((Element)bindable).Names = ((NameScope)scope)._names;
+        }
+
+        public object FindByName(string name) => _names.TryGetValue(name, out var found) ? found : null;
+
+        public void RegisterName(string name, object scopedElement) => _names[name] = scopedElement;
     }
 }

@@ -101,8 +101,13 @@ namespace Xamarin.Forms
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
 
+        /// <summary>A page is laid out on the phone's screen (411 wide) when it first appears.</summary>
         public void SendAppearing()
         {
+            if (Width < 0)
+            {
+                SetValue(WidthProperty, 411d);
+            }
             OnAppearing();
             Appearing?.Invoke(this, EventArgs.Empty);
         }

@@ -138,6 +138,9 @@ namespace Xamarin.Forms
 
         public void Add(string key, object value) => _values[key] = value;
 
+        /// <summary>A dictionary whose keys this one looks up too.</summary>
+        public void Add(ResourceDictionary merged) => MergedDictionaries.Add(merged);
+
         /// <summary>An implicit style, stored under its target type.</summary>
         public void Add(Style style) => _values[style.TargetType.FullName] = style;
 

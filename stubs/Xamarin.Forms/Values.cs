@@ -214,6 +214,11 @@ namespace Xamarin.Forms
         public static implicit operator ImageSource(string file) => FromFile(file);
     }
 
+    public sealed class ImageSourceConverter
+    {
+        public object ConvertFromInvariantString(string value) => ImageSource.FromFile(value);
+    }
+
     public sealed class FileImageSource : ImageSource
     {
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource));

@@ -502,7 +502,7 @@ namespace Xamarin.Forms.Xaml
             {
                 if (named.TryGetValue(key, out var v) || (position >= 0 && position < positional.Count && (v = positional[position]) != null))
                 {
-                    return v.StartsWith("{") ? Markup(v, context) : v;
+                    return v.StartsWith("'") ? v.Trim('\'') : v.StartsWith("{") ? Markup(v, context) : v;
                 }
                 return null;
             }
@@ -528,6 +528,7 @@ namespace Xamarin.Forms.Xaml
                 case "DynamicResource":
                     return Resource((string)Arg("Key", 0));
                 case "x:Static":
+                case "Static":
                     var member = (string)Arg("Member", 0);
                     var dot = member.LastIndexOf('.');
                     var type = TypeOf(context, member.Substring(0, dot));
@@ -603,17 +604,19 @@ namespace Xamarin.Forms.Xaml
                 var brace = item.IndexOf('{');
                 if (equals > 0 && (brace < 0 || equals < brace))
                 {
-                    named[item.Substring(0, equals).Trim()] = item.Substring(equals + 1).Trim().Trim('\'');
+                    named[item.Substring(0, equals).Trim()] = item.Substring(equals + 1).Trim();
                 }
                 else
                 {
-                    positional.Add(item.Trim('\''));
+                    positional.Add(item);
                 }
             }
+            var quoted = false;
             foreach (var c in rest)
             {
-                depth += c == '{' ? 1 : c == '}' ? -1 : 0;
-                if (c == ',' && depth == 0)
+                quoted ^= c == '\'';
+                depth += quoted ? 0 : c == '{' ? 1 : c == '}' ? -1 : 0;
+                if (c == ',' && depth == 0 && !quoted)
                 {
                     Flush();
                 }

@@ -80,6 +80,21 @@ namespace CalmeTor.App.Tests
             return Do($"type {NumberOf(entry)} {text}");
         }
 
+        /// <summary>The number of the first control below a title that shows the text (or of the tappable area above the text).</summary>
+        public int Below(string title, string text)
+        {
+            var tappable = 0;
+            foreach (var line in Lines().SkipWhile(l => l.Trim() != title).Skip(1))
+            {
+                tappable = NumberOf(line) > 0 ? NumberOf(line) : tappable;
+                if (line.Contains(text))
+                {
+                    return tappable;
+                }
+            }
+            throw new InvalidOperationException($"{text} ist unter {title} nicht zu sehen:\n{Screen}");
+        }
+
         /// <summary>The number of the control that shows the text.</summary>
         public int Number(string text)
         {

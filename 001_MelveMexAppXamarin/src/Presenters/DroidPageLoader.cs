@@ -8,13 +8,16 @@ using Xamarin.Forms;
 
 namespace CalmeTor.Droid.Presenters
 {
-    /// <summary>Finds the page of a view model by name (XViewModel → XPage) and binds it to the view model.</summary>
+    /// <summary>Finds the page of a view model by name (XViewModel → XPage), creates it (with the view model where it takes one) and binds it to the view model.</summary>
     public class DroidPageLoader : IMvxFormsPageLoader
     {
         public Page LoadPage(MvxViewModelRequest request)
         {
-            var page = (Page)Activator.CreateInstance(GetPageType(request));
-            page.BindingContext = (request as MvxViewModelInstanceRequest)?.ViewModelInstance ?? Mvx.IoCProvider.IoCConstruct(request.ViewModelType);
+            var viewModel = (request as MvxViewModelInstanceRequest)?.ViewModelInstance ?? Mvx.IoCProvider.IoCConstruct(request.ViewModelType);
+            var type = GetPageType(request);
+            // a page that takes its view model is given it
+            var page = (Page)(type.GetConstructor(new[] { viewModel.GetType() })?.Invoke(new[] { viewModel }) ?? Activator.CreateInstance(type));
+            page.BindingContext = viewModel;
             return page;
         }
 

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using CalmeTor.Core.Interfaces.General;
 using CalmeTor.Core.ViewModels.Documentation.Mios;
-using CalmeTor.Forms.Resources.StyleSheets;
-using CalmeTor.Forms.Views.Documentation.Mios;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
 namespace CalmeTor.Forms.Controls

@@ -110,30 +110,80 @@ namespace CalmeTor.Forms.Controls
             });
     }
 
-    /// <summary>An entry with its title above it.</summary>
+    /// <summary>An entry with its title above it; a documentation field also shows its last value and, given their commands, its info and history buttons.</summary>
     public class TitledEntry : StackLayout
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(TitledEntry));
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TitledEntry), null, BindingMode.TwoWay);
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(TitledEntry));
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(TitledEntry), Keyboard.Default);
+        public static readonly BindableProperty LastValueProperty = BindableProperty.Create(nameof(LastValue), typeof(string), typeof(TitledEntry));
+        public static readonly BindableProperty NoteProperty = BindableProperty.Create(nameof(Note), typeof(string), typeof(TitledEntry));
+        public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create(nameof(InfoButtonCommand), typeof(ICommand), typeof(TitledEntry));
+        public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create(nameof(HistoryButtonCommand), typeof(ICommand), typeof(TitledEntry));
 
         public TitledEntry()
         {
             Spacing = 0;
-            Children.Add(new Label { TextColor = Color.Gray, FontSize = 12 }.Bound(Label.TextProperty, nameof(Title), this));
+            Children.Add(FieldHeader.Create(this, nameof(Title), nameof(InfoButtonCommand), nameof(HistoryButtonCommand)));
             var entry = new Entry()
                 .Bound(Entry.TextProperty, nameof(Text), this, BindingMode.TwoWay)
                 .Bound(Entry.PlaceholderProperty, nameof(Placeholder), this)
                 .Bound(Entry.KeyboardProperty, nameof(Keyboard), this)
                 .Bound(IsEnabledProperty, nameof(IsEnabled), this);
             Children.Add(entry);
+            Children.Add(new Label().Bound(Label.TextProperty, nameof(Note), this));
+            Children.Add(FieldHeader.LastValue(this, nameof(LastValue)));
         }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
+        public string LastValue { get => (string)GetValue(LastValueProperty); set => SetValue(LastValueProperty, value); }
+        public string Note { get => (string)GetValue(NoteProperty); set => SetValue(NoteProperty, value); }
+        public ICommand InfoButtonCommand { get => (ICommand)GetValue(InfoButtonCommandProperty); set => SetValue(InfoButtonCommandProperty, value); }
+        public ICommand HistoryButtonCommand { get => (ICommand)GetValue(HistoryButtonCommandProperty); set => SetValue(HistoryButtonCommandProperty, value); }
+    }
+
+    /// <summary>The title row of a documentation field with its info and history icons, and the line with its last value.</summary>
+    internal static class FieldHeader
+    {
+        public static View Create(BindableObject control, string titlePath, string infoPath, string historyPath)
+            => new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Children =
+                {
+                    new Label { TextColor = Color.Gray, FontSize = 12 }.Bound(Label.TextProperty, titlePath, control),
+                    Icon("ic_info_black_24dp.png", infoPath, control),
+                    Icon("ic_history_black_24dp.png", historyPath, control),
+                },
+            };
+
+        public static View LastValue(BindableObject control, string path)
+            => new Label { TextColor = Color.Gray, FontSize = 12 }.Bound(Label.TextProperty, path, control, converter: new LastValueConverter());
+
+        /// <summary>An icon that runs its command when tapped; without a command it is hidden.</summary>
+        private static View Icon(string source, string commandPath, BindableObject control)
+        {
+            var tap = new TapGestureRecognizer().Bound(TapGestureRecognizer.CommandProperty, commandPath, control);
+            var icon = new Image { Source = source }.Bound(VisualElement.IsVisibleProperty, commandPath, control, converter: new NotNullConverter());
+            icon.GestureRecognizers.Add(tap);
+            return icon;
+        }
+
+        private sealed class NotNullConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value != null;
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        }
+
+        private sealed class LastValueConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value == null ? null : "Zuletzt: " + value;
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        }
     }
 
     /// <summary>A date that may stay empty, typed as day.month.year below its title.</summary>
@@ -142,6 +192,9 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime?), typeof(TitledNullableDatePicker), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((TitledNullableDatePicker)b).Text = ((DateTime?)n)?.ToString(Format, CultureInfo.InvariantCulture));
         public static readonly BindableProperty IsNullableProperty = BindableProperty.Create(nameof(IsNullable), typeof(bool), typeof(TitledNullableDatePicker), false);
+        public static readonly BindableProperty DefaultDateProperty = BindableProperty.Create(nameof(DefaultDate), typeof(DateTime?), typeof(TitledNullableDatePicker));
+        public static readonly BindableProperty IsCalculatedProperty = BindableProperty.Create(nameof(IsCalculated), typeof(bool), typeof(TitledNullableDatePicker), false,
+            propertyChanged: (b, o, n) => ((TitledNullableDatePicker)b).IsEnabled = !(bool)n);
 
         private const string Format = "dd.MM.yyyy";
 
@@ -167,6 +220,58 @@ namespace CalmeTor.Forms.Controls
 
         public DateTime? Date { get => (DateTime?)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public bool IsNullable { get => (bool)GetValue(IsNullableProperty); set => SetValue(IsNullableProperty, value); }
+        public DateTime? DefaultDate { get => (DateTime?)GetValue(DefaultDateProperty); set => SetValue(DefaultDateProperty, value); }
+        /// <summary>A calculated date is shown, not entered.</summary>
+        public bool IsCalculated { get => (bool)GetValue(IsCalculatedProperty); set => SetValue(IsCalculatedProperty, value); }
+    }
+
+    /// <summary>A time of day that may stay empty, typed as hours:minutes below its title.</summary>
+    public class TitledNullableTimePicker : TitledEntry
+    {
+        public static readonly BindableProperty TimeSpanProperty = BindableProperty.Create(nameof(TimeSpan), typeof(TimeSpan?), typeof(TitledNullableTimePicker), null, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((TitledNullableTimePicker)b).Text = ((TimeSpan?)n)?.ToString(Format, CultureInfo.InvariantCulture));
+
+        private const string Format = @"hh\:mm";
+
+        public TitledNullableTimePicker()
+        {
+            Placeholder = "HH:MM";
+            PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Text))
+                {
+                    TimeSpan = System.TimeSpan.TryParseExact(Text, Format, CultureInfo.InvariantCulture, out var time) ? time : (TimeSpan?)null;
+                }
+            };
+        }
+
+        public TimeSpan? TimeSpan { get => (TimeSpan?)GetValue(TimeSpanProperty); set => SetValue(TimeSpanProperty, value); }
+    }
+
+    /// <summary>A yes/no documentation field: its switch beside its title, with info and history icons.</summary>
+    public class TitledSwitchCell : ViewCell
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TitledSwitchCell));
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(TitledSwitchCell), false, BindingMode.TwoWay);
+        public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create(nameof(InfoButtonCommand), typeof(ICommand), typeof(TitledSwitchCell));
+        public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create(nameof(HistoryButtonCommand), typeof(ICommand), typeof(TitledSwitchCell));
+
+        public TitledSwitchCell()
+        {
+            View = new StackLayout
+            {
+                Children =
+                {
+                    FieldHeader.Create(this, nameof(Text), nameof(InfoButtonCommand), nameof(HistoryButtonCommand)),
+                    new Switch().Bound(Switch.IsToggledProperty, nameof(IsToggled), this, BindingMode.TwoWay),
+                },
+            };
+        }
+
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
+        public ICommand InfoButtonCommand { get => (ICommand)GetValue(InfoButtonCommandProperty); set => SetValue(InfoButtonCommandProperty, value); }
+        public ICommand HistoryButtonCommand { get => (ICommand)GetValue(HistoryButtonCommandProperty); set => SetValue(HistoryButtonCommandProperty, value); }
     }
 
     /// <summary>A whole number between a minimum and a maximum below its title; it may stay empty when nullable.</summary>
@@ -207,12 +312,34 @@ namespace CalmeTor.Forms.Controls
         public bool IsNullable { get => (bool)GetValue(IsNullableProperty); set => SetValue(IsNullableProperty, value); }
     }
 
+    /// <summary>A choice from a list below its title.</summary>
+    public class TitledPicker : StackLayout
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(TitledPicker));
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(System.Collections.IList), typeof(TitledPicker));
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(TitledPicker), null, BindingMode.TwoWay);
+
+        public TitledPicker()
+        {
+            Spacing = 0;
+            Children.Add(new Label { TextColor = Color.Gray, FontSize = 12 }.Bound(Label.TextProperty, nameof(Title), this));
+            Children.Add(new Picker()
+                .Bound(Picker.ItemsSourceProperty, nameof(ItemsSource), this)
+                .Bound(Picker.SelectedItemProperty, nameof(SelectedItem), this, BindingMode.TwoWay));
+        }
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public System.Collections.IList ItemsSource { get => (System.Collections.IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+    }
+
     internal static class BindingExtensions
     {
         /// <summary>Binds a property of an inner view to a property of its control.</summary>
-        public static T Bound<T>(this T view, BindableProperty property, string path, object source, BindingMode mode = BindingMode.OneWay) where T : BindableObject
+        public static T Bound<T>(this T view, BindableProperty property, string path, object source, BindingMode mode = BindingMode.OneWay, IValueConverter converter = null)
+            where T : BindableObject
         {
-            view.SetBinding(property, new Binding(path, mode, source: source));
+            view.SetBinding(property, new Binding(path, mode, converter, source: source));
             return view;
         }
     }

@@ -142,4 +142,34 @@ public partial class AllMioPage : ContentPage
 
         Content = mainLayout;
     }
+
+    private AllMioPage Page;
+
+    /// <summary>A template of the page: the cell that one of its helpers makes.</summary>
+    private abstract class TemplateLoader
+    {
+        internal object[] parentValues;
+        internal AllMioPage root;
+
+        internal abstract object LoadDataTemplate();
+    }
+
+    private sealed class cc : TemplateLoader { internal override object LoadDataTemplate() => CreateHeadTemplate().CreateContent(); }
+    private sealed class cd : TemplateLoader { internal override object LoadDataTemplate() => CreateTextTemplate().CreateContent(); }
+    private sealed class ce : TemplateLoader { internal override object LoadDataTemplate() => CreateMultilineTemplate().CreateContent(); }
+    private sealed class cf : TemplateLoader { internal override object LoadDataTemplate() => CreateNumericTemplate().CreateContent(); }
+    private sealed class cg : TemplateLoader { internal override object LoadDataTemplate() => CreateTelephoneTemplate().CreateContent(); }
+    private sealed class ch : TemplateLoader { internal override object LoadDataTemplate() => CreateSwitchTemplate().CreateContent(); }
+    private sealed class ci : TemplateLoader { internal override object LoadDataTemplate() => root.DatePickerWithInfoTemplate.CreateContent(); }
+    private sealed class cj : TemplateLoader { internal override object LoadDataTemplate() => root.TimePickerWithInfoTemplate.CreateContent(); }
+    private sealed class ck : TemplateLoader { internal override object LoadDataTemplate() => root.ButtonWithDataIcon.CreateContent(); }
+    private sealed class cl : TemplateLoader { internal override object LoadDataTemplate() => root.PickerCellToUseDataTemplate.CreateContent(); }
+    private sealed class cm : TemplateLoader { internal override object LoadDataTemplate() => CreateMultiChoiceCell(); }
+    private sealed class cn : TemplateLoader { internal override object LoadDataTemplate() => CreatePickerRadioCell(); }
+    private sealed class co : TemplateLoader { internal override object LoadDataTemplate() => root.CreateOpenButtonCell(); }
+    private sealed class cp : TemplateLoader { internal override object LoadDataTemplate() => CreateShowMessageCell(); }
+    private sealed class cq : TemplateLoader { internal override object LoadDataTemplate() => CreateTopicsListCell(); }
+    private sealed class cr : TemplateLoader { internal override object LoadDataTemplate() => CreateNamedButtonCell(); }
+    private sealed class cs : TemplateLoader { internal override object LoadDataTemplate() => CreateMioPropertyCellTemplate().CreateContent(); }
+    private sealed class ct : TemplateLoader { internal override object LoadDataTemplate() => root.LoadDataTemplate(); }
 }

@@ -13,6 +13,19 @@ namespace CalmeTor.Forms.Pages.Documentation.Encounter
 {
     public partial class EncounterListPage : ContentPage
     {
+        private EncounterListPage Page;
+        private Expander MyExpander;
+        private Expander CaseExpander;
+
+        /// <summary>The template of a visit: the page's visit item.</summary>
+        private sealed class EncounterTemplate
+        {
+            internal object[] parentValues;
+            internal EncounterListPage root;
+
+            internal object LoadDataTemplate() => root.LoadEncounterItemTemplate();
+        }
+
         [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent()
         {

@@ -7,7 +7,6 @@ using CalmeTor.Forms.Services;
 using MvvmCross;
 
 using System;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,5 @@
 using CalmeTor.Core.ViewModels.Documentation.Mios;
 using CalmeTor.Forms.Controls;
-using CalmeTor.Forms.Pages.Documentation.Helper;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -14,10 +12,8 @@ namespace CalmeTor.Forms.Pages.Documentation.Mios
 		private AllMioViewModel _viewModel;
 		private string _entered;
 
-		public AllMioPage (AllMioViewModel viewModel)
+		public AllMioPage (AllMioViewModel viewModel) : this ()
 		{
-			InitializeComponent ();
-
 			BindingContext = _viewModel = viewModel; 
 		}
 

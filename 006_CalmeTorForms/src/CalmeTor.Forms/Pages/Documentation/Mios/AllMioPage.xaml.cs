@@ -1,9 +1,7 @@
-using CalmeTor.Core.Events;
 using CalmeTor.Core.ViewModels.Contacts;
 using CalmeTor.Core.ViewModels.Documentation.Mios;
 using CalmeTor.Forms.Services;
 using MvvmCross;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

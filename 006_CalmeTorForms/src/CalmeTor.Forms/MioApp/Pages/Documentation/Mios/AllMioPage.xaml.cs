@@ -1,11 +1,4 @@
-using MelveMex.Mios;
-using CalmeTor.Core.Localisation;
 using CalmeTor.Forms.Controls;
-using CalmeTor.Forms.Pages.BaseModels;
-using CalmeTor.Mios.Calculation;
-using CalmeTor.Mios.Calculations;
-using MiosData;
-using Microcharts;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,3 @@
-using Rechnung;
-using Resources;
 using Xamarin.Forms;
 
 namespace CalmeTor.Forms.Pages.Documentation.Encounter
