@@ -911,6 +911,40 @@ namespace Xamarin.Forms
         Single,
     }
 
+    public enum SelectionMode
+    {
+        None,
+        Single,
+        Multiple,
+    }
+
+    public class SelectionChangedEventArgs : EventArgs
+    {
+        public SelectionChangedEventArgs(IReadOnlyList<object> previousSelection, IReadOnlyList<object> currentSelection)
+        {
+            PreviousSelection = previousSelection;
+            CurrentSelection = currentSelection;
+        }
+
+        public IReadOnlyList<object> PreviousSelection { get; }
+        public IReadOnlyList<object> CurrentSelection { get; }
+    }
+
+    /// <summary>A list whose items can be chosen, several at once; each chosen item is announced.</summary>
+    public class CollectionView : View
+    {
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CollectionView));
+        public static readonly BindableProperty SelectedItemsProperty = BindableProperty.Create(nameof(SelectedItems), typeof(IList<object>), typeof(CollectionView), null, BindingMode.OneWay,
+            propertyChanged: (b, o, n) => ((CollectionView)b).SelectionChanged?.Invoke(b, new SelectionChangedEventArgs(((IEnumerable<object>)o)?.ToList(), ((IEnumerable<object>)n)?.ToList())),
+            defaultValueCreator: b => new List<object>());
+
+        public SelectionMode SelectionMode { get; set; }
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public IList<object> SelectedItems { get => (IList<object>)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
+
+        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+    }
+
     public enum SeparatorVisibility
     {
         Default,

@@ -13,7 +13,7 @@ namespace CalmeTor.App.Tests
         [Fact]
         public void CaseOverviewBaseDataNewVisitAndItsDocumentation()
         {
-            var anna = new Patient { Id = Guid.NewGuid(), FirstName = "Anna", LastName = "Muster", Street = "Hauptstr. 1", PostalCode = "12345", City = "Hof" };
+            var anna = new Patient { Id = Guid.NewGuid(), FirstName = "Anna", LastName = "Muster", Street = "Hauptstr. 1", PostalCode = "12345", City = "Hof", PhoneNumber = "030123" };
             var medicalCase = new MedicalCase
             {
                 Id = Guid.NewGuid(), PatientId = anna.Id, ChildEstimatedDate = new DateTime(2026, 12, 20), ChildName = "Lena", ChildBirthday = new DateTime(2026, 12, 1),
@@ -29,6 +29,7 @@ namespace CalmeTor.App.Tests
 
                 // base data and case data, expanded and edited
                 phone.Tap("Stammdaten");
+                Assert.Contains("Öffnen: tel:030123", phone.Tap("030123"));
                 phone.Tap("12345 Hof");
                 phone.Type("Ort", "Hof an der Saale");
                 Assert.Contains("12345 Hof an der Saale", phone.Tap("Speichern"));

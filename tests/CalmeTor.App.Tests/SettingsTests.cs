@@ -176,7 +176,7 @@ namespace CalmeTor.App.Tests
     /// <summary>The backup-access QR code behind the licence check: the test opens it as the full version would.</summary>
     public class QrCodeTests
     {
-        private sealed class Paths : IPathsService
+        internal sealed class Paths : IPathsService
         {
             public string Folder { get; } = Phone.NewDataDirectory();
             public string GetDatabasePath(string databaseName) => Path.Combine(Folder, databaseName);
