@@ -56,6 +56,18 @@ namespace CalmeTor.Core.Models.Documentation
         public DateTime? CreatedAt { get; set; }
     }
 
+    /// <summary>A length measurement of a child, listed in her growth chart.</summary>
+    public class ChildMeasurement
+    {
+        [PrimaryKey]
+        public Guid Id { get; set; }
+        [Indexed]
+        public Guid MedicalCaseId { get; set; }
+        public int Child { get; set; }
+        public DateTime DateOfMeasurement { get; set; }
+        public decimal Measurement { get; set; }
+    }
+
     /// <summary>A value saved for a field in a visit, for the mother (child 0) or a child; a field's values are its history.</summary>
     public class DocumentationValue
     {
@@ -78,7 +90,8 @@ namespace CalmeTor.Core.Models.Documentation
     }
 
     /// <summary>A documentation field: its area, the section it shows in, its German name, kind, info text and choices.
-    /// A formatted field's choices are its separator, the lengths of its two numeric parts and its unit (e.g. blood pressure 120/80 mmHg).</summary>
+    /// A formatted field's choices are its separator, the lengths of its two numeric parts, its unit (e.g. blood pressure 120/80 mmHg) and, for a
+    /// child's weight or length, the growth chart its statistics show.</summary>
     public class DocumentationField
     {
         public DocumentationField(string group, string section, string name, FieldKind kind, string info, params string[] choices)
@@ -129,7 +142,8 @@ namespace CalmeTor.Core.Models.Documentation
             new DocumentationField(DocumentationGroupNames.Postpartum, Mother, "Stillen", FieldKind.Combobox, "Wie das Kind ernährt wird.", "voll gestillt", "teilweise gestillt", "Flasche"),
             new DocumentationField(DocumentationGroupNames.Postpartum, Mother, "Rückbildung des Uterus", FieldKind.PickerRadio, "Der Stand der Gebärmutter.", "zeitgerecht", "verzögert"),
             new DocumentationField(DocumentationGroupNames.Postpartum, Children, "Kinder", FieldKind.Child, "Die Doku jedes Kindes."),
-            new DocumentationField(DocumentationGroupNames.Child, "Kind", "Gewicht (g)", FieldKind.Int, "Das Gewicht in Gramm."),
+            new DocumentationField(DocumentationGroupNames.Child, "Kind", "Gewicht", FieldKind.TextFormated, "Das Gewicht in Gramm; die Statistik zeigt die Gewichtskurve.", "", "4", "0", "g", "weight"),
+            new DocumentationField(DocumentationGroupNames.Child, "Kind", "Körperlänge", FieldKind.TextFormated, "Die Länge in cm; die Statistik zeigt die Wachstumskurve mit den Messungen.", "", "2", "0", "cm", "length"),
             new DocumentationField(DocumentationGroupNames.Child, "Kind", "Nabel", FieldKind.Combobox, "Der Zustand des Nabels.", "unauffällig", "gerötet", "nässend"),
             new DocumentationField(DocumentationGroupNames.Child, "Kind", "Gelbsucht", FieldKind.Bool, "Ist das Kind gelb?"),
             new DocumentationField(DocumentationGroupNames.Forms, "Verträge", "Hebammenhilfevertrag unterschrieben", FieldKind.Bool, "Der Vertrag liegt unterschrieben vor."),

@@ -69,6 +69,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
             DocumentWithNewEncounterCommand = new MvxAsyncCommand(() => this.NavigateAndRefresh<NewEncounterViewModel, DocumentationRequest>(navigationService, new DocumentationRequest(MedicalCase)));
             SelectEncounterCommand = new MvxAsyncCommand<Encounter>(encounter =>
                 this.NavigateAndRefresh<EncounterNavigateFromViewModel, DocumentationRequest>(navigationService, new DocumentationRequest(MedicalCase, encounter)));
+            ShowOldDocumentationsCommand = new MvxAsyncCommand(() => navigationService.Navigate<DataChart.DocumentationViewModel>());
         }
 
         public MedicalCase MedicalCase
@@ -137,7 +138,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
         public IMvxAsyncCommand PrintAllCommand { get; protected set; }
         public IMvxAsyncCommand PrintOverviewCommand { get; protected set; }
         public IMvxAsyncCommand ShowPractitonerInfoCommand { get; protected set; }
-        public IMvxCommand ShowOldDocumentationsCommand { get; protected set; }
+        public IMvxAsyncCommand ShowOldDocumentationsCommand { get; }
 
         public override void Prepare(MedicalCase parameter) => _medicalCase = parameter;
 

@@ -6,8 +6,10 @@ using System.Threading.Tasks;
 using CalmeTor.Core.Database;
 using CalmeTor.Core.Models;
 using CalmeTor.Core.Models.Documentation;
+using CalmeTor.Core.Documentation.DataCharts.ViewModels;
 using CalmeTor.Core.Services;
 using CalmeTor.Core.ViewModels.BaseClasses;
+using CalmeTor.Core.ViewModels.Documentation.DataChart;
 using CalmeTor.Core.ViewModels.Contacts;
 using HCalmeTor.Core.Models;
 using MvvmCross.Commands;
@@ -24,6 +26,7 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
 
         public abstract Task ShowInfoAsync(MioTile tile);
         public abstract Task ShowHistoryAsync(MioTile tile);
+        public abstract Task ShowStatisticsAsync(MioTile tile);
     }
 
     /// <summary>A choice of a field, checked or not.</summary>
@@ -211,11 +214,15 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
         public IMvxAsyncCommand OpenCommand { get; }
     }
 
-    /// <summary>Two numbers joined by the field's separator, with its unit (e.g. 120/80 mmHg).</summary>
+    /// <summary>Two numbers joined by the field's separator, with its unit (e.g. 120/80 mmHg); a child's weight or length shows its growth chart.</summary>
     public class TextFormatedTile : MioTile
     {
-        public TextFormatedTile(DocumentationField field, BaseViewModel owner, string value, string lastValue) : base(field, owner, value, lastValue) { }
+        public TextFormatedTile(DocumentationField field, BaseViewModel owner, string value, string lastValue) : base(field, owner, value, lastValue)
+        {
+            ShowStatisticsCommand = field.Choices.Length > 4 ? new MvxAsyncCommand(() => owner.ShowStatisticsAsync(this)) : null;
+        }
 
+        public IMvxAsyncCommand ShowStatisticsCommand { get; }
         public string Seperator => Field.Choices[0];
         public int LenghtOfFirstpart => int.Parse(Field.Choices[1]);
         public int LenghtOfSecondpart => int.Parse(Field.Choices[2]);
@@ -278,6 +285,8 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
         private DocumentationRequest _request;
         private List<MioTile> _tiles;
         private List<DocumentationValue> _values = new List<DocumentationValue>();
+        private List<Child> _children;
+        private List<Encounter> _encounters;
         private string _searchTerm;
         private IList<MioGroup> _groupedMioEntries = new List<MioGroup>();
 
@@ -339,13 +348,13 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
                 return;
             }
             _tiles = new List<MioTile>();
-            var (values, children) = await Task.Run(() =>
+            var (values, children, encounters) = await Task.Run(() =>
             {
                 using var database = _databaseFactory();
                 return (database.Connection.Table<DocumentationValue>().Where(v => v.MedicalCaseId == _request.MedicalCase.Id).ToList(),
-                    database.Connection.Children(_request.MedicalCase));
+                    database.Connection.Children(_request.MedicalCase), database.Connection.Table<Encounter>().Where(e => e.MedicalCaseId == _request.MedicalCase.Id).ToList());
             });
-            _values = values;
+            (_values, _children, _encounters) = (values, children, encounters);
             foreach (var field in DocumentationCatalogue.Fields.Where(f => f.Group == _request.Group))
             {
                 var history = History(field).ToList();
@@ -413,20 +422,29 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
 
         public override Task ShowHistoryAsync(MioTile tile)
         {
-            List<Encounter> encounters;
-            using (var database = _databaseFactory())
-            {
-                encounters = database.Connection.Table<Encounter>().Where(e => e.MedicalCaseId == _request.MedicalCase.Id).ToList();
-            }
             var items = History(tile.Field).Select(v => new HistoryItems
             {
-                VisitDate = "Besuch: " + encounters.FirstOrDefault(e => e.Id == v.EncounterId)?.FromTo,
+                VisitDate = "Besuch: " + _encounters.FirstOrDefault(e => e.Id == v.EncounterId)?.FromTo,
                 CreatedDate = v.CreatedAt.ToString("dd.MM.yyyy HH:mm"),
                 Midwife = v.Midwife,
                 ValueInserted = v.Value ?? "(gelöscht)",
             }).ToList();
             return _navigationService.Navigate<HistoryViewModel, (string, string, IList<HistoryItems>)>((tile.MioPropertyNameGerman, tile.Field.Info, items),
                 new MvxBundle(new Dictionary<string, string> { { "mode", "popover" } }));
+        }
+
+        /// <summary>A child's weight shows her weight chart with the weights of each visit (in kg); her length, the growth chart with its measurements.</summary>
+        public override Task ShowStatisticsAsync(MioTile tile)
+        {
+            var birth = _children.FirstOrDefault(c => c.Number == _request.Child)?.DateOfBirth;
+            if (tile.Field.Choices[4] == "length")
+            {
+                return _navigationService.Navigate<HeightChartViewModel, DataChartRequest>(new DataChartRequest(birth, new List<(DateTime, decimal)>(), _request));
+            }
+            var weights = History(tile.Field).GroupBy(v => v.EncounterId).Select(g => g.First())
+                .Select(v => (Visit: _encounters.FirstOrDefault(e => e.Id == v.EncounterId), Grams: decimal.TryParse(v.Value?.Split(' ')[0], out var grams) ? grams : 0))
+                .Where(w => w.Visit != null && w.Grams > 0).Select(w => (w.Visit.From, w.Grams / 1000));
+            return _navigationService.Navigate<WeightChartViewModel, DataChartRequest>(new DataChartRequest(birth, weights));
         }
 
         /// <summary>A child opens its own documentation in this visit; a list of choices opens its page and takes the chosen ones.</summary>

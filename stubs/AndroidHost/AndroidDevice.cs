@@ -369,6 +369,9 @@ namespace AndroidHost
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
                     break;
+                case RadioButton radio:
+                    radio.IsChecked = true;
+                    break;
                 case Entry entry:
                     entry.Focus();
                     break;
@@ -430,6 +433,16 @@ namespace AndroidHost
                     break;
                 case Switch toggle:
                     text.AppendLine($"{indent}[{Number(toggle)}] Schalter: {(toggle.IsToggled ? "an" : "aus")}");
+                    break;
+                case RadioButton radio:
+                    text.AppendLine($"{indent}[{Number(radio)}] ({(radio.IsChecked ? "•" : " ")}) {radio.Content}");
+                    break;
+                case Microcharts.Forms.ChartView chart:
+                    text.AppendLine(indent + "Diagramm:");
+                    foreach (var series in chart.Describe())
+                    {
+                        text.AppendLine(indent + "  " + series);
+                    }
                     break;
                 case Picker picker:
                     var items = picker.ShownItems.Cast<object>().Select(i => i?.ToString());

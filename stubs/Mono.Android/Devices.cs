@@ -39,6 +39,8 @@ namespace Android.Views
     {
         Center = 0x11,
         CenterHorizontal = 0x01,
+        Start = 0x00800003,
+        End = 0x00800005,
     }
 
     public enum DescendantFocusability
@@ -65,6 +67,7 @@ namespace Android.Views
         public DescendantFocusability DescendantFocusability { get; set; }
 
         public void SetPadding(int left, int top, int right, int bottom) { }
+        public void SetBackgroundColor(Android.Graphics.Color color) { }
     }
 
     public class ViewGroup : View
@@ -124,8 +127,11 @@ namespace Android.Widget
         public string Text { get; set; }
         public string Hint { get; set; }
         public GravityFlags Gravity { get; set; }
+        public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+
+        public void SetTypeface(Android.Graphics.Typeface typeface, Android.Graphics.TypefaceStyle style) { }
     }
 
     public class EditText : TextView
@@ -495,6 +501,30 @@ namespace Android.Graphics
         public byte G => (byte)(ToArgb >> 8);
         public byte B => (byte)ToArgb;
         public static Color Argb(int a, int r, int g, int b) => new Color(a << 24 | r << 16 | g << 8 | b);
+    }
+
+    public sealed class Typeface
+    {
+        public static Typeface Default { get; } = new Typeface();
+    }
+
+    public enum TypefaceStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+    }
+}
+
+namespace Android.Text.Method
+{
+    public interface ITransformationMethod
+    {
+    }
+
+    /// <summary>Shows a password's characters as dots.</summary>
+    public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod
+    {
     }
 }
 

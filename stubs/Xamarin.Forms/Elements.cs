@@ -157,6 +157,9 @@ namespace Xamarin.Forms
 
         public void Unfocus() => IsFocused = false;
 
+        /// <summary>Nothing is laid out here, so nothing is measured again.</summary>
+        protected void InvalidateMeasure() { }
+
         /// <summary>The size the element asks for; nothing is laid out here.</summary>
         protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(widthConstraint, 0), new Size(0, 0));
     }
@@ -911,6 +914,49 @@ namespace Xamarin.Forms
         Single,
     }
 
+    public abstract class Behavior : BindableObject
+    {
+    }
+
+    /// <summary>A behaviour attached to an element of the type.</summary>
+    public abstract class Behavior<T> : Behavior where T : BindableObject
+    {
+        protected virtual void OnAttachedTo(T bindable) { }
+        protected virtual void OnDetachingFrom(T bindable) { }
+    }
+
+    public class CheckedChangedEventArgs : EventArgs
+    {
+        public CheckedChangedEventArgs(bool value) => Value = value;
+
+        public bool Value { get; }
+    }
+
+    /// <summary>One of a group of choices: checking it unchecks the others of its group beside it.</summary>
+    public class RadioButton : View
+    {
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(RadioButton), false, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) =>
+            {
+                var radio = (RadioButton)b;
+                if ((bool)n)
+                {
+                    foreach (var other in radio.Parent?.LogicalChildren.OfType<RadioButton>().Where(r => r != radio && r.GroupName == radio.GroupName) ?? Enumerable.Empty<RadioButton>())
+                    {
+                        other.IsChecked = false;
+                    }
+                }
+                radio.CheckedChanged?.Invoke(radio, new CheckedChangedEventArgs((bool)n));
+            });
+
+        public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
+        public object Content { get; set; }
+        public string GroupName { get; set; }
+        public double FontSize { get; set; }
+
+        public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
+    }
+
     public enum SelectionMode
     {
         None,
@@ -1007,7 +1053,17 @@ namespace Xamarin.Forms
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public bool HasUnevenRows { get; set; }
 
-        public override IEnumerable<Element> LogicalChildren => _cells;
+        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView),
+            propertyChanged: (b, o, n) => ((Element)b).AdoptChild(n as Element));
+        public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(ListView),
+            propertyChanged: (b, o, n) => ((Element)b).AdoptChild(n as Element));
+
+        /// <summary>A view above the items.</summary>
+        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        /// <summary>A view below the items.</summary>
+        public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
+
+        public override IEnumerable<Element> LogicalChildren => new[] { Header as Element }.Concat(_cells).Concat(new[] { Footer as Element }).Where(e => e != null);
 
         private void CreateCells()
         {

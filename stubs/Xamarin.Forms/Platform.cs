@@ -84,6 +84,17 @@ namespace Xamarin.Forms.Platform.Android
         protected void SetNativeControl(TNativeView control) => Control = control;
     }
 
+    public class EntryRenderer : ViewRenderer<Entry, global::Android.Widget.EditText>
+    {
+        public EntryRenderer(Context context) : base(context) { }
+    }
+
+    public static class ColorExtensions
+    {
+        public static global::Android.Graphics.Color ToAndroid(this Color color)
+            => global::Android.Graphics.Color.Argb((int)(color.A * 255), (int)(color.R * 255), (int)(color.G * 255), (int)(color.B * 255));
+    }
+
     public class TableViewRenderer : ViewRenderer<TableView, global::Android.Widget.ListView>
     {
         public TableViewRenderer(Context context) : base(context) { }

@@ -2,7 +2,6 @@ using CalmeTor.Core.Util;
 using CalmeTor.Core.ViewModels.Documentation.DataChart;
 using CalmeTor.Forms.Converters;
 using Microcharts.Forms;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
