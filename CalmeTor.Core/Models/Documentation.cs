@@ -87,6 +87,7 @@ namespace CalmeTor.Core.Models.Documentation
     public enum FieldKind
     {
         Label, Text, TextMultiline, Int, PhoneNumber, Bool, Date, Time, Child, Combobox, MultiChoice, PickerRadio, MultipleChoiceEnum, TextFormated,
+        InfoButton, ConsultingTopicsList, PdfViewer,
     }
 
     /// <summary>A documentation field: its area, the section it shows in, its German name, kind, info text and choices.
@@ -135,12 +136,17 @@ namespace CalmeTor.Core.Models.Documentation
             new DocumentationField(DocumentationGroupNames.PreliminaryTalks, "Vorgespräch", "Besprochene Themen", FieldKind.MultipleChoiceEnum, "Die Themen des Gesprächs.", "Ernährung", "Geburtsvorbereitung", "Stillen", "Wochenbett"),
             new DocumentationField(DocumentationGroupNames.Consultation, "Beratung", "Beschwerden", FieldKind.MultiChoice, "Beschwerden, zu denen beraten wurde.", "Übelkeit", "Rückenschmerzen", "Wadenkrämpfe", "Sodbrennen"),
             new DocumentationField(DocumentationGroupNames.Consultation, "Beratung", "Dauer der Beratung (Minuten)", FieldKind.Int, "Die Dauer in Minuten."),
+            new DocumentationField(DocumentationGroupNames.Consultation, "Beratung", "Beratungsthemen", FieldKind.ConsultingTopicsList, "Die Themen der Beratung in der Schwangerschaft.",
+                "Ernährung und Bewegung", "Beschwerden", "Vorsorgeuntersuchungen", "Geburtsvorbereitung", "Stillen"),
             new DocumentationField(DocumentationGroupNames.PregnancyExaminations, Findings, "Schwangerschaftswoche", FieldKind.TextFormated, "Vollendete Wochen und Tage, z. B. 32+4.", "+", "2", "1", "SSW"),
             new DocumentationField(DocumentationGroupNames.PregnancyExaminations, Findings, "Blutdruck", FieldKind.TextFormated, "Systolisch/diastolisch in mmHg.", "/", "3", "3", "mmHg"),
             new DocumentationField(DocumentationGroupNames.PregnancyExaminations, Findings, "Uhrzeit der Untersuchung", FieldKind.Time, "Wann untersucht wurde."),
             new DocumentationField(DocumentationGroupNames.PregnancyExaminations, Findings, "Herztöne des Kindes", FieldKind.Bool, "Kindliche Herztöne gehört?"),
             new DocumentationField(DocumentationGroupNames.Postpartum, Mother, "Stillen", FieldKind.Combobox, "Wie das Kind ernährt wird.", "voll gestillt", "teilweise gestillt", "Flasche"),
             new DocumentationField(DocumentationGroupNames.Postpartum, Mother, "Rückbildung des Uterus", FieldKind.PickerRadio, "Der Stand der Gebärmutter.", "zeitgerecht", "verzögert"),
+            new DocumentationField(DocumentationGroupNames.Postpartum, Mother, "Hinweise zur Rückbildung", FieldKind.InfoButton,
+                "Rückbildungsgymnastik ab der 6. Woche nach der Geburt; bis dahin nicht schwer heben."),
+            new DocumentationField(DocumentationGroupNames.Postpartum, Mother, "Merkblatt Stillen", FieldKind.PdfViewer, "Das Merkblatt für die Mutter.", "Merkblatt_Stillen.pdf"),
             new DocumentationField(DocumentationGroupNames.Postpartum, Children, "Kinder", FieldKind.Child, "Die Doku jedes Kindes."),
             new DocumentationField(DocumentationGroupNames.Child, "Kind", "Gewicht", FieldKind.TextFormated, "Das Gewicht in Gramm; die Statistik zeigt die Gewichtskurve.", "", "4", "0", "g", "weight"),
             new DocumentationField(DocumentationGroupNames.Child, "Kind", "Körperlänge", FieldKind.TextFormated, "Die Länge in cm; die Statistik zeigt die Wachstumskurve mit den Messungen.", "", "2", "0", "cm", "length"),

@@ -70,6 +70,8 @@ namespace CalmeTor.Core.ViewModels.Documentation
             SelectEncounterCommand = new MvxAsyncCommand<Encounter>(encounter =>
                 this.NavigateAndRefresh<EncounterNavigateFromViewModel, DocumentationRequest>(navigationService, new DocumentationRequest(MedicalCase, encounter)));
             ShowOldDocumentationsCommand = new MvxAsyncCommand(() => navigationService.Navigate<DataChart.DocumentationViewModel>());
+            (PrintAllCommand, PrintOverviewCommand) = DocumentationPrint.Commands(databaseFactory, externalApplicationsService, () => MedicalCase);
+            PrintCommand = PrintAllCommand;
         }
 
         public MedicalCase MedicalCase
@@ -134,9 +136,9 @@ namespace CalmeTor.Core.ViewModels.Documentation
         public IMvxAsyncCommand SendMailCommand { get; }
         public IMvxAsyncCommand DocumentWithNewEncounterCommand { get; }
         public IMvxAsyncCommand SelectEncounterCommand { get; }
-        public IMvxAsyncCommand PrintCommand { get; protected set; }
-        public IMvxAsyncCommand PrintAllCommand { get; protected set; }
-        public IMvxAsyncCommand PrintOverviewCommand { get; protected set; }
+        public IMvxAsyncCommand PrintCommand { get; }
+        public IMvxAsyncCommand PrintAllCommand { get; }
+        public IMvxAsyncCommand PrintOverviewCommand { get; }
         public IMvxAsyncCommand ShowPractitonerInfoCommand { get; protected set; }
         public IMvxAsyncCommand ShowOldDocumentationsCommand { get; }
 
@@ -167,9 +169,12 @@ namespace CalmeTor.Core.ViewModels.Documentation
         private readonly IMvxNavigationService _navigationService;
         private DocumentationRequest _request;
 
-        public EncounterNavigateFromViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService)
+        public EncounterNavigateFromViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService,
+            IExternalApplicationsService externalApplicationsService)
         {
             _navigationService = navigationService;
+            (PrintAllCommand, PrintOverviewCommand) = DocumentationPrint.Commands(databaseFactory, externalApplicationsService, () => _request.MedicalCase);
+            PrintCommand = PrintAllCommand;
             CancelCommand = new MvxAsyncCommand(() => navigationService.Close(this, true));
             EncounterReportAsyncCommand = new MvxAsyncCommand(async () =>
             {
@@ -202,9 +207,9 @@ namespace CalmeTor.Core.ViewModels.Documentation
         public IMvxAsyncCommand EncounterReportAsyncCommand { get; }
         public IMvxAsyncCommand DocumentWithEncounterCommand { get; }
         public IMvxAsyncCommand SelectEncounterCommand { get; }
-        public IMvxAsyncCommand PrintCommand { get; protected set; }
-        public IMvxAsyncCommand PrintAllCommand { get; protected set; }
-        public IMvxAsyncCommand PrintOverviewCommand { get; protected set; }
+        public IMvxAsyncCommand PrintCommand { get; }
+        public IMvxAsyncCommand PrintAllCommand { get; }
+        public IMvxAsyncCommand PrintOverviewCommand { get; }
         public IMvxAsyncCommand ShowBlobDataCommand { get; protected set; }
 
         public override void Prepare(DocumentationRequest parameter) => _request = parameter;
@@ -480,15 +485,18 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
     /// <summary>The documentation areas in a visit: master data, anamnesis, the pregnancy areas, postpartum and forms; the visits.</summary>
     public class DocFilterSelectionViewModel : DocFilterPregnancySelectionViewModel
     {
-        public DocFilterSelectionViewModel(IMvxNavigationService navigationService) : base(navigationService)
+        public DocFilterSelectionViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IExternalApplicationsService externalApplicationsService)
+            : base(navigationService)
         {
+            (PrintAllCommand, PrintOverviewCommand) = DocumentationPrint.Commands(databaseFactory, externalApplicationsService, () => Request.MedicalCase);
+            PrintCommand = PrintAllCommand;
             OpenPregnancyCollectionCommand = new MvxAsyncCommand(() => navigationService.Navigate<DocFilterPregnancySelectionViewModel, DocumentationRequest>(Request));
         }
 
         public IMvxAsyncCommand OpenPregnancyCollectionCommand { get; }
-        public IMvxAsyncCommand PrintCommand { get; protected set; }
-        public IMvxAsyncCommand PrintAllCommand { get; protected set; }
-        public IMvxAsyncCommand PrintOverviewCommand { get; protected set; }
+        public IMvxAsyncCommand PrintCommand { get; }
+        public IMvxAsyncCommand PrintAllCommand { get; }
+        public IMvxAsyncCommand PrintOverviewCommand { get; }
         public IMvxAsyncCommand ShowBlobDataCommand { get; protected set; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CalmeTor.Core.Database;
@@ -15,6 +16,7 @@ using HCalmeTor.Core.Models;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
+using Xamarin.Essentials;
 
 namespace CalmeTor.Core.ViewModels.Documentation.Mios
 {
@@ -241,19 +243,38 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
         public Child MioTile { get; }
     }
 
+    /// <summary>A text to read: its message shows on a tap.</summary>
     public class InfoButtonTile : MioTile
     {
-        public InfoButtonTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null) { }
+        public InfoButtonTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null)
+        {
+            ShowMessageCommand = new MvxAsyncCommand(() => owner.OpenCommand.ExecuteAsync(this));
+        }
+
+        public IMvxAsyncCommand ShowMessageCommand { get; }
     }
 
+    /// <summary>The list of consulting topics (the field's choices), shown on a tap.</summary>
     public class ConsultingTopicsListButtonTile : MioTile
     {
-        public ConsultingTopicsListButtonTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null) { }
+        public ConsultingTopicsListButtonTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null)
+        {
+            ShowtopicslistCommand = new MvxAsyncCommand(() => owner.OpenCommand.ExecuteAsync(this));
+        }
+
+        public IMvxAsyncCommand ShowtopicslistCommand { get; }
     }
 
+    /// <summary>A PDF document shipped with the app (the field's first choice), opened by its button.</summary>
     public class PdfViewerTile : MioTile
     {
-        public PdfViewerTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null) { }
+        public PdfViewerTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null)
+        {
+            ButtonOnClickedCommand = new MvxAsyncCommand(() => owner.OpenCommand.ExecuteAsync(this));
+        }
+
+        public string Name => Field.Name;
+        public IMvxAsyncCommand ButtonOnClickedCommand { get; }
     }
 
     public class BlobTile : MioTile
@@ -281,6 +302,7 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
         private readonly Func<DatabaseContext> _databaseFactory;
         private readonly IAlertsService _alertsService;
         private readonly IOptionsService _optionsService;
+        private readonly IExternalApplicationsService _externalApplicationsService;
         private readonly HashSet<string> _folded = new HashSet<string>();
         private DocumentationRequest _request;
         private List<MioTile> _tiles;
@@ -290,8 +312,10 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
         private string _searchTerm;
         private IList<MioGroup> _groupedMioEntries = new List<MioGroup>();
 
-        public AllMioViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService, IOptionsService optionsService)
+        public AllMioViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService, IOptionsService optionsService,
+            IExternalApplicationsService externalApplicationsService)
         {
+            _externalApplicationsService = externalApplicationsService;
             _navigationService = navigationService;
             _databaseFactory = databaseFactory;
             _alertsService = alertsService;
@@ -381,6 +405,9 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
             FieldKind.PickerRadio => new PickerRadioTile(field, this, value, lastValue),
             FieldKind.MultipleChoiceEnum => new MultipleChoiceEnumTile(field, this, value, lastValue),
             FieldKind.TextFormated => new TextFormatedTile(field, this, value, lastValue),
+            FieldKind.InfoButton => new InfoButtonTile(field, this),
+            FieldKind.ConsultingTopicsList => new ConsultingTopicsListButtonTile(field, this),
+            FieldKind.PdfViewer => new PdfViewerTile(field, this),
             _ => new BaseTextTile(field, this, value, lastValue),
         };
 
@@ -447,10 +474,26 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
             return _navigationService.Navigate<WeightChartViewModel, DataChartRequest>(new DataChartRequest(birth, weights));
         }
 
-        /// <summary>A child opens its own documentation in this visit; a list of choices opens its page and takes the chosen ones.</summary>
+        /// <summary>A child opens its own documentation in this visit; a text, the topics or a PDF document show; a list of choices opens its
+        /// page and takes the chosen ones.</summary>
         private async Task OpenAsync(MioTile tile)
         {
-            if (tile is ChildTileWrapper child)
+            if (tile is InfoButtonTile || tile is ConsultingTopicsListButtonTile)
+            {
+                await _alertsService.DisplayAlertAsync(tile.MioPropertyNameGerman, tile is InfoButtonTile ? tile.Field.Info : string.Join(Environment.NewLine, tile.Field.Choices),
+                    Resources.General.Ok);
+            }
+            else if (tile is PdfViewerTile)
+            {
+                var path = Path.Combine(FileSystem.AppDataDirectory, tile.Field.Choices[0]);
+                using (var document = GetType().Assembly.GetManifestResourceStream("CalmeTor.Core.Resources." + tile.Field.Choices[0]))
+                using (var file = File.Create(path))
+                {
+                    await document.CopyToAsync(file);
+                }
+                await _externalApplicationsService.OpenFileAsync(path);
+            }
+            else if (tile is ChildTileWrapper child)
             {
                 await SaveMio();
                 await _navigationService.Navigate<AllMioViewModel, DocumentationRequest>(

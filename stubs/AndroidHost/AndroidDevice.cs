@@ -428,6 +428,9 @@ namespace AndroidHost
                     var shown = entry.IsPassword ? new string('•', entry.Text?.Length ?? 0) : entry.Text;
                     text.AppendLine($"{indent}[{Number(entry)}] Eingabe{(entry.IsEnabled ? "" : " (gesperrt)")}: {shown}{(string.IsNullOrEmpty(entry.Placeholder) ? "" : "  (" + entry.Placeholder + ")")}");
                     break;
+                case ImageButton imageButton when imageButton.Text == null:
+                    text.AppendLine($"{indent}[{Number(imageButton)}] (Bild {imageButton.Source})");
+                    break;
                 case Button button:
                     text.AppendLine($"{indent}[{Number(button)}] ({button.Text}){(button.IsEnabled ? "" : " (gesperrt)")}");
                     break;

@@ -28,7 +28,7 @@ namespace CalmeTor.App.Tests
 
         private async Task<Dictionary<string, MioTile>> Open(Encounter encounter, string group, Action<AllMioViewModel, Dictionary<string, MioTile>> change = null)
         {
-            var viewModel = new AllMioViewModel(null, () => new DatabaseContext(_path), null, new Options());
+            var viewModel = new AllMioViewModel(null, () => new DatabaseContext(_path), null, new Options(), null);
             viewModel.Prepare(new DocumentationRequest(_medicalCase, encounter, group));
             await viewModel.LoadMioDataData();
             var tiles = viewModel.GroupedMioEntries.SelectMany(g => g).ToDictionary(t => t.MioPropertyNameGerman);

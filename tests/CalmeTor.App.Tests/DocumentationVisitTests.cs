@@ -87,5 +87,69 @@ namespace CalmeTor.App.Tests
             Assert.Equal("Diabetes", values.Single(v => v.Field == "Vorerkrankungen").Value);
             Assert.DoesNotContain(values, v => v.Field == "Allergien");
         }
+
+        [Fact]
+        public void PrintsChartsAndTheInfoAndPdfFieldsOfTheDocumentation()
+        {
+            var anna = new Patient { Id = Guid.NewGuid(), FirstName = "Anna", LastName = "Muster" };
+            var medicalCase = new MedicalCase { Id = Guid.NewGuid(), PatientId = anna.Id, ChildName = "Lena", ChildBirthday = new DateTime(2026, 9, 1), CreatedAt = new DateTime(2026, 6, 1) };
+            var first = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, From = new DateTime(2026, 9, 10, 9, 0, 0), To = new DateTime(2026, 9, 10, 10, 0, 0) };
+            var second = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, From = new DateTime(2026, 11, 10, 9, 0, 0), To = new DateTime(2026, 11, 10, 10, 0, 0) };
+            DocumentationValue Weight(Encounter visit, string grams)
+                => new DocumentationValue { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, EncounterId = visit.Id, Child = 1, Field = "Gewicht", Value = grams, CreatedAt = visit.From };
+            var data = Phone.SeededDataDirectory(Pin, anna, medicalCase, first, second, Weight(first, "3500 g"), Weight(second, "5200 g"));
+            using var phone = new Phone(data);
+            phone.Do("type 1 " + Pin);
+            phone.Tap("GarleLix öffnen");
+            phone.Tap("Muster, Anna");
+            phone.Tap("Wochenbett, Geburt am 01.09.2026 (Lena)");
+
+            // printed in detail and as an overview: a document in the app folder, shared
+            string Printed(string command)
+            {
+                phone.Do("menu");
+                phone.Tap(command);
+                var shared = phone.WaitFor("Teilen: ").Split('\n').Single(l => l.StartsWith("Teilen: "));
+                return System.IO.File.ReadAllText(shared.Substring(shared.IndexOf('/')).Trim());
+            }
+
+            Assert.Contains("3500 g", Printed("Doku ausführlich"));
+            Assert.DoesNotContain("3500 g", Printed("Doku Übersicht"));
+            phone.Tap("10.11.2026, 09:00 – 10:00 Uhr");
+            Assert.Contains("5200 g", Printed("Doku Übersicht"));
+
+            // an info text and a PDF document
+            phone.Tap("Doku im Besuch ergänzen");
+            phone.Tap("Doku Wochenbett und Stillzeit");
+            Assert.Contains("Rückbildungsgymnastik ab der 6. Woche", phone.Tap("Bild list.png"));
+            phone.Do("1");
+            Assert.Contains("Datei öffnen: ", phone.Tap("Merkblatt Stillen"));
+            Assert.StartsWith("%PDF", System.IO.File.ReadAllText(System.IO.Path.Combine(data, "files", "Merkblatt_Stillen.pdf")));
+
+            // the child's weight chart with the percentiles chosen, her growth chart with a measurement added
+            phone.Tap("Lena");
+            var weights = phone.Do($"tap {phone.Below("Gewicht", "ic_statistics")}");
+            Assert.Contains("Kind: 0 Mon. 3,5 | 2 Mon. 5,2", weights);
+            Assert.Contains("P50: 0 Mon. 3,2 |", phone.Tap("Perzentile ♀"));
+            Assert.Contains("P50: 0 Mon. 3,3 |", phone.Tap("Perzentile ♂"));
+            phone.Do("back");
+            phone.Do($"tap {phone.Below("Körperlänge", "ic_statistics")}");
+            phone.Tap("Neue Messung Hinzufügen");
+            phone.Do($"type {phone.Number("Eingabe")} 55,5");
+            Assert.Contains("Kind: 3 Mon. 55,5", phone.Tap("Speichern"));
+            Assert.Contains("Gespeichert", phone.Screen);
+            for (var i = 0; i < 5; i++)
+            {
+                phone.Do("back");
+            }
+
+            // the sample and empty charts
+            phone.Tap("Neu");
+            Assert.Contains("Kind: 0 Mon. 3,4 |", phone.Tap("Gewichtskurve für männliches Kind"));
+            phone.Do("back");
+            var empty = phone.Tap("Wachstumskurve für männliches Kind Ohne Daten");
+            Assert.Contains("P50: 0 Mon. 49,9 |", empty);
+            Assert.Contains("Kind: \n", empty.Replace("\r", ""));
+        }
     }
 }
