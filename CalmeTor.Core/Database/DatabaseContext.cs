@@ -22,7 +22,7 @@ namespace CalmeTor.Core.Database
         private static readonly Type[] Tables =
         {
             typeof(Patient), typeof(Insurant), typeof(MedicalCase), typeof(Tour), typeof(Visit), typeof(Service), typeof(Medicine), typeof(MedicineType),
-            typeof(Encounter), typeof(Child), typeof(DocumentationValue), typeof(ChildMeasurement),
+            typeof(Encounter), typeof(Child), typeof(DocumentationValue), typeof(ChildMeasurement), typeof(Blob),
         };
 
         private static string _pin;

@@ -56,6 +56,18 @@ namespace CalmeTor.Core.Models.Documentation
         public DateTime? CreatedAt { get; set; }
     }
 
+    /// <summary>An image or document attached to the documentation of a care case, kept in the encrypted database.</summary>
+    public class Blob : IStoredModel
+    {
+        [PrimaryKey]
+        public Guid Id { get; set; }
+        [Indexed]
+        public Guid MedicalCaseId { get; set; }
+        public string BlobName { get; set; }
+        public byte[] Data { get; set; }
+        public DateTime? CreatedAt { get; set; }
+    }
+
     /// <summary>A length measurement of a child, listed in her growth chart.</summary>
     public class ChildMeasurement
     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CalmeTor.Core.Database;
@@ -17,6 +18,7 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using SQLite;
+using Xamarin.Essentials;
 
 namespace CalmeTor.Core.ViewModels.Documentation
 {
@@ -175,6 +177,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
             _navigationService = navigationService;
             (PrintAllCommand, PrintOverviewCommand) = DocumentationPrint.Commands(databaseFactory, externalApplicationsService, () => _request.MedicalCase);
             PrintCommand = PrintAllCommand;
+            ShowBlobDataCommand = BlobListViewModel.ShowCommand(navigationService, databaseFactory, alertsService, () => _request);
             CancelCommand = new MvxAsyncCommand(() => navigationService.Close(this, true));
             EncounterReportAsyncCommand = new MvxAsyncCommand(async () =>
             {
@@ -210,7 +213,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
         public IMvxAsyncCommand PrintCommand { get; }
         public IMvxAsyncCommand PrintAllCommand { get; }
         public IMvxAsyncCommand PrintOverviewCommand { get; }
-        public IMvxAsyncCommand ShowBlobDataCommand { get; protected set; }
+        public IMvxAsyncCommand ShowBlobDataCommand { get; }
 
         public override void Prepare(DocumentationRequest parameter) => _request = parameter;
     }
@@ -485,11 +488,13 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
     /// <summary>The documentation areas in a visit: master data, anamnesis, the pregnancy areas, postpartum and forms; the visits.</summary>
     public class DocFilterSelectionViewModel : DocFilterPregnancySelectionViewModel
     {
-        public DocFilterSelectionViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IExternalApplicationsService externalApplicationsService)
+        public DocFilterSelectionViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IExternalApplicationsService externalApplicationsService,
+            IAlertsService alertsService)
             : base(navigationService)
         {
             (PrintAllCommand, PrintOverviewCommand) = DocumentationPrint.Commands(databaseFactory, externalApplicationsService, () => Request.MedicalCase);
             PrintCommand = PrintAllCommand;
+            ShowBlobDataCommand = BlobListViewModel.ShowCommand(navigationService, databaseFactory, alertsService, () => Request);
             OpenPregnancyCollectionCommand = new MvxAsyncCommand(() => navigationService.Navigate<DocFilterPregnancySelectionViewModel, DocumentationRequest>(Request));
         }
 
@@ -497,6 +502,63 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
         public IMvxAsyncCommand PrintCommand { get; }
         public IMvxAsyncCommand PrintAllCommand { get; }
         public IMvxAsyncCommand PrintOverviewCommand { get; }
-        public IMvxAsyncCommand ShowBlobDataCommand { get; protected set; }
+        public IMvxAsyncCommand ShowBlobDataCommand { get; }
+    }
+
+    /// <summary>The images and documents attached to the documentation of a care case; a tap opens one.</summary>
+    public class BlobListViewModel : MvxViewModel<DocumentationRequest>
+    {
+        private DocumentationRequest _request;
+        private readonly Func<DatabaseContext> _databaseFactory;
+
+        public BlobListViewModel(Func<DatabaseContext> databaseFactory, IExternalApplicationsService externalApplicationsService)
+        {
+            _databaseFactory = databaseFactory;
+            ShowDocCommand = new MvxAsyncCommand<Blob>(async blob =>
+            {
+                var path = Path.Combine(FileSystem.AppDataDirectory, blob.BlobName);
+                await Task.Run(() => File.WriteAllBytes(path, blob.Data));
+                await externalApplicationsService.OpenFileAsync(path);
+            });
+        }
+
+        public string Header => "Bilder und Dokumente: " + _request.Header;
+        public IList<Blob> BlobList { get; private set; } = new List<Blob>();
+        public IMvxAsyncCommand ShowDocCommand { get; }
+
+        public override void Prepare(DocumentationRequest parameter) => _request = parameter;
+
+        public override async Task Initialize()
+        {
+            BlobList = await Task.Run(() =>
+            {
+                using var database = _databaseFactory();
+                return database.Connection.Table<Blob>().Where(b => b.MedicalCaseId == _request.MedicalCase.Id).OrderBy(b => b.CreatedAt).ToList();
+            });
+            await RaisePropertyChanged(nameof(BlobList));
+        }
+
+        /// <summary>"Bilder und Dokumente": first an image or document may be attached (picked on the phone), then the attachments show.</summary>
+        public static IMvxAsyncCommand ShowCommand(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory, IAlertsService alertsService,
+            Func<DocumentationRequest> request)
+            => new MvxAsyncCommand(async () =>
+            {
+                const string Attach = "Anhängen", Show = "Anhänge ansehen";
+                var choice = await alertsService.Display("Bilder und Dokumente", "Ein Bild oder Dokument anhängen oder die Anhänge ansehen?", Attach, Show, General.Cancel);
+                if (choice == Attach && await FilePicker.PickAsync() is FileResult file)
+                {
+                    var blob = new Blob { MedicalCaseId = request().MedicalCase.Id, BlobName = file.FileName, Data = await Task.Run(() => File.ReadAllBytes(file.FullPath)) };
+                    blob.IdentifyIfNew(DateTime.Now);
+                    await Task.Run(() =>
+                    {
+                        using var database = databaseFactory();
+                        database.Connection.Insert(blob);
+                    });
+                }
+                if (choice == Attach || choice == Show)
+                {
+                    await navigationService.Navigate<BlobListViewModel, DocumentationRequest>(request());
+                }
+            });
     }
 }

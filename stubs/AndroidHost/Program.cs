@@ -1,5 +1,5 @@
 // The start of the app on this machine: plays Android's part (see AndroidDevice) and reads the user's commands.
-// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--sentry DSN] [--offline] [--camera PNG]
+// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--sentry DSN] [--offline] [--camera PNG] [--file PATH]
 using System;
 using System.IO;
 using System.Linq;
@@ -54,6 +54,8 @@ namespace AndroidHost
             }
             // The picture in front of the phone's camera.
             ZXing.Net.Mobile.Forms.ZXingScannerView.CameraPicture = Option("--camera");
+            // The file that the phone's file picker offers.
+            Xamarin.Essentials.FilePicker.File = Option("--file") is string file ? Path.GetFullPath(file) : null;
             if (args.Contains("--offline"))
             {
                 Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;

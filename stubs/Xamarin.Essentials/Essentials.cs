@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials: device information, connectivity, app files, preferences and secure storage
-// (kept in the app data folder), and launcher, browser and share requests, which the host shows instead of opening them.
+// (kept in the app data folder), and launcher, browser and share requests, which the host shows instead of opening them;
+// the file picker picks the file the host is given.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -175,6 +176,25 @@ namespace Xamarin.Essentials
     {
         public FileBase(string fullPath) => FullPath = fullPath;
         public string FullPath { get; }
+        public string FileName => System.IO.Path.GetFileName(FullPath);
+    }
+
+    public class FileResult : FileBase
+    {
+        public FileResult(string fullPath) : base(fullPath) { }
+    }
+
+    public class PickOptions
+    {
+        public string PickerTitle { get; set; }
+    }
+
+    /// <summary>The phone's file picker: it offers the one file on the phone (the host's <c>--file</c>); without one the pick is cancelled.</summary>
+    public static class FilePicker
+    {
+        public static string File { get; set; }
+
+        public static Task<FileResult> PickAsync(PickOptions options = null) => Task.FromResult(File == null ? null : new FileResult(File));
     }
 
     public class ReadOnlyFile : FileBase

@@ -89,7 +89,7 @@ namespace CalmeTor.App.Tests
         }
 
         [Fact]
-        public void PrintsChartsAndTheInfoAndPdfFieldsOfTheDocumentation()
+        public void PrintsImagesChartsAndTheInfoAndPdfFieldsOfTheDocumentation()
         {
             var anna = new Patient { Id = Guid.NewGuid(), FirstName = "Anna", LastName = "Muster" };
             var medicalCase = new MedicalCase { Id = Guid.NewGuid(), PatientId = anna.Id, ChildName = "Lena", ChildBirthday = new DateTime(2026, 9, 1), CreatedAt = new DateTime(2026, 6, 1) };
@@ -98,7 +98,9 @@ namespace CalmeTor.App.Tests
             DocumentationValue Weight(Encounter visit, string grams)
                 => new DocumentationValue { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, EncounterId = visit.Id, Child = 1, Field = "Gewicht", Value = grams, CreatedAt = visit.From };
             var data = Phone.SeededDataDirectory(Pin, anna, medicalCase, first, second, Weight(first, "3500 g"), Weight(second, "5200 g"));
-            using var phone = new Phone(data);
+            var picture = System.IO.Path.Combine(data, "ultraschall.png");
+            System.IO.File.WriteAllBytes(picture, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+            using var phone = new Phone(data, $"--file \"{picture}\"");
             phone.Do("type 1 " + Pin);
             phone.Tap("GarleLix öffnen");
             phone.Tap("Muster, Anna");
@@ -118,8 +120,16 @@ namespace CalmeTor.App.Tests
             phone.Tap("10.11.2026, 09:00 – 10:00 Uhr");
             Assert.Contains("5200 g", Printed("Doku Übersicht"));
 
-            // an info text and a PDF document
+            // an image attached to the documentation, listed and opened
             phone.Tap("Doku im Besuch ergänzen");
+            phone.Do("menu");
+            phone.Tap("Bilder-/Dokumenten-Verwaltung");
+            phone.Do("1");
+            var opened = phone.Tap("ultraschall.png").Split('\n').Single(l => l.StartsWith("Datei öffnen: "));
+            Assert.Equal(System.IO.File.ReadAllBytes(picture), System.IO.File.ReadAllBytes(opened.Substring("Datei öffnen: ".Length).Trim()));
+            phone.Do("back");
+
+            // an info text and a PDF document
             phone.Tap("Doku Wochenbett und Stillzeit");
             Assert.Contains("Rückbildungsgymnastik ab der 6. Woche", phone.Tap("Bild list.png"));
             phone.Do("1");
