@@ -243,12 +243,12 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
         public Child MioTile { get; }
     }
 
-    /// <summary>A text to read: its message shows on a tap.</summary>
+    /// <summary>A text to read: its info text shows on a tap.</summary>
     public class InfoButtonTile : MioTile
     {
         public InfoButtonTile(DocumentationField field, BaseViewModel owner) : base(field, owner, null, null)
         {
-            ShowMessageCommand = new MvxAsyncCommand(() => owner.OpenCommand.ExecuteAsync(this));
+            ShowMessageCommand = new MvxAsyncCommand(() => owner.ShowInfoAsync(this));
         }
 
         public IMvxAsyncCommand ShowMessageCommand { get; }
@@ -474,14 +474,13 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
             return _navigationService.Navigate<WeightChartViewModel, DataChartRequest>(new DataChartRequest(birth, weights));
         }
 
-        /// <summary>A child opens its own documentation in this visit; a text, the topics or a PDF document show; a list of choices opens its
+        /// <summary>A child opens its own documentation in this visit; the topics or a PDF document show; a list of choices opens its
         /// page and takes the chosen ones.</summary>
         private async Task OpenAsync(MioTile tile)
         {
-            if (tile is InfoButtonTile || tile is ConsultingTopicsListButtonTile)
+            if (tile is ConsultingTopicsListButtonTile)
             {
-                await _alertsService.DisplayAlertAsync(tile.MioPropertyNameGerman, tile is InfoButtonTile ? tile.Field.Info : string.Join(Environment.NewLine, tile.Field.Choices),
-                    Resources.General.Ok);
+                await _alertsService.DisplayAlertAsync(tile.MioPropertyNameGerman, string.Join(Environment.NewLine, tile.Field.Choices), Resources.General.Ok);
             }
             else if (tile is PdfViewerTile)
             {

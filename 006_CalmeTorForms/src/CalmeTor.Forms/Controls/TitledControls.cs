@@ -162,27 +162,19 @@ namespace CalmeTor.Forms.Controls
             };
 
         public static View LastValue(BindableObject control, string path)
-            => new Label { TextColor = Color.Gray, FontSize = 12 }.Bound(Label.TextProperty, path, control, converter: new LastValueConverter());
+        {
+            var label = new Label { TextColor = Color.Gray, FontSize = 12 };
+            label.SetBinding(Label.TextProperty, new Binding(path, stringFormat: "Zuletzt: {0}", source: control));
+            return label;
+        }
 
         /// <summary>An icon that runs its command when tapped; without a command it is hidden.</summary>
         private static View Icon(string source, string commandPath, BindableObject control)
         {
             var tap = new TapGestureRecognizer().Bound(TapGestureRecognizer.CommandProperty, commandPath, control);
-            var icon = new Image { Source = source }.Bound(VisualElement.IsVisibleProperty, commandPath, control, converter: new NotNullConverter());
+            var icon = new Image { Source = source }.Bound(VisualElement.IsVisibleProperty, commandPath, control, converter: Converters.Converters.NotNullConverter);
             icon.GestureRecognizers.Add(tap);
             return icon;
-        }
-
-        private sealed class NotNullConverter : IValueConverter
-        {
-            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value != null;
-            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
-        }
-
-        private sealed class LastValueConverter : IValueConverter
-        {
-            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value == null ? null : "Zuletzt: " + value;
-            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
         }
     }
 
