@@ -72,6 +72,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
             SelectEncounterCommand = new MvxAsyncCommand<Encounter>(encounter =>
                 this.NavigateAndRefresh<EncounterNavigateFromViewModel, DocumentationRequest>(navigationService, new DocumentationRequest(MedicalCase, encounter)));
             ShowOldDocumentationsCommand = new MvxAsyncCommand(() => navigationService.Navigate<DataChart.DocumentationViewModel>());
+            ShowPractitonerInfoCommand = new MvxAsyncCommand(() => navigationService.Navigate<PractitionerListViewModel, MedicalCase>(MedicalCase));
             (PrintAllCommand, PrintOverviewCommand) = DocumentationPrint.Commands(databaseFactory, externalApplicationsService, () => MedicalCase);
             PrintCommand = PrintAllCommand;
         }
@@ -430,6 +431,31 @@ namespace CalmeTor.Core.ViewModels.Documentation
                 child.IdentifyIfNew(DateTime.Now);
                 connection.Insert(child);
             }
+        }
+    }
+
+    /// <summary>"Dokumentation teilen": the midwives who documented the care case (the names its saved values record), each once.</summary>
+    public class PractitionerListViewModel : MvxViewModel<MedicalCase>
+    {
+        private readonly Func<DatabaseContext> _databaseFactory;
+        private MedicalCase _medicalCase;
+
+        public PractitionerListViewModel(Func<DatabaseContext> databaseFactory) => _databaseFactory = databaseFactory;
+
+        public string Header => "Hebammen der Dokumentation von " + _medicalCase.Patient?.NameWithComma;
+        public IList<string> PractitionerList { get; private set; } = new List<string>();
+
+        public override void Prepare(MedicalCase parameter) => _medicalCase = parameter;
+
+        public override async Task Initialize()
+        {
+            PractitionerList = await Task.Run(() =>
+            {
+                using var database = _databaseFactory();
+                return database.Connection.Table<DocumentationValue>().Where(v => v.MedicalCaseId == _medicalCase.Id).ToList()
+                    .Select(v => v.Midwife).Where(m => !string.IsNullOrWhiteSpace(m)).Distinct().OrderBy(m => m).ToList();
+            });
+            await RaisePropertyChanged(nameof(PractitionerList));
         }
     }
 

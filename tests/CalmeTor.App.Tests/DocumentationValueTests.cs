@@ -17,18 +17,21 @@ namespace CalmeTor.App.Tests
     {
         private sealed class Options : IOptionsService
         {
+            public string FirstName { get; set; } = "Hanna";
+
             public T GetOption<T>(OptionIdentifier<T> identifier, bool cached = true)
-                => (T)(object)(identifier.Name == OptionIdentifiers.FirstName.Name ? "Hanna" : identifier.Name == OptionIdentifiers.LastName.Name ? "Berg" : null);
+                => (T)(object)(identifier.Name == OptionIdentifiers.FirstName.Name ? FirstName : identifier.Name == OptionIdentifiers.LastName.Name ? "Berg" : null);
 
             public void SetOption<T>(OptionIdentifier<T> identifier, T value) => throw new NotSupportedException();
         }
 
         private readonly string _path = new QrCodeTests.Paths().GetDatabasePath(DatabaseContext.DatabaseName);
         private readonly MedicalCase _medicalCase = new MedicalCase { Id = Guid.NewGuid() };
+        private readonly Options _midwife = new Options();
 
         private async Task<Dictionary<string, MioTile>> Open(Encounter encounter, string group, Action<AllMioViewModel, Dictionary<string, MioTile>> change = null)
         {
-            var viewModel = new AllMioViewModel(null, () => new DatabaseContext(_path), null, new Options(), null);
+            var viewModel = new AllMioViewModel(null, () => new DatabaseContext(_path), null, _midwife, null);
             viewModel.Prepare(new DocumentationRequest(_medicalCase, encounter, group));
             await viewModel.LoadMioDataData();
             var tiles = viewModel.GroupedMioEntries.SelectMany(g => g).ToDictionary(t => t.MioPropertyNameGerman);
@@ -82,6 +85,33 @@ namespace CalmeTor.App.Tests
                 var saved = database.Connection.Table<DocumentationValue>().ToList();
                 Assert.Equal(8, saved.Count);
                 Assert.All(saved, v => Assert.Equal(("Hanna Berg", first.Id), (v.Midwife, v.EncounterId)));
+            }
+            finally
+            {
+                DatabaseContext.Logout();
+            }
+        }
+
+        [Fact]
+        public async Task TheDocumentationIsSharedWithEachMidwifeWhoDocumentedItOnce()
+        {
+            using var database = new DatabaseContext(_path);
+            database.SetPin("1111");
+            try
+            {
+                var encounter = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = _medicalCase.Id };
+                await Open(encounter, DocumentationGroupNames.Anamnesis, (viewModel, tiles) => tiles["Allergien"].Value = "Nüsse");
+                _midwife.FirstName = "Lena";
+                await Open(encounter, DocumentationGroupNames.Anamnesis, (viewModel, tiles) =>
+                {
+                    tiles["Allergien"].Value = "Pollen";
+                    ((BoolTile)tiles["Raucherin"]).BoolVal = true;
+                });
+
+                var practitioners = new PractitionerListViewModel(() => new DatabaseContext(_path));
+                practitioners.Prepare(_medicalCase);
+                await practitioners.Initialize();
+                Assert.Equal(new[] { "Hanna Berg", "Lena Berg" }, practitioners.PractitionerList);
             }
             finally
             {
