@@ -241,15 +241,15 @@ namespace CalmeTor.Core.Documentation.DataCharts.ViewModels
         public override async Task Initialize()
         {
             var documentation = Request.Documentation;
-            var measurements = documentation == null ? Request.Measurements : await Task.Run(() =>
+            var measurements = documentation == null ? Request.Measurements.Select(m => (Guid.NewGuid(), m.Item1, m.Item2)).ToList() : await Task.Run(() =>
             {
                 using var database = _databaseFactory();
                 return database.Connection.Table<ChildMeasurement>().Where(m => m.MedicalCaseId == documentation.MedicalCase.Id && m.Child == documentation.Child).ToList()
-                    .Select(m => (m.DateOfMeasurement, m.Measurement)).ToList();
+                    .Select(m => (m.Id, m.DateOfMeasurement, m.Measurement)).ToList();
             });
-            foreach (var (date, value) in measurements.OrderBy(m => m.Item1))
+            foreach (var (id, date, value) in measurements.OrderBy(m => m.Item2))
             {
-                DataEntries.Add(new MeasurementEntry { Id = Guid.NewGuid(), DateOfMeasurement = date, Measurement = value.ToString(CultureInfo.CurrentCulture), IsSaved = true });
+                DataEntries.Add(new MeasurementEntry { Id = id, DateOfMeasurement = date, Measurement = value.ToString(CultureInfo.CurrentCulture), IsSaved = true });
             }
             Update();
         }

@@ -91,6 +91,12 @@ namespace CalmeTor.App.Tests
                 reopened.Prepare(new DataChartRequest(new DateTime(2026, 1, 1), new List<(DateTime, decimal)>(), documentation));
                 await reopened.Initialize();
                 Assert.Equal(new[] { "50", "58,5" }, reopened.DataEntries.Select(e => e.Measurement));
+
+                // changed and deleted in the reopened chart, the stored rows follow
+                reopened.DataEntries.Last().Measurement = "58,9";
+                await reopened.EditSaveCommand.ExecuteAsync(reopened.DataEntries.Last());
+                await reopened.DeleteCommand.ExecuteAsync(reopened.DataEntries.First());
+                Assert.Equal(new[] { 58.9m }, database.Connection.Table<ChildMeasurement>().ToList().Select(m => m.Measurement));
             }
             finally
             {
