@@ -601,7 +601,8 @@ namespace CalmeTor.Core.ViewModels.Contacts
                 patient.City = kvk.City;
                 patient.CountryCode = kvk.CountryCode;
                 insurant.InsurantNumber = kvk.InsurantNumber;
-                insurant.CardIk = kvk.InsuranceInstitutionCode;
+                // the old card's eight-digit code (tag 81) becomes the nine-digit IK: '10' and its last seven digits
+                insurant.CardIk = kvk.InsuranceInstitutionCode?.Length == 8 ? "10" + kvk.InsuranceInstitutionCode.Substring(1) : kvk.InsuranceInstitutionCode;
                 insurant.InsuranceName = kvk.InsuranceName;
                 insurant.InsuranceEndDate = kvk.ValidUntil;
                 Card = null;

@@ -182,6 +182,7 @@ namespace CalmeTor.App.Tests
             var read = phone.WaitFor("Neue Versichertendaten");
             Assert.Contains("Jördis Weißenfels", read);
             Assert.Contains("452329117", read);
+            Assert.Contains("AOK PLUS, IK 107299005", read);
             Assert.Contains("Weißenfels, Jördis", phone.Tap("Speichern"));
         }
 
