@@ -20,7 +20,7 @@ namespace CalmeTor.Core.Converters
 
     public class StringIsNullOrWhiteSpaceToBooleanConverter : MvxValueConverter<string, bool>
     {
-        protected override bool Convert(string value, Type targetType, object parameter, CultureInfo culture) => string.IsNullOrWhiteSpace(value);
+        protected override bool Convert(string value, Type targetType, object parameter, CultureInfo culture) => !string.IsNullOrWhiteSpace(value);
     }
 
     public class NotNullConverter : IMvxValueConverter

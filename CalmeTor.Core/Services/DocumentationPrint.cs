@@ -14,7 +14,7 @@ using Xamarin.Essentials;
 namespace CalmeTor.Core.Services
 {
     /// <summary>The documentation of a care case as a document in the app folder, handed on to print or share it: in detail every visit with its
-    /// values, or as an overview each field's newest value by area.</summary>
+    /// values, or as an overview each field's value of the latest visit by area.</summary>
     public static class DocumentationPrint
     {
         public static string Write(MedicalCase medicalCase, List<Encounter> encounters, List<DocumentationValue> values, bool detailed)
@@ -31,7 +31,8 @@ namespace CalmeTor.Core.Services
             }
             else
             {
-                foreach (var area in values.GroupBy(v => Area(v)).OrderBy(g => g.Key))
+                var from = encounters.ToDictionary(e => e.Id, e => e.From);
+                foreach (var area in values.OrderByDescending(v => from.GetValueOrDefault(v.EncounterId)).GroupBy(v => Area(v)).OrderBy(g => g.Key))
                 {
                     html.Append($"<h2>{Encode(area.Key)}</h2>");
                     Table(html, area);
@@ -62,11 +63,12 @@ namespace CalmeTor.Core.Services
             return (new MvxAsyncCommand(() => PrintAsync(true)), new MvxAsyncCommand(() => PrintAsync(false)));
         }
 
-        /// <summary>The values as rows of field and value, a child's marked; each field once, with its newest value.</summary>
+        /// <summary>The values as rows of field and value, a child's marked; each field once, with its first value (a visit's newest save, the
+        /// overview's ordered by visit, the latest first).</summary>
         private static void Table(StringBuilder html, IEnumerable<DocumentationValue> values)
         {
             html.Append("<table>");
-            foreach (var value in values.GroupBy(v => (v.Child, v.Field)).Select(g => g.OrderByDescending(v => v.CreatedAt).First()).OrderBy(v => v.Child))
+            foreach (var value in values.GroupBy(v => (v.Child, v.Field)).Select(g => g.First()).OrderBy(v => v.Child))
             {
                 html.Append($"<tr><td>{(value.Child == 0 ? "" : $"Kind {value.Child}: ")}{Encode(value.Field)}</td><td>{Encode(value.Value)}</td></tr>");
             }

@@ -364,7 +364,7 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
 
         public override void Prepare(DocumentationRequest parameter) => _request = parameter;
 
-        /// <summary>Reads the fields' values once: each field's value in this visit, and its newest value from another visit.</summary>
+        /// <summary>Reads the fields' values once: each field's value in this visit, and its value in the latest visit before it.</summary>
         public async Task LoadMioDataData()
         {
             if (_tiles != null)
@@ -379,11 +379,12 @@ namespace CalmeTor.Core.ViewModels.Documentation.Mios
                     database.Connection.Children(_request.MedicalCase), database.Connection.Table<Encounter>().Where(e => e.MedicalCaseId == _request.MedicalCase.Id).ToList());
             });
             (_values, _children, _encounters) = (values, children, encounters);
+            var before = encounters.Where(e => e.From < _request.Encounter.From).ToDictionary(e => e.Id, e => e.From);
             foreach (var field in DocumentationCatalogue.Fields.Where(f => f.Group == _request.Group))
             {
                 var history = History(field).ToList();
                 var value = history.FirstOrDefault(v => v.EncounterId == _request.Encounter.Id)?.Value;
-                var lastValue = history.FirstOrDefault(v => v.EncounterId != _request.Encounter.Id)?.Value;
+                var lastValue = history.Where(v => before.ContainsKey(v.EncounterId)).OrderByDescending(v => before[v.EncounterId]).FirstOrDefault()?.Value;
                 _tiles.AddRange(field.Kind == FieldKind.Child
                     ? children.Select(c => (MioTile)new ChildTileWrapper(field, this, c))
                     : new[] { CreateTile(field, value, lastValue) });

@@ -50,8 +50,9 @@ namespace CalmeTor.App.Tests
             database.SetPin("1111");
             try
             {
-                var first = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = _medicalCase.Id };
-                var second = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = _medicalCase.Id };
+                var first = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = _medicalCase.Id, From = new DateTime(2026, 11, 2) };
+                var second = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = _medicalCase.Id, From = new DateTime(2026, 11, 9) };
+                database.Connection.InsertAll(new[] { first, second });
                 await Open(first, DocumentationGroupNames.Anamnesis, (viewModel, tiles) =>
                 {
                     var diseases = (MultiChoiceTile)tiles["Vorerkrankungen"];
@@ -85,6 +86,32 @@ namespace CalmeTor.App.Tests
                 var saved = database.Connection.Table<DocumentationValue>().ToList();
                 Assert.Equal(8, saved.Count);
                 Assert.All(saved, v => Assert.Equal(("Hanna Berg", first.Id), (v.Midwife, v.EncounterId)));
+            }
+            finally
+            {
+                DatabaseContext.Logout();
+            }
+        }
+
+        [Fact]
+        public async Task TheLastValueAndTheOverviewAreThoseOfTheLatestVisitByItsDate()
+        {
+            using var database = new DatabaseContext(_path);
+            database.SetPin("1111");
+            try
+            {
+                Encounter Visit(int day) => new Encounter { Id = Guid.NewGuid(), MedicalCaseId = _medicalCase.Id, From = new DateTime(2026, 11, day, 9, 0, 0) };
+                var (early, middle, late) = (Visit(1), Visit(10), Visit(20));
+                database.Connection.InsertAll(new[] { early, middle, late });
+                await Open(middle, DocumentationGroupNames.Anamnesis, (viewModel, tiles) => tiles["Allergien"].Value = "Pollen");
+                // the earlier visit corrected afterwards
+                await Open(early, DocumentationGroupNames.Anamnesis, (viewModel, tiles) => tiles["Allergien"].Value = "Nüsse");
+
+                Assert.Null((await Open(early, DocumentationGroupNames.Anamnesis))["Allergien"].LastValue);
+                Assert.Equal("Pollen", (await Open(late, DocumentationGroupNames.Anamnesis))["Allergien"].LastValue);
+                var overview = System.IO.File.ReadAllText(DocumentationPrint.Write(_medicalCase, database.Connection.Table<Encounter>().ToList(),
+                    database.Connection.CurrentValues(_medicalCase.Id), false));
+                Assert.Contains("<td>Allergien</td><td>Pollen</td>", overview);
             }
             finally
             {

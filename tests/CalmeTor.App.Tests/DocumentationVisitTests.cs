@@ -97,7 +97,8 @@ namespace CalmeTor.App.Tests
             var second = new Encounter { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, From = new DateTime(2026, 11, 10, 9, 0, 0), To = new DateTime(2026, 11, 10, 10, 0, 0) };
             DocumentationValue Weight(Encounter visit, string grams)
                 => new DocumentationValue { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, EncounterId = visit.Id, Child = 1, Field = "Gewicht", Value = grams, CreatedAt = visit.From };
-            var data = Phone.SeededDataDirectory(Pin, anna, medicalCase, first, second, Weight(first, "3500 g"), Weight(second, "5200 g"));
+            var breastfeeding = new DocumentationValue { Id = Guid.NewGuid(), MedicalCaseId = medicalCase.Id, EncounterId = first.Id, Field = "Stillen", Value = "teilweise gestillt" };
+            var data = Phone.SeededDataDirectory(Pin, anna, medicalCase, first, second, Weight(first, "3500 g"), Weight(second, "5200 g"), breastfeeding);
             var picture = System.IO.Path.Combine(data, "ultraschall.png");
             System.IO.File.WriteAllBytes(picture, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
             using var phone = new Phone(data, $"--file \"{picture}\"");
@@ -129,8 +130,8 @@ namespace CalmeTor.App.Tests
             Assert.Equal(System.IO.File.ReadAllBytes(picture), System.IO.File.ReadAllBytes(opened.Substring("Datei öffnen: ".Length).Trim()));
             phone.Do("back");
 
-            // an info text and a PDF document
-            phone.Tap("Doku Wochenbett und Stillzeit");
+            // a choice's value of the last visit, an info text and a PDF document
+            Assert.Contains("Flasche)\n  teilweise gestillt\n", phone.Tap("Doku Wochenbett und Stillzeit").Replace("\r", ""));
             Assert.Contains("Rückbildungsgymnastik ab der 6. Woche", phone.Tap("Bild list.png"));
             phone.Do("1");
             Assert.Contains("Datei öffnen: ", phone.Tap("Merkblatt Stillen"));
