@@ -281,7 +281,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
             _timeTo = encounter?.To.TimeOfDay;
         }
 
-        /// <summary>Stores the visit; its type follows from the child's birth: before it a pregnancy visit, after it a postpartum one.</summary>
+        /// <summary>Stores the visit; its type follows from the birth of the case's first child: before it a pregnancy visit, after it a postpartum one.</summary>
         private async Task ConfirmAsync()
         {
             if (DateFrom == null || TimeFrom == null || TimeTo == null || TimeTo <= TimeFrom)
@@ -292,11 +292,12 @@ namespace CalmeTor.Core.ViewModels.Documentation
             var encounter = Request.Encounter ?? new Encounter { MedicalCaseId = Request.MedicalCase.Id };
             encounter.From = DateFrom.Value.Date + TimeFrom.Value;
             encounter.To = DateFrom.Value.Date + TimeTo.Value;
-            encounter.EncounterType = Request.MedicalCase.ChildBirthday is DateTime birth && birth.Date <= encounter.From.Date ? EncounterType.Postpartum : EncounterType.Pregnancy;
             encounter.IdentifyIfNew(DateTime.Now);
             await Task.Run(() =>
             {
                 using var database = _databaseFactory();
+                encounter.EncounterType = database.Connection.Children(Request.MedicalCase)[0].DateOfBirth is DateTime birth && birth.Date <= encounter.From.Date
+                    ? EncounterType.Postpartum : EncounterType.Pregnancy;
                 database.Connection.InsertOrReplace(encounter);
             });
             await NavigationService.Close(this, true);

@@ -33,6 +33,20 @@ namespace CalmeTor.App.Tests
             Assert.Contains("Wochenbett, Geburt am 01.03.2024", cases);
             Assert.Equal(1, lines.Count(l => l == "Aktuelle Betreuung"));
 
+            // a birth entered in GarleLix: a later visit is a postpartum one, the case's heading follows it
+            phone.Tap("Schwangerschaft, ET 01.02.2027");
+            phone.Tap("Angaben zur Betreuung");
+            phone.Tap("01.02.2027");
+            phone.Type("Geburtsdatum des Kindes", "07.12.2026");
+            phone.Tap("Speichern");
+            phone.Tap("Neuer Besuch");
+            phone.Do($"type {phone.Number("Datum:")} 09.12.2026");
+            phone.Tap("Besuch anlegen und dokumentieren");
+            phone.Do("back");
+            Assert.Contains("Besuch im Wochenbett", phone.Tap("09.12.2026"));
+            phone.Do("back");
+            Assert.Contains("Wochenbett, Geburt am 07.12.2026", phone.Do("back"));
+
             phone.Tap("Neu");
             phone.Type("Errechneter Termin", "15.09.2027");
             Assert.Contains("Schwangerschaft, ET 15.09.2027", phone.Tap("Speichern"));
