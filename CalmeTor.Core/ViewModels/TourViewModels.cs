@@ -146,7 +146,14 @@ namespace CalmeTor.Core.ViewModels.Tours
         public ContinueTourViewModel(IMvxNavigationService navigationService, Func<DatabaseContext> databaseFactory)
             : base(navigationService, databaseFactory)
         {
-            ShowTourCommand = new MvxAsyncCommand(() => NavigationService.Navigate<TourViewModel, Tour, bool>(Tour));
+            // the tour finished on the tour page or here closes the continue page
+            ShowTourCommand = new MvxAsyncCommand(async () =>
+            {
+                if (await NavigationService.Navigate<TourViewModel, Tour, bool>(Tour))
+                {
+                    await NavigationService.Close(this);
+                }
+            });
             FinishTourCommand = new MvxAsyncCommand(async () =>
             {
                 if (await NavigationService.Navigate<FinishTourViewModel, Tour, bool>(Tour))

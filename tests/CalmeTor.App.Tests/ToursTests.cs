@@ -58,6 +58,7 @@ namespace CalmeTor.App.Tests
             phone.Do("zahl 1000");
             phone.Do("1");
             Assert.Contains("=== Tour fortsetzen ===", phone.Do("back") + phone.Tap("Leistungserfassung"));
+            phone.Tap("(Fortsetzen)");
             phone.Tap("(Tour beenden)");
             phone.Do("zahl 990");
             phone.Do("1");
@@ -67,7 +68,7 @@ namespace CalmeTor.App.Tests
             phone.Tap("(Tour beenden)");
             phone.Do("zahl 1123");
             Assert.Contains("Gefahren: 123 km", phone.Do("1"));
-            phone.Tap("Tour speichern");
+            Assert.Contains("=== Hauptmenü ===", phone.Tap("Tour speichern"));
 
             var tours = phone.Tap("Leistungserfassung");
             Assert.Contains("123 km ohne, 0 km mit Zuschlag", tours);
