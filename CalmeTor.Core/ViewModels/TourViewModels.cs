@@ -649,6 +649,8 @@ namespace CalmeTor.Core.ViewModels.Tours
             await Task.Run(() =>
             {
                 using var database = _databaseFactory();
+                // a telephone consultation's visit is stored with its service
+                database.Connection.Insert(Service.Visit, "OR IGNORE");
                 database.Connection.InsertOrReplace(Service);
             });
             return true;
@@ -767,11 +769,6 @@ namespace CalmeTor.Core.ViewModels.TelephoneConsultation
             {
                 var visit = new Visit { Id = Guid.NewGuid(), MedicalCaseId = contact.MedicalCase.Id, CreatedAt = DateTime.Now, MedicalCase = contact.MedicalCase };
                 var now = DateTime.Now;
-                await Task.Run(() =>
-                {
-                    using var database = DatabaseFactory();
-                    database.Connection.Insert(visit);
-                });
                 await _navigationService.Close(this);
                 await _navigationService.Navigate<EditServiceViewModel, Service, bool>(new Service
                 {

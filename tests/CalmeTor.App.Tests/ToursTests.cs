@@ -151,6 +151,10 @@ namespace CalmeTor.App.Tests
             var data = DataWithAPatient();
             using (var phone = Phone.AtMainMenu(data, Pin))
             {
+                // left without saving, then recorded
+                phone.Tap("Telefonberatung");
+                phone.Tap("Muster, Anna");
+                phone.Do("back");
                 phone.Tap("Telefonberatung");
                 var consultation = phone.Tap("Muster, Anna");
                 Assert.Contains("=== Telefonische Beratung ===", consultation);
