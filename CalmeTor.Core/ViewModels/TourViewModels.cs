@@ -9,7 +9,7 @@ using CalmeTor.Core.Resources;
 using CalmeTor.Core.Services;
 using CalmeTor.Core.ViewModels.BaseClasses;
 using CalmeTor.Core.ViewModels.Contacts;
-using CalmeTor.Core.ViewModels.Documentation.CaseSelection;
+using CalmeTor.Core.ViewModels.Documentation;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -576,7 +576,7 @@ namespace CalmeTor.Core.ViewModels.Tours
                 if (await SaveAsync())
                 {
                     await _navigationService.Close(this, true);
-                    await _navigationService.Navigate<PatientListViewModel>();
+                    await _navigationService.Navigate<EncounterListViewModel, MedicalCase>(Service.Visit.MedicalCase);
                 }
             }, () => IsEditable);
             DeleteCommand = new MvxAsyncCommand(async () =>

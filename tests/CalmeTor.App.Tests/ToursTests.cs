@@ -131,7 +131,8 @@ namespace CalmeTor.App.Tests
             phone.Tap("Neue Leistung");
             phone.Tap("Wochenbettbesuch");
             phone.Type("Beginn", "12:00");
-            phone.Tap("(Speichern)");
+            Assert.Contains("=== Übersicht ===", phone.Tap("(Speichern und dokumentieren)"));
+            phone.Do("back");
             phone.Do("back");
             phone.Tap("(Tour beenden)");
             phone.Tap("Tour speichern");
