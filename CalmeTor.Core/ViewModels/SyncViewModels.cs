@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CalmeTor.Core.Database;
 using CalmeTor.Core.Models;
 using CalmeTor.Core.Services;
+using CalmeTor.Core.ViewModels.BaseClasses;
 using MelveMex.Sync.AppData;
 using MelveMex.Sync.Client.Services;
 using MvvmCross;
@@ -19,7 +20,7 @@ namespace CalmeTor.Core.ViewModels.Sync
     /// The data transfer with MelveMex PC: the first time the user pairs the app with the customer id and the code
     /// that the PC shows; the app keeps the pairing and transfers with it, then and later.
     /// </summary>
-    public class PairingCodeViewModel : MvxViewModel
+    public class PairingCodeViewModel : MvxViewModel, IRefreshableViewModel
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromMinutes(2);
 
@@ -83,6 +84,9 @@ namespace CalmeTor.Core.ViewModels.Sync
 
         public IMvxAsyncCommand PairCommand { get; }
         public IMvxAsyncCommand TransferCommand { get; }
+
+        /// <summary>The pairing may have been deleted in the settings meanwhile.</summary>
+        public Task RefreshAsync() => RaiseAllPropertiesChanged();
 
         private async Task PairAsync()
         {

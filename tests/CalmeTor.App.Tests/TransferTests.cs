@@ -126,6 +126,15 @@ namespace CalmeTor.App.Tests
                 phone.Tap("Datenübertragung");
                 phone.Tap("Daten übertragen");
                 Assert.Contains("Übertragung abgeschlossen: 2 Patientinnen, 0 Touren gesendet", phone.WaitFor("Übertragung abgeschlossen"));
+
+                // the pairing deleted in the settings opened from this page: it shows the pairing form again
+                phone.Do("menu");
+                phone.Tap("Einstellungen");
+                phone.Tap("Registrierung beim PC löschen");
+                phone.Do("1");
+                var unpaired = phone.Do("back");
+                Assert.Contains("Koppeln und übertragen", unpaired);
+                Assert.DoesNotContain("Gekoppelt mit", unpaired);
                 await pc;
                 Assert.Equal(2, received[1].SyncId);
                 Assert.Empty(received[1].Tours);
