@@ -147,20 +147,15 @@ namespace CalmeTor.Core.ViewModels.Tours
             : base(navigationService, databaseFactory)
         {
             // the tour finished on the tour page or here closes the continue page
-            ShowTourCommand = new MvxAsyncCommand(async () =>
+            IMvxAsyncCommand ClosingWhenFinished<TViewModel>() where TViewModel : IMvxViewModel<Tour, bool> => new MvxAsyncCommand(async () =>
             {
-                if (await NavigationService.Navigate<TourViewModel, Tour, bool>(Tour))
+                if (await NavigationService.Navigate<TViewModel, Tour, bool>(Tour))
                 {
                     await NavigationService.Close(this);
                 }
             });
-            FinishTourCommand = new MvxAsyncCommand(async () =>
-            {
-                if (await NavigationService.Navigate<FinishTourViewModel, Tour, bool>(Tour))
-                {
-                    await NavigationService.Close(this);
-                }
-            });
+            ShowTourCommand = ClosingWhenFinished<TourViewModel>();
+            FinishTourCommand = ClosingWhenFinished<FinishTourViewModel>();
         }
 
         public Tour Tour
