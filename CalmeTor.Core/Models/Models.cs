@@ -104,6 +104,10 @@ namespace CalmeTor.Core.Models
         public static readonly OptionIdentifier<string> SyncServerBaseUrl = new OptionIdentifier<string>(nameof(SyncServerBaseUrl), "https://syncserver.melvemex.example/");
         /// <summary>Where error reports go, when another address than the built-in one is set.</summary>
         public static readonly OptionIdentifier<string> SentryDsn = new OptionIdentifier<string>(nameof(SentryDsn));
+        /// <summary>The sign-in service (OpenID Connect) of the GarleLix full version.</summary>
+        public static readonly OptionIdentifier<string> SsoAuthority = new OptionIdentifier<string>(nameof(SsoAuthority), "https://accounts.portal.example/");
+        /// <summary>The licence service's address (ending in /).</summary>
+        public static readonly OptionIdentifier<string> LicenseServiceBaseUri = new OptionIdentifier<string>(nameof(LicenseServiceBaseUri), "https://verification.license-service.example/api/Licence/");
     }
 }
 

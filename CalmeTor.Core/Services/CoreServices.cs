@@ -156,7 +156,8 @@ namespace CalmeTor.Core.Services
 
         public bool CheckUserAuthentication(GarleLixOperationType operationType) => _licenseSystemService.IsUserHaveingNonDemoLicense();
 
-        /// <summary>Signs in; a sign-in that fails, or cannot reach the sign-in service, is reported to the user.</summary>
+        /// <summary>Signs in, then checks the licence; a sign-in that fails, or cannot reach the sign-in service, and a licence
+        /// that is not confirmed are reported to the user.</summary>
         public async Task Authenticate()
         {
             bool signedIn;
@@ -172,6 +173,10 @@ namespace CalmeTor.Core.Services
             if (!signedIn)
             {
                 await _alertsService.DisplayAlertAsync("Loginfehler", "Die Anmeldung bei GarleLix ist fehlgeschlagen.", "Ok");
+            }
+            else if (!await _licenseSystemService.RequestLicenseUpdateAsync())
+            {
+                await _alertsService.DisplayAlertAsync("Lizenzfehler", "Die GarleLix-Lizenz wurde nicht bestätigt. Sie nutzen weiter die Demoversion.", "Ok");
             }
         }
     }

@@ -33,6 +33,7 @@ namespace CalmeTor.Core.Services
         string GetCurrentStatusDescription();
         bool IsSubscribed();
         bool IsUserHaveingNonDemoLicense();
+        Task<bool> RequestLicenseUpdateAsync();
     }
 
     public interface IVersionService

@@ -68,7 +68,17 @@ namespace AndroidHost
 
             Looper.MainThreadInvoker = Post;
             Device.MainThreadInvoker = Post;
-            Context.ActivityStarter = (context, intent) => Post(() => Launch(intent));
+            Context.ActivityStarter = (context, intent) => Post(() =>
+            {
+                if (intent.Component == null)
+                {
+                    Browse(intent.DataString);
+                }
+                else
+                {
+                    Launch(intent);
+                }
+            });
             Activity.TaskMovedToBack = activity =>
             {
                 if (!Messages.ToString().EndsWith(InBackground + Environment.NewLine))
@@ -355,6 +365,36 @@ namespace AndroidHost
                 forms.CurrentApplication.SendStart();
             }
         }
+
+        /// <summary>The phone's browser: requests the address and follows its redirects; an address of a scheme that an activity's
+        /// intent filter names starts that activity with the address as its data, as Android does; any other is shown.</summary>
+        private void Browse(string address) => Task.Run(async () =>
+        {
+            using var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
+            try
+            {
+                while (address.StartsWith("http://") || address.StartsWith("https://"))
+                {
+                    using var response = await client.GetAsync(address);
+                    if (response.Headers.Location is not { } location)
+                    {
+                        break;
+                    }
+                    address = location.IsAbsoluteUri ? location.OriginalString : new Uri(new Uri(address), location).AbsoluteUri;
+                }
+            }
+            catch (System.Net.Http.HttpRequestException)
+            {
+            }
+            var scheme = address.Split(':')[0];
+            var activity = _app.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.DataScheme == scheme));
+            if (activity == null)
+            {
+                Messages.AppendLine("Öffnen: " + address);
+                return;
+            }
+            Post(() => Launch(new Intent(Application.Context, activity) { Action = Intent.ActionView, DataString = address }));
+        });
 
         private void Tap(Element element)
         {

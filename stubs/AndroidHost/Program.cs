@@ -1,5 +1,6 @@
 // The start of the app on this machine: plays Android's part (see AndroidDevice) and reads the user's commands.
-// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--sentry DSN] [--offline] [--camera PNG] [--file PATH]
+// Usage: AndroidHost [--data DIR] [--card PATH|none] [--location LAT,LON] [--relay URL] [--syncserver URL] [--signin URL] [--license URL]
+//     [--sentry DSN] [--offline] [--camera PNG] [--file PATH]
 using System;
 using System.IO;
 using System.Linq;
@@ -47,6 +48,14 @@ namespace AndroidHost
             if (Option("--syncserver") is string syncServer)
             {
                 Xamarin.Essentials.Preferences.Set("SyncServerBaseUrl", Newtonsoft.Json.JsonConvert.SerializeObject(syncServer));
+            }
+            if (Option("--signin") is string signIn)
+            {
+                Xamarin.Essentials.Preferences.Set("SsoAuthority", Newtonsoft.Json.JsonConvert.SerializeObject(signIn));
+            }
+            if (Option("--license") is string license)
+            {
+                Xamarin.Essentials.Preferences.Set("LicenseServiceBaseUri", Newtonsoft.Json.JsonConvert.SerializeObject(license));
             }
             if (Option("--sentry") is string sentryDsn)
             {

@@ -1004,7 +1004,8 @@ namespace Xamarin.Forms
         Never,
     }
 
-    /// <summary>A list of cells made from its items by its template (or the template its selector picks); grouped, each group under its header.
+    /// <summary>A list of cells made from its items by its template (or the template its selector picks; without one, a text cell shows
+    /// the item); grouped, each group under its header.
     /// Where the list reacts to a choice, a tap on an item's cell selects the item.</summary>
     public class ListView : View
     {
@@ -1076,7 +1077,8 @@ namespace Xamarin.Forms
 
             Element ItemCell(object group, object item, int index)
             {
-                var cell = Cell(item, (Element)((ItemTemplate as DataTemplateSelector)?.SelectTemplate(item, this) ?? ItemTemplate).CreateContent());
+                var cell = Cell(item, ItemTemplate == null ? new TextCell { Text = item?.ToString() }
+                    : (Element)((ItemTemplate as DataTemplateSelector)?.SelectTemplate(item, this) ?? ItemTemplate).CreateContent());
                 if (cell is Cell tappable && (ItemSelected != null || ItemTapped != null))
                 {
                     tappable.Tapped += (s, e) =>
@@ -1089,7 +1091,7 @@ namespace Xamarin.Forms
                 return cell;
             }
 
-            if (ItemsSource == null || ItemTemplate == null)
+            if (ItemsSource == null)
             {
                 _cells = new List<Element>();
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using CalmeTor.Core.Models;
 using CalmeTor.Core.Models.Documentation;
 using Xunit;
@@ -11,7 +12,7 @@ namespace CalmeTor.App.Tests
         private const string Pin = "3579";
 
         [Fact]
-        public void CaseOverviewBaseDataNewVisitAndItsDocumentation()
+        public async Task CaseOverviewBaseDataNewVisitAndItsDocumentationByTheSignedInMidwife()
         {
             var anna = new Patient { Id = Guid.NewGuid(), FirstName = "Anna", LastName = "Muster", Street = "Hauptstr. 1", PostalCode = "12345", City = "Hof", PhoneNumber = "030123" };
             var medicalCase = new MedicalCase
@@ -20,10 +21,33 @@ namespace CalmeTor.App.Tests
                 Gravidity = 2, Parity = 1, CreatedAt = new DateTime(2026, 6, 1),
             };
             var data = Phone.SeededDataDirectory(Pin, anna, medicalCase);
-            using (var phone = new Phone(data))
+            var signIn = SignInServer.Program.Build(0, "Hanna", "Hebamme", "hanna@hebammen.example");
+            var licence = LicenseServer.Program.Build(0);
+            await signIn.StartAsync();
+            await licence.StartAsync();
+            using (var phone = new Phone(data, $"--signin {signIn.Urls.First()}/ --license {licence.Urls.First()}/api/Licence/"))
             {
                 phone.Do("type 1 " + Pin);
                 phone.Tap("GarleLix öffnen");
+
+                // the sign-in for the full version; the licence service refuses her licence code
+                phone.Do("menu");
+                phone.Tap("Zur Vollversion wechseln");
+                phone.Do("1");
+                var licenceData = phone.WaitFor("Lizenz prüfen");
+                Assert.Contains("Eingabe: Hanna", licenceData);
+                Assert.Contains("Eingabe: Hebamme", licenceData);
+                phone.Type("GarleLix-Lizenzcode", "GLX-2026");
+                phone.Tap("Lizenz prüfen");
+                Assert.Contains("Die GarleLix-Lizenz wurde nicht bestätigt.", phone.WaitFor("Lizenzfehler"));
+                phone.Do("1");
+                Assert.Contains(LicenseServer.Program.Received, r => r.StartsWith("validate: ") && r.EndsWith(", Hanna Hebamme, Code GLX-2026"));
+                phone.Do("menu");
+                phone.Tap("Einstellungen");
+                Assert.Contains("Token · Angemeldet bis ", phone.Tap("Status anzeigen"));
+                phone.Do("back");
+                phone.Do("back");
+
                 phone.Tap("Muster, Anna");
                 Assert.Contains("Noch keine Besuche", phone.Tap("Wochenbett, Geburt am 01.12.2026 (Lena)"));
 
@@ -61,6 +85,7 @@ namespace CalmeTor.App.Tests
                 var history = phone.Do($"tap {phone.Below("Raucherin", "ic_history")}");
                 Assert.Contains("09:00 – 09:45 Uhr", history);
                 Assert.Contains("ja", history);
+                Assert.Contains("Hanna Hebamme", history);
                 phone.Tap("OK");
 
                 // leaving with unsaved changes asks first
@@ -81,7 +106,11 @@ namespace CalmeTor.App.Tests
                 phone.Tap("Datum und Uhrzeit bearbeiten");
                 phone.Type("Bis Uhrzeit", "10:00");
                 Assert.Contains("09:00 – 10:00 Uhr", phone.Tap("Speichern"));
+                phone.Do("back");
+                Assert.Contains("Hanna Hebamme", phone.Tap("Dokumentation teilen"));
             }
+            await signIn.StopAsync();
+            await licence.StopAsync();
             Assert.Equal(new[] { "Lena Marie", null }, Phone.Rows<Child>(data, Pin).OrderBy(c => c.Number).Select(c => c.Name));
             var values = Phone.Rows<DocumentationValue>(data, Pin);
             Assert.Equal("Diabetes", values.Single(v => v.Field == "Vorerkrankungen").Value);

@@ -18,7 +18,7 @@ namespace CalmeTor.Forms.Services
 {
     public class LicenseSystemService : ILicenseSystemService
     {
-        private const string LicenseServiceBaseUri = "https://verification.license-service.example/api/Licence/";
+        private string LicenseServiceBaseUri => _optionsService.GetOption(OptionIdentifiers.LicenseServiceBaseUri);
 
         private HttpClient _client;
         private HttpClientHandler _clientHandler;
@@ -169,7 +169,7 @@ namespace CalmeTor.Forms.Services
             return license["license_code"];
         }
 
-        private static string ConstructUri(string subId, string fName, string lName)
+        private string ConstructUri(string subId, string fName, string lName)
         {
             subId = Uri.EscapeDataString(subId);
             fName = Uri.EscapeDataString(fName);
@@ -178,7 +178,7 @@ namespace CalmeTor.Forms.Services
             return $"{LicenseServiceBaseUri}check?subject_id={subId}&first_name={fName}&last_name={lName}&product=de.melvemex.garlelix";
         }
 
-        private static string ConstructUri(string subId, string licenseCode, string fName, string lName)
+        private string ConstructUri(string subId, string licenseCode, string fName, string lName)
         {
             subId = Uri.EscapeDataString(subId);
             licenseCode = Uri.EscapeDataString(licenseCode);

@@ -75,7 +75,7 @@ namespace CalmeTor.Forms.Services
 
             var options = new OidcClientOptions
             {
-                Authority = "https://accounts.portal.example/",
+                Authority = optionsService.GetOption(OptionIdentifiers.SsoAuthority),
                 ClientId = "YOUR_CLIENT_ID",
                 Scope = "openid profile email",
                 RedirectUri = "xamarinformsclients://callback",
