@@ -133,5 +133,9 @@ namespace CalmeTor.Core.Models
 
         [Ignore]
         public Patient Patient { get; set; }
+
+        /// <summary>The first child as the documentation knows it, read with the case for its headings.</summary>
+        [Ignore]
+        public Documentation.Child FirstChild { get; set; }
     }
 }

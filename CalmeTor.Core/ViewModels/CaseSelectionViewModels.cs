@@ -133,37 +133,40 @@ namespace CalmeTor.Core.ViewModels.Documentation.CaseSelection
 
         public override Task Initialize() => RefreshAsync();
 
-        /// <summary>The cases, newest first, each with the birth of its first child; the current case is the newest open one.</summary>
+        /// <summary>The cases, newest first, each with its first child; the current case is the newest open one.</summary>
         public async Task RefreshAsync()
         {
-            var (cases, births) = await Task.Run(() =>
+            var cases = await Task.Run(() =>
             {
                 using var database = _databaseFactory();
                 var found = database.Connection.Table<MedicalCase>().Where(m => m.PatientId == _patient.Id).ToList()
                     .Select(database.Connection.WithPatient).OrderByDescending(m => m.CreatedAt).ToList();
-                return (found, found.ToDictionary(m => m.Id, m => database.Connection.Children(m)[0].DateOfBirth));
+                found.ForEach(m => m.FirstChild = database.Connection.Children(m)[0]);
+                return found;
             });
             var current = cases.FirstOrDefault(m => m.IsOpen);
-            MedicalCases = cases.Select(m => new MedicalCaseGarleLixWrapper(m, m == current, births[m.Id])).ToList();
+            MedicalCases = cases.Select(m => new MedicalCaseGarleLixWrapper(m, m == current)).ToList();
         }
     }
 
     public class MedicalCaseGarleLixWrapper
     {
-        /// <summary>The birth is that of the case's first child as the documentation knows it; without it, that of MelveMex PRO's child.</summary>
-        public MedicalCaseGarleLixWrapper(MedicalCase medicalCase, bool isCurrentCase, DateTime? birth = null)
+        /// <summary>The birth and the child's name are those of the case's first child as the documentation knows it; without it, those of MelveMex PRO's child.</summary>
+        public MedicalCaseGarleLixWrapper(MedicalCase medicalCase, bool isCurrentCase)
         {
             MedicalCase = medicalCase;
             IsCurrentCase = isCurrentCase;
-            Birth = birth ?? medicalCase.ChildBirthday;
+            Birth = medicalCase.FirstChild?.DateOfBirth ?? medicalCase.ChildBirthday;
+            ChildName = medicalCase.FirstChild == null ? medicalCase.ChildName : medicalCase.FirstChild.Name;
         }
 
         public MedicalCase MedicalCase { get; }
         public bool IsCurrentCase { get; }
         public DateTime? Birth { get; }
+        public string ChildName { get; }
 
         public string HeaderText => Birth != null
-            ? $"Wochenbett, Geburt am {Birth:dd.MM.yyyy}{(string.IsNullOrEmpty(MedicalCase.ChildName) ? "" : " (" + MedicalCase.ChildName + ")")}"
+            ? $"Wochenbett, Geburt am {Birth:dd.MM.yyyy}{(string.IsNullOrEmpty(ChildName) ? "" : " (" + ChildName + ")")}"
             : MedicalCase.ChildEstimatedDate != null ? $"Schwangerschaft, ET {MedicalCase.ChildEstimatedDate:dd.MM.yyyy}" : "Betreuung";
 
         public string DetailText => $"{(MedicalCase.IsOpen ? "läuft" : "abgeschlossen")}, angelegt am {MedicalCase.CreatedAt:dd.MM.yyyy}";

@@ -160,6 +160,7 @@ namespace CalmeTor.Core.ViewModels.Documentation
                 var found = connection.WithPatient(connection.Find<MedicalCase>(id));
                 return (found, connection.Children(found), connection.Table<Encounter>().Where(e => e.MedicalCaseId == id).OrderByDescending(e => e.From).ToList());
             });
+            medicalCase.FirstChild = children[0];
             _children = children;
             MedicalCase = medicalCase;
             Encounter = encounters;

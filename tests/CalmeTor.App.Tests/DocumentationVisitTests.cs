@@ -98,7 +98,7 @@ namespace CalmeTor.App.Tests
                 phone.Do("back");
 
                 // the visit: its report, its times changed
-                phone.Tap("09:00 – 09:45 Uhr");
+                Assert.Contains("Wochenbett, Geburt am 01.12.2026 (Lena Marie)", phone.Tap("09:00 – 09:45 Uhr"));
                 var report = phone.Tap("Besuchsbericht");
                 Assert.Contains("Raucherin: ja", report);
                 Assert.Contains("Blutgruppe: AB", report);
