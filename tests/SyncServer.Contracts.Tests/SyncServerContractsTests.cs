@@ -174,6 +174,29 @@ namespace SyncServer.Contracts.Tests
             Assert.Equal(new[] { "Hausbesuch 14 Uhr" }, replayed);
         }
 
+        private class RefusingStreamClient : Interfaces.IStreamRestClient
+        {
+            private readonly StreamRestClient _server;
+            public RefusingStreamClient(StreamRestClient server) => _server = server;
+            public Task<GetStreamUpdatesResponse> GetUpdatesAsync(GetStreamUpdatesRequest request) => _server.GetUpdatesAsync(request);
+            public Task<bool> SaveStreamUpdateAsync(AddUpdateEventsRequest addUpdateEventsRequest) => Task.FromResult(false);
+        }
+
+        [Fact(Timeout = 30000)]
+        public async Task KeepsTheUpdatesThatTheServerRefuses()
+        {
+            var (first, _, _) = await TwoDevicesOfOneUser();
+            var streamClient = new StreamRestClient(NullLogger<RestClientBase>.Instance, _fixture.Http);
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => streamClient.SaveStreamUpdateAsync(new AddUpdateEventsRequest
+            {
+                EncryptedUpdateEvents = new List<EncryptedUpdateEvent> { new EncryptedUpdateEvent { StreamId = Guid.NewGuid() } }, AesKeys = new List<EncryptedAesKey>()
+            }));
+
+            first.PushUpdates.Add(new Update { Id = Guid.NewGuid(), StreamId = Guid.NewGuid(), SessionId = Guid.NewGuid(), CreatedAt = DateTime.UtcNow, Change = new Change { Text = "Anruf" } });
+            await new StreamSynchronizationService<Update, Update, Change>(() => first, _serialization, _aes, _rsa, new RefusingStreamClient(streamClient), _rights).SynchronizeAsync();
+            Assert.Single(first.PushUpdates);
+        }
+
         private class ChangeLog : EventStoreBase<List<string>, Change>
         {
             public override void ReplayEvent(List<string> model, Interfaces.IUpdateEvent<Change> updateEvent) => model.Add(updateEvent.Change.Text);

@@ -118,7 +118,9 @@ namespace SyncServer.Contracts.Rest
             {
                 if (--_loginRetry > 0)
                 {
+                    int loginRetry = _loginRetry;
                     await DoLoginAsync();
+                    _loginRetry = loginRetry;
                     return await ExecuteQueryAsync(query);
                 }
                 throw;

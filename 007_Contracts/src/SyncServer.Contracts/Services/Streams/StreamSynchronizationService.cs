@@ -72,12 +72,15 @@ namespace SyncServer.Contracts.Services.Streams
                             }
                         }
                     }
-                    await PushUpdatesToServer(streamUnitOfWork, pushUpdates);
+                    bool pushed = await PushUpdatesToServer(streamUnitOfWork, pushUpdates);
 
 
                     await GetUpdatesFromServer(streamUnitOfWork, streamUnitOfWork);
 
-                    streamUnitOfWork.RemovePushUpdates(pushUpdates);
+                    if (pushed)
+                    {
+                        streamUnitOfWork.RemovePushUpdates(pushUpdates);
+                    }
 
                     await streamUnitOfWork.SaveChangesAsync();
 
