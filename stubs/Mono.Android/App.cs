@@ -446,6 +446,8 @@ namespace Android.App
 
         private IDialogInterfaceOnCancelListener _cancelListener;
 
+        public event EventHandler CancelEvent;
+
         public string Title { get; private set; }
         public string Message { get; private set; }
         public View View { get; private set; }
@@ -467,6 +469,7 @@ namespace Android.App
             else
             {
                 _cancelListener?.OnCancel(this);
+                CancelEvent?.Invoke(this, EventArgs.Empty);
             }
         }
 

@@ -54,7 +54,9 @@ namespace CalmeTor.Droid.Services
                         alert.SetNeutralButton(cancel, (senderAlert, args) => tcs.SetResult(cancel));
                     }
 
-                    alert.Create()?.Show();
+                    var dialog = alert.Create();
+                    dialog.CancelEvent += (senderAlert, args) => tcs.SetResult(cancel);
+                    dialog.Show();
                 });
             }
 

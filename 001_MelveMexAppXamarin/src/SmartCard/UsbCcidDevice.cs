@@ -81,7 +81,8 @@ namespace CalmeTor.Droid.SmartCard
                 }
 
                 // Device needs to look for new one
-                var usbCcid = GetFirstAvailable(_context);
+                var usbCcid = GetFirstAvailable(_context)
+                    ?? throw new TerminalNotFoundException("Das Terminal konnte nicht gefunden werden.");
 
                 _usbDevice = usbCcid._usbDevice;
                 _usbInterface = usbCcid._usbInterface;

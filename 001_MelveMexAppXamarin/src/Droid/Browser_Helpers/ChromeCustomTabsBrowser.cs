@@ -58,6 +58,11 @@ namespace CalmeTor.Droid
                 task.SetResult(new BrowserResult { Response = url });
             };
             OidcCallbackActivity.Callbacks += callback;
+            cancellationToken.Register(() =>
+            {
+                OidcCallbackActivity.Callbacks -= callback;
+                task.TrySetCanceled();
+            });
 
             customTabsIntent.LaunchUrl(this._context, Uri.Parse(options.StartUrl));
 

@@ -104,7 +104,7 @@ namespace CalmeTor.Droid.Services.NumberPicker
                 {
                     MinValue = 0,
                     MaxValue = 9,
-                    Value = (int)decimalRest,
+                    Value = (int)decimalRest % 10,
                     LayoutParameters = parameters,
                     DescendantFocusability = DescendantFocusability.BlockDescendants
                 };
