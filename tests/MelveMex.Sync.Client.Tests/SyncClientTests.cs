@@ -12,6 +12,7 @@ using MelveMex.Sync.Client.Data;
 using MelveMex.Sync.Client.Data.DataPackets;
 using MelveMex.Sync.Client.Exceptions;
 using MelveMex.Sync.Client.Services;
+using MelveMex.Sync.Common.Responses;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json;
 
@@ -51,8 +52,38 @@ namespace MelveMex.Sync.Client.Tests
         private static string List(string timestamp, string[] urls, params string[] hosts)
             => JsonConvert.SerializeObject(new { timestamp, urls, hosts });
 
-        private HttpConnectionsService Connections()
-            => new HttpConnectionsService(new UrlListService { UrlList = List(DateTime.UtcNow.ToString("yyyyMMddHHmmss"), new string[0], _relay.BaseUrl) });
+        private HttpConnectionsService Connections() => Connections(_relay.BaseUrl);
+
+        private static HttpConnectionsService Connections(string relay)
+            => new HttpConnectionsService(new UrlListService { UrlList = List(DateTime.UtcNow.ToString("yyyyMMddHHmmss"), new string[0], relay) });
+
+        /// <summary>A server on a free loopback port that answers each request as the function does; its address.</summary>
+        private static string Serve(HttpListener server, Func<HttpListenerContext, Task> answer)
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            _ = Task.Run(async () =>
+            {
+                while (server.IsListening)
+                {
+                    var context = await server.GetContextAsync();
+                    _ = answer(context);
+                }
+            });
+            return $"http://127.0.0.1:{port}";
+        }
+
+        private static async Task Answer(HttpListenerContext context, int status, object response)
+        {
+            context.Response.StatusCode = status;
+            var bytes = Encoding.UTF8.GetBytes(response as string ?? JsonConvert.SerializeObject(response));
+            await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
 
         private static CancellationToken Timeout(int seconds = 30) => new CancellationTokenSource(TimeSpan.FromSeconds(seconds)).Token;
 
@@ -116,25 +147,62 @@ namespace MelveMex.Sync.Client.Tests
         public async Task UrlListSettingPicksTheNewerList()
         {
             using var listServer = new HttpListener();
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listServer.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listServer.Start();
             var newer = List("20991231000000", new string[0], _relay.BaseUrl);
-            _ = listServer.GetContextAsync().ContinueWith(t =>
-            {
-                var bytes = Encoding.UTF8.GetBytes(newer);
-                t.Result.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                t.Result.Response.Close();
-            });
-            var setting = new UrlListService { UrlList = List("20980101000000", new[] { $"http://127.0.0.1:{port}/appurllist.php" }, "http://127.0.0.1:1/appsync") };
+            var address = Serve(listServer, context => Answer(context, 200, newer));
+            var setting = new UrlListService { UrlList = List("20980101000000", new[] { $"{address}/appurllist.php" }, "http://127.0.0.1:1/appsync") };
 
             var connection = await new HttpConnectionsService(setting).CreateConnection("customer-urls", "mobile", Timeout());
 
             Assert.NotNull(((HttpConnection)connection).ConnectionId);
             Assert.Equal(newer, setting.UrlList);
+            await connection.Close();
+        }
+
+        [Fact]
+        public async Task PairingAndTransferFailWhenTheRelayRefusesTheirPackets()
+        {
+            using var server = new HttpListener();
+            var relay = Serve(server, async context =>
+            {
+                var form = await new System.IO.StreamReader(context.Request.InputStream).ReadToEndAsync();
+                await Answer(context, form.Contains("to=pc") ? 500 : 200,
+                    context.Request.Url.Segments.Length > 4 ? new DataResponse(new string[0]) : new ConnectionResponse("verbindung-1"));
+            }) + "/appsync";
+            _crypto.GenerateRsaKeys(2048, out var appPrivate, out var pcPublic);
+
+            await Assert.ThrowsAsync<ConnectionException>(() => new AppPairingService(_crypto, Connections(relay)).PairAsync("customer-refused", "12345", "u", "m", "p", null, Accept, Timeout(10)));
+            await Assert.ThrowsAsync<ConnectionException>(() => new AppTransferService(_crypto, Connections(relay)).TransferAsync("customer-refused", "verbindung-1",
+                new byte[] { 1 }, pcPublic, appPrivate, (data, t) => Task.CompletedTask, Timeout(10)));
+        }
+
+        private class ImpatientConnection : HttpConnection
+        {
+            public ImpatientConnection(string relay)
+                : base(new System.Net.Http.HttpClient { BaseAddress = new Uri(relay + "/"), Timeout = TimeSpan.FromSeconds(1) }, "customer-slow", "verbindung-1", "mobile")
+            {
+            }
+        }
+
+        [Fact]
+        public async Task PollingGoesOnAfterARequestTimedOut()
+        {
+            var polls = 0;
+            using var server = new HttpListener();
+            var relay = Serve(server, async context =>
+            {
+                if (Interlocked.Increment(ref polls) == 1)
+                {
+                    await Task.Delay(3000);
+                }
+                await Answer(context, 200, new DataResponse(new[] { "paket" }));
+            });
+            var connection = new ImpatientConnection(relay) { PollingInterval = 100 };
+            var received = new TaskCompletionSource<string>();
+            connection.PacketReceived += (sender, args) => received.TrySetResult(args.Data);
+
+            await connection.Open();
+
+            Assert.Equal("paket", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             await connection.Close();
         }
 

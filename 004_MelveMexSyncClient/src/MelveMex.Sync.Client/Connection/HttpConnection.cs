@@ -120,6 +120,10 @@ namespace MelveMex.Sync.Client.Connection
                         }
                     }
                 }
+                else
+                {
+                    throw new ConnectionException(response.ReasonPhrase);
+                }
                 
                 response.Dispose();
             }
@@ -169,7 +173,14 @@ namespace MelveMex.Sync.Client.Connection
             {
                 while (!_pollingCancellationTokenSource.IsCancellationRequested)
                 {
-                    await SendDataAsync(null, (string)null, _pollingCancellationTokenSource.Token);
+                    try
+                    {
+                        await SendDataAsync(null, (string)null, _pollingCancellationTokenSource.Token);
+                    }
+                    catch (TaskCanceledException) when (!_pollingCancellationTokenSource.IsCancellationRequested)
+                    {
+                        // the request timed out: poll again
+                    }
                     await Task.Delay(PollingInterval, _pollingCancellationTokenSource.Token);
                 }
             }

@@ -80,7 +80,7 @@ namespace MelveMex.Sync.Client.Services
             Dictionary<string, object> applicationSpecificData,
             CancellationToken cancellationToken)
         {
-            return Task.Run(() => {
+            return Task.Run(async () => {
                 CryptoService.GenerateRsaKeys(2048, out var privateKey, out var publicKey);
 
                 OwnPrivateKey = privateKey;
@@ -103,7 +103,7 @@ namespace MelveMex.Sync.Client.Services
                     ApplicationSpecificData = applicationSpecificData,
                 };
 
-                var taskSendKey = Connection.SendDataAsync(PeerRole, sendKeyDataPacket, cancellationToken);
+                await Connection.SendDataAsync(PeerRole, sendKeyDataPacket, cancellationToken);
                 Status = PairingStatus.WaitingForKey;
             }, cancellationToken);
         }
