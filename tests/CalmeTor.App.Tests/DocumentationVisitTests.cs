@@ -95,6 +95,15 @@ namespace CalmeTor.App.Tests
                 Assert.Contains("Nüsse", phone.Screen);
                 phone.Do("back");
                 phone.Do("1");
+
+                // a time of day being edited keeps its text until it is a time again
+                phone.Tap("Doku Schwangerschaft");
+                phone.Tap("Untersuchungen");
+                phone.Do($"type {phone.Below("Uhrzeit der Untersuchung", "Eingabe")} 10:30");
+                Assert.Contains("Eingabe: 10:3  (HH:MM)", phone.Do($"type {phone.Below("Uhrzeit der Untersuchung", "Eingabe")} 10:3"));
+                phone.Do("back");
+                phone.Do("1");
+                phone.Do("back");
                 phone.Do("back");
 
                 // the visit: its report, its times changed

@@ -409,8 +409,10 @@ namespace CalmeTor.Forms.Controls
         {
             var command = sender as ICommand;
             var canExecute = command.CanExecute(null);
-            this.ButtonControlInternal.IsEnabled = canExecute;
-            this.ButtonControlInternal.Opacity = canExecute ? 1 : 0.25;
+            VisualElement button = command == InfoButtonCommand ? InfoButtonControlInternal : command == HistoryButtonCommand ? HistoryButtonControlInternal
+                : command == StatisticsButtonCommand ? StatisticsButtonControlInternal : ButtonControlInternal;
+            button.IsEnabled = canExecute;
+            button.Opacity = canExecute ? 1 : 0.25;
         }
 
         protected void OnEntryContainerTapped(object sender, EventArgs e)

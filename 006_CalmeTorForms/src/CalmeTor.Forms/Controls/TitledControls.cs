@@ -230,9 +230,17 @@ namespace CalmeTor.Forms.Controls
             Placeholder = "HH:MM";
             PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName == nameof(Text))
+                if (e.PropertyName != nameof(Text))
                 {
-                    TimeSpan = System.TimeSpan.TryParseExact(Text, Format, CultureInfo.InvariantCulture, out var time) ? time : (TimeSpan?)null;
+                    return;
+                }
+                if (System.TimeSpan.TryParseExact(Text, Format, CultureInfo.InvariantCulture, out var time))
+                {
+                    TimeSpan = time;
+                }
+                else if (string.IsNullOrWhiteSpace(Text))
+                {
+                    TimeSpan = null;
                 }
             };
         }

@@ -123,10 +123,11 @@ namespace CalmeTor.Forms.Util
                     return null;
                 }
 
-                rootPage = _viewStack.Value.Last();
+                rootPage = _viewStack.Value.First();
 
                 _viewStack.Value.Clear();
                 _viewStack.Value.Add(rootPage);
+                Owner.SetChildView(rootPage);
 
                 tcs.SetResult(true);
 

@@ -74,7 +74,7 @@ namespace CalmeTor.Forms.Controls.Behaviors
 
         private void SetTitle()
         {
-            var section = AssociatedObject.Root.FirstOrDefault();
+            var section = AssociatedObject?.Root.FirstOrDefault();
             if (section == null)
             {
                 return;

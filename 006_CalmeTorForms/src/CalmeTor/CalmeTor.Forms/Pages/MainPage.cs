@@ -38,11 +38,6 @@ namespace CalmeTor.Forms.Pages
                 return false;
             }
 
-            if (Navigation.NavigationStack.LastOrDefault()?.BindingContext is IResultNonBlockingViewModel blockingViewToBeClosed)
-            {
-                blockingViewToBeClosed.Unblock();
-            }
-
             Page pageToCloseTo = Navigation.NavigationStack[Navigation.NavigationStack.Count - 2];
             var viewModelToCloseToo = pageToCloseTo.BindingContext;
             
@@ -51,6 +46,11 @@ namespace CalmeTor.Forms.Pages
             {
                 Device.BeginInvokeOnMainThread(AskUserIfSheWantsToLeaveWithoutSave);
                 return isHardwareButton;
+            }
+
+            if (Navigation.NavigationStack.LastOrDefault()?.BindingContext is IResultNonBlockingViewModel blockingViewToBeClosed)
+            {
+                blockingViewToBeClosed.Unblock();
             }
 
             if (pageToCloseTo.BindingContext is IRefreshableViewModel refreshView)
@@ -66,6 +66,8 @@ namespace CalmeTor.Forms.Pages
             {
                 if (CurrentPage?.BindingContext is IViewModelWithDirtyFlag mvvmDirtyView)
                     mvvmDirtyView.RevertChanges();
+                if (CurrentPage?.BindingContext is IResultNonBlockingViewModel blockingViewToBeClosed)
+                    blockingViewToBeClosed.Unblock();
 
                 base.OnBackButtonPressed();
             }

@@ -331,8 +331,10 @@ namespace CalmeTor.Forms.Controls
         {
             var command = (ICommand)sender;
             var isEnabled = command.CanExecute(null);
-            this.ButtonControlInternal.IsEnabled = isEnabled;
-            this.ButtonControlInternal.Opacity = isEnabled ? 1.0d : 0.25d;
+            VisualElement button = command == InfoButtonCommand ? InfoButtonControlInternal : command == HistoryButtonCommand ? HistoryButtonControlInternal
+                : command == StatisticsButtonCommand ? StatisticsButtonControlInternal : ButtonControlInternal;
+            button.IsEnabled = isEnabled;
+            button.Opacity = isEnabled ? 1.0d : 0.25d;
         }
 
         protected void OnEntryContainerTapped(object sender, EventArgs e)

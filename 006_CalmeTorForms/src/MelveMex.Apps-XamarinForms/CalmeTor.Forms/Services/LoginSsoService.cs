@@ -107,7 +107,7 @@ namespace CalmeTor.Forms.Services
                 return false;
             }
 
-            var success = StoreUser(result, false);
+            var success = StoreUser(result, refresh);
 
             return success;
         }
@@ -140,8 +140,8 @@ namespace CalmeTor.Forms.Services
 
         private static string GetClaimValue(ClaimsPrincipal userPrincipal, string claimType)
         {
-            var identity = userPrincipal.FindFirst(claimType) ?? throw new ArgumentNullException(nameof(userPrincipal));
-            return identity.Value;
+            var identity = userPrincipal.FindFirst(claimType);
+            return identity?.Value;
         }
     }
 }

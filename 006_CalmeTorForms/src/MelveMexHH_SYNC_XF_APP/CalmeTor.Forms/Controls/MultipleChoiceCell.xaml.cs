@@ -31,8 +31,9 @@ namespace CalmeTor.Forms.Controls
             if (Multichoice == null || Multichoice.SelectedItems.Count < 1)
                 return;
 
-          SelectedItem = (IList)e.CurrentSelection ?? (IList)e.PreviousSelection;
             Multichoice.SelectionChanged -= MutiChoiceOnselectedChange;
+          SelectedItem = (IList)e.CurrentSelection ?? (IList)e.PreviousSelection;
+            Multichoice.SelectionChanged += MutiChoiceOnselectedChange;
         }
 
         public string Text
