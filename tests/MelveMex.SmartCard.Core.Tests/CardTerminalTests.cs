@@ -15,11 +15,12 @@ namespace MelveMex.SmartCard.Core.Tests
 {
     public class CardTerminalTests
     {
-        private static CardImage Egk(bool withProtectedData = true)
+        private static readonly string EgkFolder = Path.Combine(AppContext.BaseDirectory, "cards", "egk");
+
+        private static CardImage Egk(bool withProtectedData = true, string insuranceData = null)
         {
-            var dir = Path.Combine(AppContext.BaseDirectory, "cards", "egk");
-            return CardImage.Egk(File.ReadAllText(Path.Combine(dir, "PD.xml")), File.ReadAllText(Path.Combine(dir, "VD.xml")),
-                withProtectedData ? File.ReadAllText(Path.Combine(dir, "GVD.xml")) : null, true, "20260301101500", "0502000000", "0502010000");
+            return CardImage.Egk(File.ReadAllText(Path.Combine(EgkFolder, "PD.xml")), insuranceData ?? File.ReadAllText(Path.Combine(EgkFolder, "VD.xml")),
+                withProtectedData ? File.ReadAllText(Path.Combine(EgkFolder, "GVD.xml")) : null, true, "20260301101500", "0502000000", "0502010000");
         }
 
         private static CardImage Kvk() => CardImage.Load(Path.Combine(AppContext.BaseDirectory, "cards", "kvk.txt"));
@@ -90,6 +91,22 @@ namespace MelveMex.SmartCard.Core.Tests
             Assert.Contains("Zuzahlungsstatus", await terminal.ReadProtectedInsuranceDataRawAsync());
             Assert.Equal(25, (await terminal.ReadInsurantStatusRawAsync()).Length);
             Assert.Equal(502010000, (await terminal.ReadInsurantStatusAsync()).VsdVersion);
+        }
+
+        [Fact]
+        public async Task ReadsTheInpatientServicesOfAPrivateInsurance()
+        {
+            static string Service(string accommodation, int percent) => $"<vsd:StationaereLeistungen><vsd:Stationaere_Wahlleistung_Unterkunft>{accommodation}</vsd:Stationaere_Wahlleistung_Unterkunft>"
+                + $"<vsd:Prozentwert_Wahlleistung_Unterkunft>{percent}</vsd:Prozentwert_Wahlleistung_Unterkunft></vsd:StationaereLeistungen>";
+            var privateInsurance = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(Path.Combine(EgkFolder, "VD.xml")), "<vsd:ZusatzinfosGKV>.*</vsd:ZusatzinfosGKV>",
+                "<vsd:ZusatzinfosPKV><vsd:PKV_Verbandstarif>1</vsd:PKV_Verbandstarif>" + Service("1", 100) + Service("2", 50) + "</vsd:ZusatzinfosPKV>",
+                System.Text.RegularExpressions.RegexOptions.Singleline);
+            var terminal = Ctapi(new CardReader(Egk(false, privateInsurance)));
+            await terminal.RequestCardAsync();
+
+            var services = (await terminal.ReadInsuranceDataAsync()).Insurant.ExtraData.PhiItem.InpatientServices;
+
+            Assert.Equal(new[] { ("1", 100m), ("2", 50m) }, services.Select(s => (s.OptionalServiceAccomodation, s.OptionalServiceAccomodationPercentageQuotation)));
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace MelveMex.SmartCard.Core.Data.XmlFields
         [XmlElement("Beihilfeberechtigung")]
         public BenefitEntitlement BenefitEntitlement { get; set; }
 
-        [XmlArray("StationaereLeistungen")]
+        [XmlElement("StationaereLeistungen")]
         public InpatientService[] InpatientServices { get; set; }
     }
 }
