@@ -84,17 +84,21 @@ namespace CalmeTor.Core.ViewModels.Documentation.DataChart
                     Color = Colors[i],
                     Entries = p.Values.Select((v, month) => new ChartEntry(v) { Label = month + " Mon.", ValueLabel = v.ToString("0.0", CultureInfo.CurrentCulture) }).ToList(),
                 }).ToList();
+            // the child's entries stand at the percentiles' months: the latest measurement of each month of age, none in a month without one
+            var byMonth = Request.Birth is DateTime birth
+                ? Request.Measurements.OrderBy(m => m.Date).GroupBy(m => (int)Math.Round((m.Date - birth).TotalDays / DaysPerMonth)).ToDictionary(g => g.Key, g => g.Last().Value)
+                : new Dictionary<int, decimal>();
             series.Add(new ChartSerie
             {
                 Name = "Kind",
                 Color = SKColors.Black,
-                Entries = Request.Birth is DateTime birth
-                    ? Request.Measurements.OrderBy(m => m.Date).Select(m => new ChartEntry((float)m.Value)
+                Entries = Enumerable.Range(0, byMonth.Keys.Append(-1).Max() + 1).Select(month => byMonth.TryGetValue(month, out var value)
+                    ? new ChartEntry((float)value)
                     {
-                        Label = Math.Round((m.Date - birth).TotalDays / DaysPerMonth) + " Mon.",
-                        ValueLabel = m.Value.ToString("0.0##", CultureInfo.CurrentCulture),
-                    }).ToList()
-                    : new List<ChartEntry>(),
+                        Label = month + " Mon.",
+                        ValueLabel = value.ToString("0.0##", CultureInfo.CurrentCulture),
+                    }
+                    : new ChartEntry(null) { Label = month + " Mon." }).ToList(),
             });
             MultiLineChart = new LineChart { Series = series };
             RaisePropertyChanged(nameof(IsFeMale));

@@ -45,8 +45,8 @@ namespace Microcharts.Forms
 
         public Chart Chart { get => (Chart)GetValue(ChartProperty); set => SetValue(ChartProperty, value); }
 
-        /// <summary>The chart as text: each series with its values.</summary>
+        /// <summary>The chart as text: each series with its values (an entry without a value is a gap in its line).</summary>
         public IEnumerable<string> Describe()
-            => Chart?.Series.Select(s => $"{s.Name}: {string.Join(" | ", s.Entries.Select(e => $"{e.Label} {e.ValueLabel}".Trim()))}") ?? Enumerable.Empty<string>();
+            => Chart?.Series.Select(s => $"{s.Name}: {string.Join(" | ", s.Entries.Where(e => e.Value != null).Select(e => $"{e.Label} {e.ValueLabel}".Trim()))}") ?? Enumerable.Empty<string>();
     }
 }

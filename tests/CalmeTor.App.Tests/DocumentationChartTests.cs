@@ -54,7 +54,7 @@ namespace CalmeTor.App.Tests
             Assert.Equal("P3 2,4; P50 3,2; P97 4,2; Kind 3,4", Series(DataChartViewModelBase.Gender.FeMale));
             Assert.Equal("P3 2,5; P50 3,3; P97 4,3; Kind 3,4", Series(DataChartViewModelBase.Gender.Male));
             Assert.Equal("Kind 3,4", Series(DataChartViewModelBase.Gender.Undifined));
-            Assert.Equal(new[] { "0 Mon.", "2 Mon." }, chart.MultiLineChart.Series.Last().Entries.Select(e => e.Label));
+            Assert.Equal(new (string, float?)[] { ("0 Mon.", 3.4f), ("1 Mon.", null), ("2 Mon.", 5.1f) }, chart.MultiLineChart.Series.Last().Entries.Select(e => (e.Label, e.Value)));
         }
 
         [Fact]
@@ -86,7 +86,7 @@ namespace CalmeTor.App.Tests
                 await chart.DeleteCommand.ExecuteAsync(chart.DataEntries.Last());
 
                 Assert.Equal(new[] { "50", "58,5" }, chart.DataEntries.Select(e => e.Measurement));
-                Assert.Equal("0 Mon. 50,0 | 2 Mon. 58,5", string.Join(" | ", chart.MultiLineChart.Series.Last().Entries.Select(e => e.Label + " " + e.ValueLabel)));
+                Assert.Equal("0 Mon. 50,0 | 1 Mon.  | 2 Mon. 58,5", string.Join(" | ", chart.MultiLineChart.Series.Last().Entries.Select(e => e.Label + " " + e.ValueLabel)));
                 var reopened = new HeightChartViewModel(() => new DatabaseContext(path), alerts);
                 reopened.Prepare(new DataChartRequest(new DateTime(2026, 1, 1), new List<(DateTime, decimal)>(), documentation));
                 await reopened.Initialize();
