@@ -30,7 +30,7 @@ namespace CalmeTor.Droid
         public ChromeCustomTabsBrowser(Activity context)
         {
             this._context = context;
-            this._manager = new global::AndroidX.Browser.CustomTabs.CustomTabsActivityManager(this._context);
+            this._manager = new CustomTabsActivityManager(this._context);
         }
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace CalmeTor.Droid
 
         public void TaskSchedulerOnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs unobservedTaskExceptionEventArgs)
         {
-            Exception exception = new Exception("TaskSchedulerOnUnobservedTaskException", unobservedTaskExceptionEventArgs.Exception as Exception);
+            Exception exception = new Exception("TaskSchedulerOnUnobservedTaskException", unobservedTaskExceptionEventArgs.Exception);
             var sentryEvent = new SentryEvent(exception);
             StoreSentryEventToJsonFile(sentryEvent);
         }

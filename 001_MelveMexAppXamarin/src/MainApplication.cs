@@ -10,7 +10,7 @@ namespace CalmeTor.Droid
         Label = "MelveMex",
         Icon = "@drawable/Icon"
     )]
-    public class MainApplication : global::Android.App.Application, global::Android.App.Application.IActivityLifecycleCallbacks, global::Android.Runtime.IJavaObject, global::System.IDisposable, global::Java.Interop.IJavaPeerable
+    public class MainApplication : global::Android.App.Application, global::Android.App.Application.IActivityLifecycleCallbacks
     {
 
         public MainApplication(IntPtr handle, JniHandleOwnership transfer)

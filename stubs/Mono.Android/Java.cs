@@ -3,13 +3,6 @@
 using System;
 using System.Security.Cryptography;
 
-namespace Java.Interop
-{
-    public interface IJavaPeerable
-    {
-    }
-}
-
 namespace Android.Runtime
 {
     public enum JniHandleOwnership
@@ -60,7 +53,7 @@ namespace Android.Runtime
 
 namespace Java.Lang
 {
-    public class Object : Android.Runtime.IJavaObject, Java.Interop.IJavaPeerable, IDisposable
+    public class Object : Android.Runtime.IJavaObject, IDisposable
     {
         public Class Class => new Class(GetType());
         public void Dispose() { }

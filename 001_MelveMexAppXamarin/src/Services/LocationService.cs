@@ -58,7 +58,7 @@ namespace CalmeTor.Droid.Services
             }
 
             Mutex.WaitOne();
-            var dateLocationRequest = new TaskCompletionSource<Location>();
+            var locationRequest = new TaskCompletionSource<Location>();
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 try
@@ -67,13 +67,13 @@ namespace CalmeTor.Droid.Services
                 }
                 catch (SecurityException)
                 {
-                    dateLocationRequest.TrySetException(new LocationServiceDisabledException());
+                    locationRequest.TrySetException(new LocationServiceDisabledException());
                 }
             });
 
-            TaskCompletionSources.Add(dateLocationRequest);
+            TaskCompletionSources.Add(locationRequest);
             Mutex.ReleaseMutex();
-            return await dateLocationRequest.Task;
+            return await locationRequest.Task;
         }
 
         protected virtual void OnLocationChanged(Location location)

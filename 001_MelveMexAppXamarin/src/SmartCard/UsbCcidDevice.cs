@@ -96,7 +96,7 @@ namespace CalmeTor.Droid.SmartCard
                 .ToArray();
 
             _endpointOut = usbEndpoints.FirstOrDefault(e => e.Direction == UsbAddressing.Out && e.Type == UsbAddressing.XferBulk);
-            _endpointIn = usbEndpoints.FirstOrDefault(e => (int)e.Direction == 0x80 && e.Type == UsbAddressing.XferBulk);
+            _endpointIn = usbEndpoints.FirstOrDefault(e => e.Direction == UsbAddressing.In && e.Type == UsbAddressing.XferBulk);
 
             if (_endpointIn is null || _endpointOut is null)
             {
