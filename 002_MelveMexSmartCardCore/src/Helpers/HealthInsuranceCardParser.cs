@@ -32,7 +32,7 @@ namespace MelveMex.SmartCard.Core.Helpers
         /// <summary>
         /// Provides the twelve digit insurance number (VKNR) (Tag 8F). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string VknrWop => !Objects.ContainsKey(0x8F) ? (string)null : GetObjectAsString(0x8F);
+        public string VknrWop => !Objects.ContainsKey(0x8F) ? null : GetObjectAsString(0x8F);
 
         /// <summary>
         /// Provides the insurant number as string (Tag 82).
@@ -47,22 +47,22 @@ namespace MelveMex.SmartCard.Core.Helpers
         /// <summary>
         /// Provides the insurant status addendum (Tag 90). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string InsurantStatusAddendum => !Objects.ContainsKey(0x90) ? (string)null : GetObjectAsString(0x90);
+        public string InsurantStatusAddendum => !Objects.ContainsKey(0x90) ? null : GetObjectAsString(0x90);
 
         /// <summary>
         /// Provides the insurant's title (Tag 84). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string Title => !Objects.ContainsKey(0x84) ? (string)null : GetObjectAsString(0x84);
+        public string Title => !Objects.ContainsKey(0x84) ? null : GetObjectAsString(0x84);
 
         /// <summary>
         /// Provides the insurant's first name (Tag 85). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string FirstName => !Objects.ContainsKey(0x85) ? (string)null : GetObjectAsString(0x85);
+        public string FirstName => !Objects.ContainsKey(0x85) ? null : GetObjectAsString(0x85);
 
         /// <summary>
         /// Provides the name affix as string (Tag 86). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string Affix => !Objects.ContainsKey(0x86) ? (string)null : GetObjectAsString(0x86);
+        public string Affix => !Objects.ContainsKey(0x86) ? null : GetObjectAsString(0x86);
 
         /// <summary>
         /// Provides the insurant's last name as string (Tag 87).
@@ -78,12 +78,12 @@ namespace MelveMex.SmartCard.Core.Helpers
         /// <summary>
         /// Provides the insurant's street (Tag 89). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string Street => !Objects.ContainsKey(0x89) ? (string)null : GetObjectAsString(0x89);
+        public string Street => !Objects.ContainsKey(0x89) ? null : GetObjectAsString(0x89);
 
         /// <summary>
         /// Provides the insurant's country code (Tag 8A). May return null, if this tag isn't available on the card.
         /// </summary>
-        public string CountryCode => !Objects.ContainsKey(0x8A) ? (string)null : GetObjectAsString(0x8A);
+        public string CountryCode => !Objects.ContainsKey(0x8A) ? null : GetObjectAsString(0x8A);
 
         /// <summary>
         /// Provides the insurant's postal code (Tag 8B).
@@ -101,7 +101,7 @@ namespace MelveMex.SmartCard.Core.Helpers
         public DateTime? ValidUntil =>
             Objects.ContainsKey(0x8D)
                 ? DateTime.ParseExact(GetObjectAsString(0x8D), "MMyy", System.Globalization.CultureInfo.InvariantCulture)
-                : (DateTime?)null;
+                : null;
 
         /// <summary>
         /// Gets a date when the card's data have been read from the server, if such an information is present on the card. Returns null otherwise. (Tag 91)
@@ -109,7 +109,7 @@ namespace MelveMex.SmartCard.Core.Helpers
         public DateTime? ReadDate => Objects.ContainsKey(0x91)
             ? DateTime.ParseExact(GetObjectAsString(0x91), "ddMMyyyy",
                 System.Globalization.CultureInfo.InvariantCulture)
-            : (DateTime?)null;
+            : null;
 
         public Dictionary<byte, byte[]> Objects { get; set; }
         private readonly Encoding _din66003 = Encoding.GetEncoding("x-IA5-German");

@@ -66,9 +66,9 @@ namespace MelveMex.SmartCard.Core.Protocols.Ctapi
         public override Task ConnectAsync()
         {
             LastResponse = new byte[0];
-            var port = Driver.UsbPorts.Where(w => CtapiDevice.CtInit(TerminalNumber, w) == CtapiReturnValue.Ok);
+            var usbPorts = Driver.UsbPorts.Where(w => CtapiDevice.CtInit(TerminalNumber, w) == CtapiReturnValue.Ok);
 
-            foreach (var item in port)
+            foreach (var item in usbPorts)
             {
                 Port = item;
                 break;
@@ -76,9 +76,9 @@ namespace MelveMex.SmartCard.Core.Protocols.Ctapi
 
             if (!Port.HasValue)
             {
-                var port2 = Driver.ComPorts.Where(w => CtapiDevice.CtInit(TerminalNumber, w) == CtapiReturnValue.Ok);
+                var comPorts = Driver.ComPorts.Where(w => CtapiDevice.CtInit(TerminalNumber, w) == CtapiReturnValue.Ok);
 
-                foreach (var item in port2)
+                foreach (var item in comPorts)
                 {
                     Port = item;
                     break;
@@ -164,21 +164,21 @@ namespace MelveMex.SmartCard.Core.Protocols.Ctapi
             ushort size = 4096;
             var dad = (byte) command.Destination;
             byte sad = 2;
-            var command2 = command.Sequence;
+            var sequence = command.Sequence;
 
             var ret =
-                CtapiDevice.CtData(TerminalNumber, ref dad, ref sad, (ushort) command.Sequence.Length, ref command2,
+                CtapiDevice.CtData(TerminalNumber, ref dad, ref sad, (ushort) command.Sequence.Length, ref sequence,
                     ref size, out var response);
-            var csta = new byte[size];
+            var rawResponse = new byte[size];
             for (int i = 0; i < size; i++)
             {
-                csta[i] = response[i];
+                rawResponse[i] = response[i];
             }
 
-            csta = command.VirtualOutput(csta);
-            LastResponse = csta;
+            rawResponse = command.VirtualOutput(rawResponse);
+            LastResponse = rawResponse;
 
-            var responseObj = new Response((StatusCode) ret, csta, command.ExpectedAnswers);
+            var responseObj = new Response((StatusCode) ret, rawResponse, command.ExpectedAnswers);
             Debug.WriteLine("Received response:");
             Debug.WriteLine(responseObj);
 

@@ -36,7 +36,7 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
                 }
             } while (true);
             IsCardConnected = true;
-            _receiveLoopTask = Task.Run((Func<Task>) ReceiveLoop);
+            _receiveLoopTask = Task.Run(ReceiveLoop);
             try
             {
                 var atr = await SendT0MessageAsync(CcidMessageType.PcToReaderIccPowerOn, null);
@@ -54,7 +54,7 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
         {
             if (IsCardConnected)
             {
-                await SendAsync(new byte[] {0x63, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00});
+                await SendAsync(new byte[] {(byte)CcidMessageType.PcToReaderIccPowerOff, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00});
             }
             IsCardConnected = false;
             Atr = null;
@@ -145,17 +145,17 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
                 // send block
                 while (true)
                 {
-                    var reader = await SendT0MessageAsync(type, block);
-                    if (reader.Length >= 3)
+                    var receivedBlock = await SendT0MessageAsync(type, block);
+                    if (receivedBlock.Length >= 3)
                     {
-                        var blockSize       = reader[2];
+                        var blockSize       = receivedBlock[2];
                         var receivedDataBlock = new byte[blockSize];
-                        Array.Copy(reader, 3, receivedDataBlock, 0, blockSize);
+                        Array.Copy(receivedBlock, 3, receivedDataBlock, 0, blockSize);
 
                         receivedDataBlocks.Add(receivedDataBlock);
                         receivedDataLength += blockSize;
 
-                        var pcb           = reader[1];
+                        var pcb           = receivedBlock[1];
                         int ns;
                         if ((pcb & 128) == 128)
                         {
@@ -209,9 +209,9 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
                 }
                 catch (Exception ex)
                 {
-                    foreach (var cmp in _receiveTaskCompletionSources)
+                    foreach (var taskCompletionSource in _receiveTaskCompletionSources)
                     {
-                        cmp?.SetException(ex);
+                        taskCompletionSource?.SetException(ex);
                     }
                     break;
                 }
