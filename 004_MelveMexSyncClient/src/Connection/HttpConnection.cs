@@ -175,7 +175,7 @@ namespace MelveMex.Sync.Client.Connection
                 {
                     try
                     {
-                        await SendDataAsync(null, (string)null, _pollingCancellationTokenSource.Token);
+                        await SendDataAsync(null, null, _pollingCancellationTokenSource.Token);
                     }
                     catch (TaskCanceledException) when (!_pollingCancellationTokenSource.IsCancellationRequested)
                     {
@@ -204,14 +204,12 @@ namespace MelveMex.Sync.Client.Connection
 
         public static async Task<HttpConnection> CreateConnection(string baseUrl, string customerId, string role, CancellationToken cancellationToken = default(CancellationToken))
         {
-            HttpConnection connection = await InitializeConnection(HttpMethod.Post, baseUrl, customerId, role, cancellationToken);
-            return connection;
+            return await InitializeConnection(HttpMethod.Post, baseUrl, customerId, role, cancellationToken);
         }
 
         public static async Task<HttpConnection> GetConnection(string baseUrl, string customerId, string role, CancellationToken cancellationToken = default(CancellationToken))
         {
-            HttpConnection connection = await InitializeConnection(HttpMethod.Get, baseUrl, customerId, role, cancellationToken);
-            return connection;
+            return await InitializeConnection(HttpMethod.Get, baseUrl, customerId, role, cancellationToken);
         }
 
         public static HttpConnection GetConnection(string baseUrl, string customerId, string connectionId, string role, CancellationToken cancellationToken = default(CancellationToken))

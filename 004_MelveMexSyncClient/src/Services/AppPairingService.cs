@@ -131,8 +131,8 @@ namespace MelveMex.Sync.Client.Services
             var iv = confirmDataPacket.Iv;
 
             var cipherKey = new byte[32];
-            Array.Copy(System.Text.Encoding.UTF8.GetBytes(PairingCode), 0, cipherKey, 0, 5);
-            Array.Copy(nonce, 0, cipherKey, 5, 27);
+            Array.Copy(System.Text.Encoding.UTF8.GetBytes(PairingCode), 0, cipherKey, 0, PairingCodeLength);
+            Array.Copy(nonce, 0, cipherKey, PairingCodeLength, 27);
 
             var jsonData = CryptoService.AesDecryptToString(PeerEncryptedPublicKey, cipherKey, iv);
             PeerPublicKey = JsonConvert.DeserializeObject<RsaKey>(jsonData);

@@ -61,8 +61,8 @@ namespace MelveMex.Sync.Client.Services
         private void OnPacketReceived(object sender, PacketReceivedEventArgs args)
         {
             var dataPacket = JsonConvert.DeserializeObject<DataPacket>(args.Data);
-            if (dataPacket.ProtocolVersion != 2)
-                throw new UnexpectedProtocolVersionException(2, dataPacket.ProtocolVersion);
+            if (dataPacket.ProtocolVersion != ProtocolVersion)
+                throw new UnexpectedProtocolVersionException(ProtocolVersion, dataPacket.ProtocolVersion);
 
             switch (dataPacket.PacketType) {
                 case "senddata":

@@ -45,7 +45,7 @@ namespace MelveMex.Sync.Client.Services
 				// Open the connection
 				await Connection.Open();
 
-				PairingCode = pairingCode.PadLeft(5, '0');
+				PairingCode = pairingCode.PadLeft(PairingCodeLength, '0');
 
 				// Generate own RSA keys and public key hash (throws on error)
 				Status = PairingStatus.GeneratingKeys;
@@ -96,8 +96,8 @@ namespace MelveMex.Sync.Client.Services
 		{
 			var dataPacketPreview = JsonConvert.DeserializeObject<DataPacket>(args.Data);
 
-			if (dataPacketPreview.ProtocolVersion != 2)
-				throw new Exceptions.UnexpectedProtocolVersionException(2, dataPacketPreview.ProtocolVersion);
+			if (dataPacketPreview.ProtocolVersion != ProtocolVersion)
+				throw new Exceptions.UnexpectedProtocolVersionException(ProtocolVersion, dataPacketPreview.ProtocolVersion);
 
 			switch (dataPacketPreview.PacketType) {
 				case "sendkey":
@@ -143,8 +143,8 @@ namespace MelveMex.Sync.Client.Services
 			var aesIv = confirmDataPacket.Iv;
 
 			var aesKey = new byte[32];
-			Array.Copy(Encoding.UTF8.GetBytes(PairingCode), 0, aesKey, 0, 5);
-			Array.Copy(AppNonce, 0, aesKey, 5, 27);
+			Array.Copy(Encoding.UTF8.GetBytes(PairingCode), 0, aesKey, 0, PairingCodeLength);
+			Array.Copy(AppNonce, 0, aesKey, PairingCodeLength, 27);
 
 			var key = CryptoService.AesDecryptToString(PeerEncryptedPublicKey, aesKey, aesIv);
 
