@@ -251,7 +251,7 @@ namespace MelveMex.Sync.Client.Connection
                     }
                     
                     var errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(responseString);
-                    if (errorResponse.Code != "NO_CONNECTION" || tries >= GetConnectionMaxTries)
+                    if (errorResponse.Code != ErrorResponse.NoConnection || tries >= GetConnectionMaxTries)
                     {
                         throw new ConnectionException(errorResponse.Message);
                     }
