@@ -1,175 +1,33 @@
-using System;
-using System.Collections.Generic;
-using CalmeTor.Forms.Controls;
+using CalmeTor.Core.ViewModels.Contacts;
+using CalmeTor.Core.ViewModels.Documentation.Mios;
+using CalmeTor.Forms.Services;
+using MvvmCross;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using iOSSpecific = Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
-namespace CalmeTor.Forms.Pages.Documentation.Mios;
-
-public partial class AllMioPage : ContentPage
+namespace CalmeTor.Forms.Pages.Documentation.Mios
 {
-    private void InitializeComponent()
+    public partial class AllMioPage : ContentPage
     {
-        var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
-        NameScope.SetNameScope(this, nameScope);
-        nameScope.RegisterName("Page", this);
-        if (StyleId == null)
+        public bool CommentIsEmpty
         {
-            StyleId = "Page";
+            get
+            {
+                var vMcommentOrg = BindingContext as EditCommentViewModel;
+                return string.IsNullOrWhiteSpace(vMcommentOrg?.Comment);
+            }
         }
-        Page = this;
-
-        var lightHeaderColor = new OnPlatform<Color>();
-        lightHeaderColor.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = Color.FromHex("#eeeeee") });
-        lightHeaderColor.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = Color.FromHex("#eeeeee") });
-        lightHeaderColor.Platforms.Add(new On { Platform = new List<string> { "UWP" }, Value = Color.FromHex("#c9c9c9") });
-        var documentationAppColor = Color.FromHex("#458CA1");
-
-        var templates = new ResourceDictionary();
-
-        DataTemplate AddTemplate(string key, Func<object[], Func<object>> createLoader)
+        public AllMioPage()
         {
-            var parents = new object[] { null, templates, this };
-            var template = new DataTemplate(createLoader(parents));
-            parents[0] = template;
-            templates.Add(key, template);
-            return template;
+            InitializeComponent();
+            var toolbarService = Mvx.IoCProvider.Resolve<IToolbarService>();
+            toolbarService.AddButton(this, new ToolbarItem("Speichern", null, () => Save()));
         }
 
-        var labelTemplate = AddTemplate("TheLabelTemplate", parents => new cc { parentValues = parents, root = this }.LoadDataTemplate);
-        var textTemplate = AddTemplate("TheTextTemplate", parents => new cd { parentValues = parents, root = this }.LoadDataTemplate);
-        var textMultilineTemplate = AddTemplate("TheTextMultilineTemplate", parents => new ce { parentValues = parents, root = this }.LoadDataTemplate);
-        var intTemplate = AddTemplate("TheIntTemplate", parents => new cf { parentValues = parents, root = this }.LoadDataTemplate);
-        var phoneNumberTemplate = AddTemplate("ThePhoneNumberTemplate", parents => new cg { parentValues = parents, root = this }.LoadDataTemplate);
-        var boolTemplate = AddTemplate("TheBoolTemplate", parents => new ch { parentValues = parents, root = this }.LoadDataTemplate);
-        var dateTemplate = AddTemplate("TheDateTemplate", parents => new ci { parentValues = parents, root = this }.LoadDataTemplate);
-        var timeTemplate = AddTemplate("TheTimeTemplate", parents => new cj { parentValues = parents, root = this }.LoadDataTemplate);
-        var childTemplate = AddTemplate("TheChildTemplate", parents => new ck { parentValues = parents, root = this }.LoadDataTemplate);
-        var comboboxTemplate = AddTemplate("TheComboboxTemplate", parents => new cl { parentValues = parents, root = this }.LoadDataTemplate);
-        var multiChoiceTemplate = AddTemplate("TheMultiChoiceTemplate", parents => new cm { parentValues = parents, root = this }.LoadDataTemplate);
-        var pickerRadioTemplate = AddTemplate("ThePickerRadioTemplate", parents => new cn { parentValues = parents, root = this }.LoadDataTemplate);
-        var multipleChoiceEnumTemplate = AddTemplate("TheMultipleChoiceEnumTemplate", parents => new co { parentValues = parents, root = this }.LoadDataTemplate);
-        var infoButtonTemplate = AddTemplate("TheInfoButtonTemplate", parents => new cp { parentValues = parents, root = this }.LoadDataTemplate);
-        var consultingtopicslistTemplate = AddTemplate("TheConsultingtopicslistButtonTemplate", parents => new cq { parentValues = parents, root = this }.LoadDataTemplate);
-        var pdfViewerTemplate = AddTemplate("ThePdfViewerTemplate", parents => new cr { parentValues = parents, root = this }.LoadDataTemplate);
-        var textFormatedTemplate = AddTemplate("TheTextFormatedTemplate", parents => new cs { parentValues = parents, root = this }.LoadDataTemplate);
-
-        var selector = new MioDataTemplateSelector
+        public void Save()
         {
-            TextTemplate = textTemplate,
-            TextMultilineTemplate = textMultilineTemplate,
-            IntTemplate = intTemplate,
-            BoolTemplate = boolTemplate,
-            DateTemplate = dateTemplate,
-            ChildTemplate = childTemplate,
-            TimeTemplate = timeTemplate,
-            ComboboxTemplate = comboboxTemplate,
-            MultiChoiceTemplate = multiChoiceTemplate,
-            PickerRadioTemplate = pickerRadioTemplate,
-            MultipleChoiceEnumTemplate = multipleChoiceEnumTemplate,
-            PhoneNumberTemplate = phoneNumberTemplate,
-            InfoButtonTemplate = infoButtonTemplate,
-            LabelTemplate = labelTemplate,
-            ConsultingtopicslistTemplate = consultingtopicslistTemplate,
-            PdfViewerTemplate = pdfViewerTemplate,
-            TextFormatedTemplate = textFormatedTemplate,
-        };
-        templates.Add("DataTemplateSelector", selector);
-
-        Title = "Dokumentation bearbeiten";
-        SetValue(iOSSpecific.Page.UseSafeAreaProperty, true);
-
-        Resources.Add("LightHeaderColor", lightHeaderColor);
-        Resources.Add("DocumentationAppColor", documentationAppColor);
-        Resources.Add(templates);
-
-        Color headerColor = lightHeaderColor;
-        var darkHeaderColor = Color.FromHex("#131313");
-
-        var headerLayout = new StackLayout();
-        headerLayout.SetAppThemeColor(VisualElement.BackgroundColorProperty, headerColor, darkHeaderColor);
-        headerLayout.Orientation = StackOrientation.Vertical;
-
-        var dokuInfo = new GarleLixInfo();
-        dokuInfo.SetBinding(GarleLixInfo.HeaderProperty, new Binding("Header"));
-        dokuInfo.SetAppThemeColor(VisualElement.BackgroundColorProperty, headerColor, darkHeaderColor);
-        dokuInfo.SetBinding(GarleLixInfo.TextProperty, new Binding("Text"));
-        dokuInfo.SetBinding(GarleLixInfo.EncounterTextProperty, new Binding("EncounterText"));
-        dokuInfo.HorizontalOptions = LayoutOptions.FillAndExpand;
-        headerLayout.Children.Add(dokuInfo);
-
-        var searchBar = new Controls.SearchBar
-        {
-            HorizontalOptions = LayoutOptions.FillAndExpand,
-            VerticalOptions = LayoutOptions.CenterAndExpand,
-        };
-        searchBar.SetAppThemeColor(VisualElement.BackgroundColorProperty, headerColor, darkHeaderColor);
-        searchBar.SetBinding(Xamarin.Forms.SearchBar.TextProperty, new Binding("SearchTerm"));
-        if (Device.RuntimePlatform == Device.UWP)
-        {
-            searchBar.Margin = new Thickness(16, 0, 16, 8);
+            var vm = (BaseViewModel)this.BindingContext;
+            vm.SaveCommand.Execute(null);
         }
-        headerLayout.Children.Add(searchBar);
-
-        var mainLayout = new StackLayout();
-        mainLayout.Children.Add(headerLayout);
-
-        var listView = new ListView
-        {
-            VerticalOptions = LayoutOptions.FillAndExpand,
-            HasUnevenRows = true,
-            SelectionMode = ListViewSelectionMode.None,
-            GroupDisplayBinding = new Binding("Title"),
-            IsGroupingEnabled = true,
-        };
-        listView.SetBinding(ListView.ItemsSourceProperty, new Binding("GroupedMioEntries"));
-        listView.ItemTemplate = selector;
-
-        var groupHeaderParents = new object[] { null, listView, mainLayout, this };
-        var groupHeaderTemplate = new DataTemplate(new ct { parentValues = groupHeaderParents, root = this }.LoadDataTemplate);
-        groupHeaderParents[0] = groupHeaderTemplate;
-        listView.GroupHeaderTemplate = groupHeaderTemplate;
-        mainLayout.Children.Add(listView);
-
-        var separator = new BoxView
-        {
-            HeightRequest = 1,
-            BackgroundColor = Color.Black,
-        };
-        mainLayout.Children.Add(separator);
-
-        Content = mainLayout;
     }
-
-    private AllMioPage Page;
-
-    /// <summary>A template of the page: the cell that one of its helpers makes.</summary>
-    private abstract class TemplateLoader
-    {
-        internal object[] parentValues;
-        internal AllMioPage root;
-
-        internal abstract object LoadDataTemplate();
-    }
-
-    private sealed class cc : TemplateLoader { internal override object LoadDataTemplate() => CreateHeadTemplate().CreateContent(); }
-    private sealed class cd : TemplateLoader { internal override object LoadDataTemplate() => CreateTextTemplate().CreateContent(); }
-    private sealed class ce : TemplateLoader { internal override object LoadDataTemplate() => CreateMultilineTemplate().CreateContent(); }
-    private sealed class cf : TemplateLoader { internal override object LoadDataTemplate() => CreateNumericTemplate().CreateContent(); }
-    private sealed class cg : TemplateLoader { internal override object LoadDataTemplate() => CreateTelephoneTemplate().CreateContent(); }
-    private sealed class ch : TemplateLoader { internal override object LoadDataTemplate() => CreateSwitchTemplate().CreateContent(); }
-    private sealed class ci : TemplateLoader { internal override object LoadDataTemplate() => root.DatePickerWithInfoTemplate.CreateContent(); }
-    private sealed class cj : TemplateLoader { internal override object LoadDataTemplate() => root.TimePickerWithInfoTemplate.CreateContent(); }
-    private sealed class ck : TemplateLoader { internal override object LoadDataTemplate() => root.ButtonWithDataIcon.CreateContent(); }
-    private sealed class cl : TemplateLoader { internal override object LoadDataTemplate() => root.PickerCellToUseDataTemplate.CreateContent(); }
-    private sealed class cm : TemplateLoader { internal override object LoadDataTemplate() => CreateMultiChoiceCell(); }
-    private sealed class cn : TemplateLoader { internal override object LoadDataTemplate() => CreatePickerRadioCell(); }
-    private sealed class co : TemplateLoader { internal override object LoadDataTemplate() => root.CreateOpenButtonCell(); }
-    private sealed class cp : TemplateLoader { internal override object LoadDataTemplate() => CreateShowMessageCell(); }
-    private sealed class cq : TemplateLoader { internal override object LoadDataTemplate() => CreateTopicsListCell(); }
-    private sealed class cr : TemplateLoader { internal override object LoadDataTemplate() => CreateNamedButtonCell(); }
-    private sealed class cs : TemplateLoader { internal override object LoadDataTemplate() => CreateMioPropertyCellTemplate().CreateContent(); }
-    private sealed class ct : TemplateLoader { internal override object LoadDataTemplate() => root.LoadDataTemplate(); }
 }
