@@ -210,18 +210,16 @@ namespace CalmeTor.Forms.Controls
             var list = SuggestionList?.Select(item => item).Where(entries => entries.StartsWith(e.NewTextValue, StringComparison.InvariantCultureIgnoreCase));
 
 
-            var valueOrDefault = list?.Except(FileExtention.ReadFromGivenPath("BlackListofSuggesstionList.txt"));
+            var suggestions = list?.Except(FileExtention.ReadFromGivenPath("BlackListofSuggesstionList.txt"));
 
-            var mList = valueOrDefault;
-
-            if (!mList.Any())
+            if (!suggestions.Any())
             {
                 MioSuggestListView.HeightRequest = 0;
                 return;
             }
 
             MioList.Clear();
-            foreach (var item in mList)
+            foreach (var item in suggestions)
             {
                 MioList.Add(item);
             }

@@ -62,13 +62,13 @@ namespace CalmeTor.Forms.Controls
 
         private static void OnMultichoiceTitleChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var baseAbstract = bindable as MultiChoiceCell;
-            if (baseAbstract?.Label == null)
+            var cell = bindable as MultiChoiceCell;
+            if (cell?.Label == null)
             {
                 return;
             }
 
-            baseAbstract.Label.Text = (string)(newvalue ?? oldvalue);
+            cell.Label.Text = (string)(newvalue ?? oldvalue);
         }
 
         public string Text
@@ -121,35 +121,35 @@ namespace CalmeTor.Forms.Controls
 
         private static void OnInfoButtonCommandChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var baseAbstract = bindable as MultiChoiceCell;
-            if (baseAbstract?.InfoButtonControlInternal == null || oldvalue == newvalue)
+            var cell = bindable as MultiChoiceCell;
+            if (cell?.InfoButtonControlInternal == null || oldvalue == newvalue)
             {
                 return;
             }
 
-            baseAbstract.InfoButtonControlInternal.IsVisible = true;
+            cell.InfoButtonControlInternal.IsVisible = true;
         }
 
         private static void OnHistoryButtonCommandChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var baseAbstract = bindable as MultiChoiceCell;
-            if (baseAbstract?.HistoryButtonControlInternal == null || oldvalue == newvalue)
+            var cell = bindable as MultiChoiceCell;
+            if (cell?.HistoryButtonControlInternal == null || oldvalue == newvalue)
             {
                 return;
             }
 
-            baseAbstract.HistoryButtonControlInternal.IsVisible = true;
+            cell.HistoryButtonControlInternal.IsVisible = true;
         }
 
         private static void OnTextChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var baseAbstract = bindable as MultiChoiceCell;
-            if (baseAbstract?.Label == null)
+            var cell = bindable as MultiChoiceCell;
+            if (cell?.Label == null)
             {
                 return;
             }
 
-            baseAbstract.Label.Text = (string)newvalue;
+            cell.Label.Text = (string)newvalue;
         }
     }
 }

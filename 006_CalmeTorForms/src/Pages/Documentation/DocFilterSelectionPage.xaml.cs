@@ -34,8 +34,8 @@ namespace CalmeTor.Forms.Pages.Documentation
                                  blobManagementMenuItem
             };
 
-            var tbS = Mvx.IoCProvider.Resolve<IToolbarService>();
-            tbS.AddMenu(this, menuItemList);
+            var toolbarService = Mvx.IoCProvider.Resolve<IToolbarService>();
+            toolbarService.AddMenu(this, menuItemList);
         }
 
         private async void PrintAction()

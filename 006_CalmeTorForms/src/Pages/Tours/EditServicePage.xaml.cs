@@ -23,19 +23,19 @@ namespace CalmeTor.Forms.Pages.Tours
             var section = (TableSection)TableView.Root[1];
             section.Clear();
             
-            var evm = (BindingContext as EditServiceViewModel);
-            if (evm == null)
+            var viewModel = (BindingContext as EditServiceViewModel);
+            if (viewModel == null)
             {
                 return;
             }
 
-            foreach (var wrapper in evm.VisibleTimeInputWrappers)
+            foreach (var wrapper in viewModel.VisibleTimeInputWrappers)
             {
                 var cell = new NullableTimePickerCell();
                 cell.SetBinding(NullableTimePickerCell.TextProperty, new Binding("Text") { Source = wrapper });
                 cell.SetBinding(NullableTimePickerCell.TimeProperty, new Binding("Value", BindingMode.TwoWay) { Source = wrapper });
 
-                cell.SetBinding(Cell.IsEnabledProperty, new Binding("IsEditable") { Source = evm });
+                cell.SetBinding(Cell.IsEnabledProperty, new Binding("IsEditable") { Source = viewModel });
                 cell.SetBinding(NullableTimePickerCell.IsNullableProperty, new Binding("FieldRequirementState") { Source = wrapper, Converter = Converters.Converters.FieldRequirementToNullableConverter });
 
                 cell.TimeSelected += OnTimeChanged;
@@ -51,13 +51,13 @@ namespace CalmeTor.Forms.Pages.Tours
         {
             base.OnBindingContextChanged();
             
-            var bc = BindingContext as EditServiceViewModel;
-            if (bc == null)
+            var viewModel = BindingContext as EditServiceViewModel;
+            if (viewModel == null)
             {
                 return;
             }
 
-            bc.PropertyChanged += OnViewModelPropertyChanged;
+            viewModel.PropertyChanged += OnViewModelPropertyChanged;
             SetTimePickerCells();
         }
         

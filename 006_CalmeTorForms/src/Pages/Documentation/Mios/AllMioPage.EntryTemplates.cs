@@ -51,15 +51,15 @@ namespace CalmeTor.Forms.Pages.Documentation.Mios
         {
             return new DataTemplate(() =>
             {
-                var customizableEntryCell1 = new CustomizableEntryCell();
-                customizableEntryCell1.SetValue(CustomizableEntryCell.KeyboardProperty, Keyboard.Numeric);
-                customizableEntryCell1.SetValue(CustomizableEntryCell.StackLayoutOrientationProperty, StackOrientation.Vertical);
-                customizableEntryCell1.SetBinding(CustomizableEntryCell.LastValueProperty, "LastValue");
-                customizableEntryCell1.SetBinding(CustomizableEntryCell.LabelProperty, "MioPropertyNameGerman");
-                customizableEntryCell1.SetBinding(CustomizableEntryCell.TextProperty, "Value");
-                customizableEntryCell1.SetBinding(CustomizableEntryCell.InfoButtonCommandProperty, "ShowInfoCommand");
-                customizableEntryCell1.SetBinding(CustomizableEntryCell.HistoryButtonCommandProperty, "ShowHistoryCommand");
-                return customizableEntryCell1;
+                var numericEntryCell = new CustomizableEntryCell();
+                numericEntryCell.SetValue(CustomizableEntryCell.KeyboardProperty, Keyboard.Numeric);
+                numericEntryCell.SetValue(CustomizableEntryCell.StackLayoutOrientationProperty, StackOrientation.Vertical);
+                numericEntryCell.SetBinding(CustomizableEntryCell.LastValueProperty, "LastValue");
+                numericEntryCell.SetBinding(CustomizableEntryCell.LabelProperty, "MioPropertyNameGerman");
+                numericEntryCell.SetBinding(CustomizableEntryCell.TextProperty, "Value");
+                numericEntryCell.SetBinding(CustomizableEntryCell.InfoButtonCommandProperty, "ShowInfoCommand");
+                numericEntryCell.SetBinding(CustomizableEntryCell.HistoryButtonCommandProperty, "ShowHistoryCommand");
+                return numericEntryCell;
             });
         }
 
@@ -67,15 +67,15 @@ namespace CalmeTor.Forms.Pages.Documentation.Mios
         {
             return new DataTemplate(() =>
             {
-                var customizableEntryCell2 = new CustomizableEntryCell();
-                customizableEntryCell2.SetValue(CustomizableEntryCell.KeyboardProperty, Keyboard.Telephone);
-                customizableEntryCell2.SetValue(CustomizableEntryCell.StackLayoutOrientationProperty, StackOrientation.Vertical);
-                customizableEntryCell2.SetBinding(CustomizableEntryCell.LastValueProperty, "LastValue");
-                customizableEntryCell2.SetBinding(CustomizableEntryCell.LabelProperty, "MioPropertyNameGerman");
-                customizableEntryCell2.SetBinding(CustomizableEntryCell.TextProperty, "Value");
-                customizableEntryCell2.SetBinding(CustomizableEntryCell.InfoButtonCommandProperty, "ShowInfoCommand");
-                customizableEntryCell2.SetBinding(CustomizableEntryCell.HistoryButtonCommandProperty, "ShowHistoryCommand");
-                return customizableEntryCell2;
+                var telephoneEntryCell = new CustomizableEntryCell();
+                telephoneEntryCell.SetValue(CustomizableEntryCell.KeyboardProperty, Keyboard.Telephone);
+                telephoneEntryCell.SetValue(CustomizableEntryCell.StackLayoutOrientationProperty, StackOrientation.Vertical);
+                telephoneEntryCell.SetBinding(CustomizableEntryCell.LastValueProperty, "LastValue");
+                telephoneEntryCell.SetBinding(CustomizableEntryCell.LabelProperty, "MioPropertyNameGerman");
+                telephoneEntryCell.SetBinding(CustomizableEntryCell.TextProperty, "Value");
+                telephoneEntryCell.SetBinding(CustomizableEntryCell.InfoButtonCommandProperty, "ShowInfoCommand");
+                telephoneEntryCell.SetBinding(CustomizableEntryCell.HistoryButtonCommandProperty, "ShowHistoryCommand");
+                return telephoneEntryCell;
             });
         }
 

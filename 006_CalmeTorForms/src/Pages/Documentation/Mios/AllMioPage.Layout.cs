@@ -38,23 +38,23 @@ public partial class AllMioPage : ContentPage
             return template;
         }
 
-        var labelTemplate = AddTemplate("TheLabelTemplate", parents => new cc { parentValues = parents, root = this }.LoadDataTemplate);
-        var textTemplate = AddTemplate("TheTextTemplate", parents => new cd { parentValues = parents, root = this }.LoadDataTemplate);
-        var textMultilineTemplate = AddTemplate("TheTextMultilineTemplate", parents => new ce { parentValues = parents, root = this }.LoadDataTemplate);
-        var intTemplate = AddTemplate("TheIntTemplate", parents => new cf { parentValues = parents, root = this }.LoadDataTemplate);
-        var phoneNumberTemplate = AddTemplate("ThePhoneNumberTemplate", parents => new cg { parentValues = parents, root = this }.LoadDataTemplate);
-        var boolTemplate = AddTemplate("TheBoolTemplate", parents => new ch { parentValues = parents, root = this }.LoadDataTemplate);
-        var dateTemplate = AddTemplate("TheDateTemplate", parents => new ci { parentValues = parents, root = this }.LoadDataTemplate);
-        var timeTemplate = AddTemplate("TheTimeTemplate", parents => new cj { parentValues = parents, root = this }.LoadDataTemplate);
-        var childTemplate = AddTemplate("TheChildTemplate", parents => new ck { parentValues = parents, root = this }.LoadDataTemplate);
-        var comboboxTemplate = AddTemplate("TheComboboxTemplate", parents => new cl { parentValues = parents, root = this }.LoadDataTemplate);
-        var multiChoiceTemplate = AddTemplate("TheMultiChoiceTemplate", parents => new cm { parentValues = parents, root = this }.LoadDataTemplate);
-        var pickerRadioTemplate = AddTemplate("ThePickerRadioTemplate", parents => new cn { parentValues = parents, root = this }.LoadDataTemplate);
-        var multipleChoiceEnumTemplate = AddTemplate("TheMultipleChoiceEnumTemplate", parents => new co { parentValues = parents, root = this }.LoadDataTemplate);
-        var infoButtonTemplate = AddTemplate("TheInfoButtonTemplate", parents => new cp { parentValues = parents, root = this }.LoadDataTemplate);
-        var consultingtopicslistTemplate = AddTemplate("TheConsultingtopicslistButtonTemplate", parents => new cq { parentValues = parents, root = this }.LoadDataTemplate);
-        var pdfViewerTemplate = AddTemplate("ThePdfViewerTemplate", parents => new cr { parentValues = parents, root = this }.LoadDataTemplate);
-        var textFormatedTemplate = AddTemplate("TheTextFormatedTemplate", parents => new cs { parentValues = parents, root = this }.LoadDataTemplate);
+        var labelTemplate = AddTemplate("TheLabelTemplate", parents => new LabelTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var textTemplate = AddTemplate("TheTextTemplate", parents => new TextTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var textMultilineTemplate = AddTemplate("TheTextMultilineTemplate", parents => new TextMultilineTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var intTemplate = AddTemplate("TheIntTemplate", parents => new IntTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var phoneNumberTemplate = AddTemplate("ThePhoneNumberTemplate", parents => new PhoneNumberTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var boolTemplate = AddTemplate("TheBoolTemplate", parents => new BoolTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var dateTemplate = AddTemplate("TheDateTemplate", parents => new DateTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var timeTemplate = AddTemplate("TheTimeTemplate", parents => new TimeTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var childTemplate = AddTemplate("TheChildTemplate", parents => new ChildTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var comboboxTemplate = AddTemplate("TheComboboxTemplate", parents => new ComboboxTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var multiChoiceTemplate = AddTemplate("TheMultiChoiceTemplate", parents => new MultiChoiceTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var pickerRadioTemplate = AddTemplate("ThePickerRadioTemplate", parents => new PickerRadioTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var multipleChoiceEnumTemplate = AddTemplate("TheMultipleChoiceEnumTemplate", parents => new MultipleChoiceEnumTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var infoButtonTemplate = AddTemplate("TheInfoButtonTemplate", parents => new InfoButtonTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var consultingtopicslistTemplate = AddTemplate("TheConsultingtopicslistButtonTemplate", parents => new ConsultingTopicsListTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var pdfViewerTemplate = AddTemplate("ThePdfViewerTemplate", parents => new PdfViewerTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
+        var textFormatedTemplate = AddTemplate("TheTextFormatedTemplate", parents => new TextFormatedTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate);
 
         var selector = new MioDataTemplateSelector
         {
@@ -128,7 +128,7 @@ public partial class AllMioPage : ContentPage
         listView.ItemTemplate = selector;
 
         var groupHeaderParents = new object[] { null, listView, mainLayout, this };
-        var groupHeaderTemplate = new DataTemplate(new ct { parentValues = groupHeaderParents, root = this }.LoadDataTemplate);
+        var groupHeaderTemplate = new DataTemplate(new GroupHeaderTemplateLoader { parentValues = groupHeaderParents, root = this }.LoadDataTemplate);
         groupHeaderParents[0] = groupHeaderTemplate;
         listView.GroupHeaderTemplate = groupHeaderTemplate;
         mainLayout.Children.Add(listView);
@@ -154,22 +154,22 @@ public partial class AllMioPage : ContentPage
         internal abstract object LoadDataTemplate();
     }
 
-    private sealed class cc : TemplateLoader { internal override object LoadDataTemplate() => CreateHeadTemplate().CreateContent(); }
-    private sealed class cd : TemplateLoader { internal override object LoadDataTemplate() => CreateTextTemplate().CreateContent(); }
-    private sealed class ce : TemplateLoader { internal override object LoadDataTemplate() => CreateMultilineTemplate().CreateContent(); }
-    private sealed class cf : TemplateLoader { internal override object LoadDataTemplate() => CreateNumericTemplate().CreateContent(); }
-    private sealed class cg : TemplateLoader { internal override object LoadDataTemplate() => CreateTelephoneTemplate().CreateContent(); }
-    private sealed class ch : TemplateLoader { internal override object LoadDataTemplate() => CreateSwitchTemplate().CreateContent(); }
-    private sealed class ci : TemplateLoader { internal override object LoadDataTemplate() => root.DatePickerWithInfoTemplate.CreateContent(); }
-    private sealed class cj : TemplateLoader { internal override object LoadDataTemplate() => root.TimePickerWithInfoTemplate.CreateContent(); }
-    private sealed class ck : TemplateLoader { internal override object LoadDataTemplate() => root.ButtonWithDataIcon.CreateContent(); }
-    private sealed class cl : TemplateLoader { internal override object LoadDataTemplate() => root.PickerCellToUseDataTemplate.CreateContent(); }
-    private sealed class cm : TemplateLoader { internal override object LoadDataTemplate() => CreateMultiChoiceCell(); }
-    private sealed class cn : TemplateLoader { internal override object LoadDataTemplate() => CreatePickerRadioCell(); }
-    private sealed class co : TemplateLoader { internal override object LoadDataTemplate() => root.CreateOpenButtonCell(); }
-    private sealed class cp : TemplateLoader { internal override object LoadDataTemplate() => CreateShowMessageCell(); }
-    private sealed class cq : TemplateLoader { internal override object LoadDataTemplate() => CreateTopicsListCell(); }
-    private sealed class cr : TemplateLoader { internal override object LoadDataTemplate() => CreateNamedButtonCell(); }
-    private sealed class cs : TemplateLoader { internal override object LoadDataTemplate() => CreateMioPropertyCellTemplate().CreateContent(); }
-    private sealed class ct : TemplateLoader { internal override object LoadDataTemplate() => root.LoadDataTemplate(); }
+    private sealed class LabelTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateHeadTemplate().CreateContent(); }
+    private sealed class TextTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateTextTemplate().CreateContent(); }
+    private sealed class TextMultilineTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateMultilineTemplate().CreateContent(); }
+    private sealed class IntTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateNumericTemplate().CreateContent(); }
+    private sealed class PhoneNumberTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateTelephoneTemplate().CreateContent(); }
+    private sealed class BoolTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateSwitchTemplate().CreateContent(); }
+    private sealed class DateTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => root.DatePickerWithInfoTemplate.CreateContent(); }
+    private sealed class TimeTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => root.TimePickerWithInfoTemplate.CreateContent(); }
+    private sealed class ChildTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => root.ButtonWithDataIcon.CreateContent(); }
+    private sealed class ComboboxTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => root.PickerCellToUseDataTemplate.CreateContent(); }
+    private sealed class MultiChoiceTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateMultiChoiceCell(); }
+    private sealed class PickerRadioTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreatePickerRadioCell(); }
+    private sealed class MultipleChoiceEnumTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => root.CreateOpenButtonCell(); }
+    private sealed class InfoButtonTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateShowMessageCell(); }
+    private sealed class ConsultingTopicsListTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateTopicsListCell(); }
+    private sealed class PdfViewerTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateNamedButtonCell(); }
+    private sealed class TextFormatedTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => CreateMioPropertyCellTemplate().CreateContent(); }
+    private sealed class GroupHeaderTemplateLoader : TemplateLoader { internal override object LoadDataTemplate() => root.LoadDataTemplate(); }
 }

@@ -13,8 +13,8 @@ namespace CalmeTor.Forms.Pages.Documentation.Mios
         {
             get
             {
-                var vMcommentOrg = BindingContext as EditCommentViewModel;
-                return string.IsNullOrWhiteSpace(vMcommentOrg?.Comment);
+                var commentViewModel = BindingContext as EditCommentViewModel;
+                return string.IsNullOrWhiteSpace(commentViewModel?.Comment);
             }
         }
         public AllMioPage()
