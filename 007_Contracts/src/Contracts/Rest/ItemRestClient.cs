@@ -17,14 +17,12 @@ namespace SyncServer.Contracts.Rest
 
         public async Task<GetItemsResponse> GetItemsAsync(GetItemsRequest request)
         {
-            var responseBody = await PostAsync<GetItemsRequest, GetItemsResponse>($"{nameof(Item)}/{nameof(GetItemsAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<GetItemsRequest, GetItemsResponse>($"{nameof(Item)}/{nameof(GetItemsAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> AddUpdateItemsAsync(AddUpdateItemsRequest request)
         {
-            var responseBody = await PostAsync<AddUpdateItemsRequest, bool>($"{nameof(Item)}/{nameof(AddUpdateItemsAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<AddUpdateItemsRequest, bool>($"{nameof(Item)}/{nameof(AddUpdateItemsAsync).Replace("Async", "")}", request);
         }
 
         #endregion P U B L I C

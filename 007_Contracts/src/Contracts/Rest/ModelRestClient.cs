@@ -20,14 +20,12 @@ namespace SyncServer.Contracts.Rest
 
         public async Task<GetModelsResponse> GetUpdatesAsync(GetModelsRequest request)
         {
-            var responseBody = await PostAsync<GetModelsRequest, GetModelsResponse>("Model/GetModels", request);
-            return responseBody;
+            return await PostAsync<GetModelsRequest, GetModelsResponse>("Model/GetModels", request);
         }
 
         public async Task<UpdateModelsResponse> UpdateModelsAsync(UpdateModelsRequest request)
         {
-            var responseBody = await PostAsync<UpdateModelsRequest, UpdateModelsResponse>("Model/PostList", request);
-            return responseBody;
+            return await PostAsync<UpdateModelsRequest, UpdateModelsResponse>("Model/PostList", request);
         }
 
         public async Task<UpdateModelsResponse> PushModelsToServerAsync(IEnumerable<EncryptedModel> encryptedModels)

@@ -21,108 +21,90 @@ namespace SyncServer.Contracts.Rest
 
         public async Task<IList<PublicKey>> GetPublicKeysForStreamAsync(Guid userId, Guid streamId)
         {
-            var responseBody = await GetAsync<IList<PublicKey>>($"Rights/{nameof(GetPublicKeysForStreamAsync).Replace("Async", "")}", userId.ToString(), streamId.ToString());
-            return responseBody;
+            return await GetAsync<IList<PublicKey>>($"Rights/{nameof(GetPublicKeysForStreamAsync).Replace("Async", "")}", userId.ToString(), streamId.ToString());
         }
 
         public async Task<IList<PublicKey>> GetPublicKeysForModelAsync(Guid userId, Guid modelId)
         {
-            var responseBody = await GetAsync<IList<PublicKey>>($"Rights/{nameof(GetPublicKeysForModelAsync).Replace("Async", "")}", userId.ToString(), modelId.ToString());
-            return responseBody;
+            return await GetAsync<IList<PublicKey>>($"Rights/{nameof(GetPublicKeysForModelAsync).Replace("Async", "")}", userId.ToString(), modelId.ToString());
         }
 
         public async Task<string> RegisterUserAsync(RegisterUserRequest request)
         {
-            var responseBody = await PostAsync<RegisterUserRequest, string>($"Rights/{nameof(RegisterUserAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<RegisterUserRequest, string>($"Rights/{nameof(RegisterUserAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> UpdateUserLicenceAsync(UpdateUserLicenceRequest request)
         {
-            var responseBody = await PostAsync<UpdateUserLicenceRequest, bool>($"Rights/{nameof(UpdateUserLicenceAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<UpdateUserLicenceRequest, bool>($"Rights/{nameof(UpdateUserLicenceAsync).Replace("Async", "")}", request);
         }
 
         public async Task<Guid> RegisterDeviceAsync(RegisterDeviceRequest request)
         {
-            var responseBody = await PostAsync<RegisterDeviceRequest, Guid>($"Rights/{nameof(RegisterDeviceAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<RegisterDeviceRequest, Guid>($"Rights/{nameof(RegisterDeviceAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> AddStreamRoleAsync(AddStreamRoleRequest request)
         {
-            var responseBody = await PostAsync<AddStreamRoleRequest, bool>($"Rights/{nameof(AddStreamRoleAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<AddStreamRoleRequest, bool>($"Rights/{nameof(AddStreamRoleAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> AddModelRoleAsync(AddModelRoleRequest request)
         {
-            var responseBody = await PostAsync<AddModelRoleRequest, bool>($"Rights/{nameof(AddModelRoleAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<AddModelRoleRequest, bool>($"Rights/{nameof(AddModelRoleAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> CreateStreamAsync(CreateStreamRequest request)
         {
-            var responseBody = await PostAsync<CreateStreamRequest, bool>($"Rights/{nameof(CreateStreamAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<CreateStreamRequest, bool>($"Rights/{nameof(CreateStreamAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> CreateModelAsync(CreateModelRequest request)
         {
-            var responseBody = await PostAsync<CreateModelRequest, bool>($"Rights/{nameof(CreateModelAsync).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<CreateModelRequest, bool>($"Rights/{nameof(CreateModelAsync).Replace("Async", "")}", request);
         }
 
         public async Task<bool> IsDeviceRegistered(Guid userId)
         {
-            var responseBody = await GetAsync<bool>($"Rights/{nameof(IsDeviceRegistered).Replace("Async", "")}", userId.ToString());
-            return responseBody;
+            return await GetAsync<bool>($"Rights/{nameof(IsDeviceRegistered).Replace("Async", "")}", userId.ToString());
         }
 
         public async Task<bool> SaveKeyContainer(SaveKeyContainerRequest request)
         {
-            var responseBody = await PostAsync<SaveKeyContainerRequest, bool>($"Rights/{nameof(SaveKeyContainer).Replace("Async", "")}", request);
-            return responseBody;
+            return await PostAsync<SaveKeyContainerRequest, bool>($"Rights/{nameof(SaveKeyContainer).Replace("Async", "")}", request);
         }
 
         public async Task<string> GetKeyContainer(string registrationToken)
         {
-            var responseBody = await GetAsync<string>($"Rights/{nameof(GetKeyContainer).Replace("Async", "")}", registrationToken);
-            return responseBody;
+            return await GetAsync<string>($"Rights/{nameof(GetKeyContainer).Replace("Async", "")}", registrationToken);
         }
 
         public async Task<string> GetKeyContainerSecured(string registrationToken, string identityToken)
         {
-            var responseBody = await PostAsync<GetKeyContainerSecuredRequest, string>($"Rights/{nameof(GetKeyContainerSecured).Replace("Async", "")}", new GetKeyContainerSecuredRequest() { RegistrationToken = registrationToken, IdentityToken = identityToken });
-            return responseBody;
+            return await PostAsync<GetKeyContainerSecuredRequest, string>($"Rights/{nameof(GetKeyContainerSecured).Replace("Async", "")}", new GetKeyContainerSecuredRequest() { RegistrationToken = registrationToken, IdentityToken = identityToken });
         }
 
         public async Task<IList<Device>> GetDevicesAsync(Guid userId)
         {
-            var responseBody = await GetAsync<IList<Device>>($"Rights/{nameof(GetDevicesAsync).Replace("Async", "")}", userId.ToString());
-            return responseBody;
+            return await GetAsync<IList<Device>>($"Rights/{nameof(GetDevicesAsync).Replace("Async", "")}", userId.ToString());
         }
 
         public async Task<bool> DeleteDeviceAsync(Guid deviceId)
         {
-            var responseBody = await PostAsync<string, bool>($"Rights/{nameof(DeleteDeviceAsync).Replace("Async", "")}", deviceId.ToString());
-            return responseBody;
+            return await PostAsync<string, bool>($"Rights/{nameof(DeleteDeviceAsync).Replace("Async", "")}", deviceId.ToString());
         }
 
         public async Task<bool> DeactivateUserAsync(string registrationToken) {
-            var responseBody = await PostAsync<string, bool>($"Rights/{nameof(DeactivateUserAsync).Replace("Async", "")}", registrationToken);
-            return responseBody;
+            return await PostAsync<string, bool>($"Rights/{nameof(DeactivateUserAsync).Replace("Async", "")}", registrationToken);
         }
 
         public async Task<string> GetUserRegistrationTokenFromIdentityTokenAsync(string identityToken) {
-            var responseBody = await PostAsync<string, string>($"Rights/{nameof(GetUserRegistrationTokenFromIdentityTokenAsync).Replace("Async", "")}", identityToken);
-            return responseBody;
+            return await PostAsync<string, string>($"Rights/{nameof(GetUserRegistrationTokenFromIdentityTokenAsync).Replace("Async", "")}", identityToken);
         }
 
         public async Task<IList<ModelEntity>> SearchModelsAsync(Guid userId, List<string> modelTypes)
         {
-            var responseBody = await PostAsync<object, IList<ModelEntity>>($"Rights/{nameof(SearchModelsAsync).Replace("Async", "")}", new { UserId = userId, ModelTypes = modelTypes });
-            return responseBody;
+            return await PostAsync<object, IList<ModelEntity>>($"Rights/{nameof(SearchModelsAsync).Replace("Async", "")}", new { UserId = userId, ModelTypes = modelTypes });
         }
 
         public async Task TryAuthenticateAsync(IUnitOfWork unitOfWork)

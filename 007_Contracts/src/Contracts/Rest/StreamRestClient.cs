@@ -18,14 +18,12 @@ namespace SyncServer.Contracts.Rest
 
         public async Task<GetStreamUpdatesResponse> GetUpdatesAsync(GetStreamUpdatesRequest request)
         {
-            var responseBody = await PostAsync<GetStreamUpdatesRequest, GetStreamUpdatesResponse>("Stream/Get", request);
-            return responseBody;
+            return await PostAsync<GetStreamUpdatesRequest, GetStreamUpdatesResponse>("Stream/Get", request);
         }
 
         public async Task<bool> SaveStreamUpdateAsync(AddUpdateEventsRequest addUpdateEventsRequest)
         {
-            var responseBody = await PostAsync<AddUpdateEventsRequest, bool>("Stream/PostList", addUpdateEventsRequest);
-            return responseBody;
+            return await PostAsync<AddUpdateEventsRequest, bool>("Stream/PostList", addUpdateEventsRequest);
         }
 
         #endregion P U B L I C

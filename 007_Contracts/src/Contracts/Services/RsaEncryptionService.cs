@@ -59,8 +59,7 @@ namespace SyncServer.Contracts.Services
 
         static string SerializeRsaParameters(RSAParameters rsaParameters)
         {
-            var serializedRsaParameters = JsonConvert.SerializeObject(rsaParameters, _rsaJsonSerializerSettings);
-            return serializedRsaParameters;
+            return JsonConvert.SerializeObject(rsaParameters, _rsaJsonSerializerSettings);
         }
 
         static RSAParameters DeserializeRsaParameters(string jsonText)

@@ -8,8 +8,7 @@ namespace SyncServer.Contracts.Services
     {
         public string SerializeChanges(object changes)
         {
-            var jsonString = JsonConvert.SerializeObject(changes);
-            return jsonString;
+            return JsonConvert.SerializeObject(changes);
         }
 
         public TChanges DeserializeChanges<TChanges>(string serializedChanges)

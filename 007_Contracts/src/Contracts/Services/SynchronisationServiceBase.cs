@@ -49,8 +49,7 @@ namespace SyncServer.Contracts.Services
             var aesKey =
                 _rsaEncryptionService.DecryptRsa(encryptedAesKey.EncryptedKey, GetSyncCredentials(unitOfWork).PrivateRsaKey);
 
-            var json = _aesEncryptionService.DecryptAes(encryptedModel, aesKey, encryptedAesKey.IV);
-            return json;
+            return _aesEncryptionService.DecryptAes(encryptedModel, aesKey, encryptedAesKey.IV);
         }
 
         protected async Task GetPublicKeys(IUnitOfWork unitOfWork, Dictionary<Guid, IEnumerable<PublicKey>> publicKeysCache, Guid streamId)
