@@ -176,14 +176,15 @@ namespace MelveMex.SmartCard.Core.Tests
             var noCard = new CcidReaderDevice(new CardReader(null));
             await Assert.ThrowsAsync<TransmissionErrorException>(() => Within(noCard.RequestCardAsync()));
 
-            var kvk = Ctapi(new CardReader(Kvk()));
+            var kvkReader = new CardReader(Kvk());
+            var kvk = Ctapi(kvkReader);
             await kvk.RequestCardAsync();
             var invalid = await Assert.ThrowsAsync<InvalidCommandException>(() => kvk.ReadInsurantStatusAsync());
             Assert.Equal(StatusCode.InvalidLength, invalid.Status);
             var unknown = await Assert.ThrowsAsync<TerminalErrorException>(() => kvk.SelectEgkAsync());
             Assert.Contains("unbekannten Statuscode zurückgegeben: 82 6A", unknown.Message);
 
-            await kvk.DisconnectAsync();
+            kvkReader.Dispose();
             await Assert.ThrowsAsync<TerminalErrorException>(() => kvk.DisconnectAsync());
             var elsewhere = new CtapiCardTerminal(new CardReaderDriver(CtapiTerminalType.Orga6041, new CardReader(null, port: 2)), new CardReader(null), null);
             await Assert.ThrowsAsync<TerminalNotFoundException>(() => elsewhere.ConnectAsync());

@@ -101,6 +101,7 @@ namespace MelveMex.SmartCard.Core.Protocols.Ctapi
             }
 
             var returnValue = CtapiDevice.CtClose(TerminalNumber);
+            Port = null;
             if (!ignoreError && returnValue != CtapiReturnValue.Ok)
             {
                 LastResponse = BitConverter.GetBytes((int)returnValue);

@@ -58,12 +58,15 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
             }
             IsCardConnected = false;
             Atr = null;
-            await _receiveLoopTask;
+            if (_receiveLoopTask != null)
+            {
+                await _receiveLoopTask;
+            }
         }
 
         public Task<byte[]> SendMessageAsync(CcidMessageType type, byte[] data = null)
         {
-            if (Atr == null || Atr.ProtocolType == 0)
+            if (Atr == null || Atr.ProtocolType == 0 || type != CcidMessageType.PcToReaderXfrBlock)
             {
                 return SendT0MessageAsync(type, data);
             }
@@ -213,6 +216,7 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
                     {
                         taskCompletionSource?.SetException(ex);
                     }
+                    Array.Clear(_receiveTaskCompletionSources, 0, _receiveTaskCompletionSources.Length);
                     break;
                 }
                 while (readOffset < buffer.Length)
