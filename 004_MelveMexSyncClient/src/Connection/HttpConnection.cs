@@ -90,7 +90,7 @@ namespace MelveMex.Sync.Client.Connection
 
             try
             {
-                HttpResponseMessage response = await HttpClient.PostAsync(path, content, cancellationToken);
+                using HttpResponseMessage response = await HttpClient.PostAsync(path, content, cancellationToken);
 
                 content.Dispose();
 
@@ -124,8 +124,6 @@ namespace MelveMex.Sync.Client.Connection
                 {
                     throw new ConnectionException(response.ReasonPhrase);
                 }
-                
-                response.Dispose();
             }
             catch (WebException e)
             {
@@ -224,15 +222,16 @@ namespace MelveMex.Sync.Client.Connection
                 BaseAddress = new Uri(baseUrl)
             };
             var path = $"connections/{customerId}";
+            var connected = false;
             
             try
             {
                 int tries = 0;
                 while (true)
                 {
-                    var message = new HttpRequestMessage(method, path);
+                    using var message = new HttpRequestMessage(method, path);
                     
-                    HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead, cancellationToken);
+                    using HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead, cancellationToken);
 
                     if (!response.IsSuccessStatusCode)
                     {
@@ -247,6 +246,7 @@ namespace MelveMex.Sync.Client.Connection
                     {
                         var connectionData = JsonConvert.DeserializeObject<ConnectionResponse>(responseString);
 
+                        connected = true;
                         return new HttpConnection(client, customerId, connectionData.ConnectionId, role);
                     }
                     
@@ -277,6 +277,13 @@ namespace MelveMex.Sync.Client.Connection
             catch (JsonException e)
             {
                 throw new ConnectionException("Could not initialize a connection", e);
+            }
+            finally
+            {
+                if (!connected)
+                {
+                    client.Dispose();
+                }
             }
         }
         

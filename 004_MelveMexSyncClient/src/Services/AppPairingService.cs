@@ -31,7 +31,7 @@ namespace MelveMex.Sync.Client.Services
             CancellationToken cancellationToken = default)
         {
             try {
-                cancellationToken.Register(() => {
+                using var cancellationRegistration = cancellationToken.Register(() => {
                     SendKeyTaskCompletionSource.TrySetCanceled();
                     ConfirmTaskCompletionSource.TrySetCanceled();
                 });

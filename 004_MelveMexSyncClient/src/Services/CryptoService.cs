@@ -14,7 +14,7 @@ namespace MelveMex.Sync.Client.Services
     {
         public virtual byte[] GenerateRandom(uint length)
         {
-            var rngCsp = RandomNumberGenerator.Create();
+            using var rngCsp = RandomNumberGenerator.Create();
             var randomBytes = new byte[length];
             rngCsp.GetBytes(randomBytes);
             return randomBytes;
@@ -22,7 +22,7 @@ namespace MelveMex.Sync.Client.Services
 
         public virtual void GenerateRsaKeys(int keyLength, out RsaKey privateKey, out RsaKey publicKey)
         {
-            var rsa = RSA.Create();
+            using var rsa = RSA.Create();
             rsa.KeySize = keyLength;
             var rsaParams = rsa.ExportParameters(true);
 
@@ -42,7 +42,7 @@ namespace MelveMex.Sync.Client.Services
                 Modulus = key.Modulus,
                 Exponent = key.Exponent,
             };
-            var rsa = RSA.Create();
+            using var rsa = RSA.Create();
             rsa.ImportParameters(rsaParams);
             return rsa.Encrypt(data, RSAEncryptionPadding.Pkcs1);
         }

@@ -30,7 +30,7 @@ namespace MelveMex.Sync.Client.Services
 			try {
 
 				// ReSharper disable once AccessToDisposedClosure
-				cancellationToken.Register(() =>
+				using var cancellationRegistration = cancellationToken.Register(() =>
 										   {
 											   SendKeyTaskCompletionSource.TrySetCanceled();
 											   ConfirmTaskCompletionSource.TrySetCanceled();

@@ -27,7 +27,7 @@ namespace MelveMex.Sync.Client.Services
 			// Open the transfer connection
 			try {
 				// ReSharper disable once AccessToDisposedClosure
-				cancellationToken.Register(() => {
+				using var cancellationRegistration = cancellationToken.Register(() => {
 					ConfirmDataTaskCompletionSource.TrySetCanceled();
 				});
 				

@@ -26,7 +26,7 @@ namespace MelveMex.Sync.Client.Util
             int count = buffer.Length;
             for (int i = 0; i < count; i++)
             {
-                int swapIndex = Random.Next(count);
+                int swapIndex = Random.Next(i, count);
                 T tempItem = buffer[i];
                 buffer[i] = buffer[swapIndex];
                 buffer[swapIndex] = tempItem;
