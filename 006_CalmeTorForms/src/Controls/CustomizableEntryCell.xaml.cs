@@ -34,8 +34,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty XAlignProperty = BindableProperty.Create ("XAlign", typeof (TextAlignment), typeof (CustomizableEntryCell), TextAlignment.Start,
         propertyChanged: OnXAlignChanged, defaultBindingMode: BindingMode.OneWay);
 
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create("XAlign", typeof(TextAlignment), typeof(CustomizableEntryCell), TextAlignment.Start,
-        propertyChanged: OnXAlignChanged, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = XAlignProperty;
 
         public static readonly BindableProperty IconProperty = BindableProperty.Create ("Icon", typeof (ImageSource), typeof (CustomizableEntryCell),
         propertyChanged: OnIconChanged, defaultBindingMode: BindingMode.OneWay);
@@ -60,7 +59,7 @@ namespace CalmeTor.Forms.Controls
 
 
         public static readonly BindableProperty SuggestionListProperty = BindableProperty.Create("SuggestionList",
-             typeof(IEnumerable<string>), typeof(EditorCell), defaultBindingMode: BindingMode.OneWay);
+             typeof(IEnumerable<string>), typeof(CustomizableEntryCell), defaultBindingMode: BindingMode.OneWay);
 
         public Keyboard Keyboard
         {

@@ -9,10 +9,10 @@ namespace CalmeTor.Forms.Controls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentationInfo : Grid
     {
-        public static readonly BindableProperty TourProperty = BindableProperty.Create("Tour", typeof(Tour), typeof(TourInfo), null, BindingMode.OneWay, null, null);
-        public static readonly BindableProperty MedicalCaseProperty = BindableProperty.Create("MedicalCase", typeof(MedicalCase), typeof(TourInfo), null, BindingMode.OneWay, null, null);
-        public static readonly BindableProperty AdditionalInfoProperty = BindableProperty.Create("AdditionalInfo", typeof(string), typeof(TourInfo), null, BindingMode.OneWay, null, null);
-        public static readonly BindableProperty ButtonCommandProperty = BindableProperty.Create("ButtonCommand", typeof(ICommand), typeof(TourInfo), null, BindingMode.OneWay, null, null);
+        public static readonly BindableProperty TourProperty = BindableProperty.Create("Tour", typeof(Tour), typeof(DocumentationInfo), null, BindingMode.OneWay, null, null);
+        public static readonly BindableProperty MedicalCaseProperty = BindableProperty.Create("MedicalCase", typeof(MedicalCase), typeof(DocumentationInfo), null, BindingMode.OneWay, null, null);
+        public static readonly BindableProperty AdditionalInfoProperty = BindableProperty.Create("AdditionalInfo", typeof(string), typeof(DocumentationInfo), null, BindingMode.OneWay, null, null);
+        public static readonly BindableProperty ButtonCommandProperty = BindableProperty.Create("ButtonCommand", typeof(ICommand), typeof(DocumentationInfo), null, BindingMode.OneWay, null, null);
 
         readonly double _minHeight;
 

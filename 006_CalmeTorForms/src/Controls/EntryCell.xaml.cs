@@ -14,7 +14,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create("Placeholder", typeof(string), typeof(EntryCell), default(string), BindingMode.OneWay, propertyChanged: OnPlaceholderChanged);
         public string Placeholder { get { return (string)GetValue(PlaceholderProperty); } set { SetValue(PlaceholderProperty, value); } }
 
-        public static readonly BindableProperty TextProperty = BindableProperty.Create("Placeholder", typeof(string), typeof(EntryCell), default(string), BindingMode.TwoWay, propertyChanged: OnTextChanged);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(EntryCell), default(string), BindingMode.TwoWay, propertyChanged: OnTextChanged);
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
 
         public static readonly BindableProperty LastValueProperty = BindableProperty.Create("LastValue", typeof(string), typeof(EntryCell), default(string), BindingMode.OneWay);
@@ -23,7 +23,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty XAlignProperty = BindableProperty.Create("XAlign", typeof(TextAlignment), typeof(EntryCell), TextAlignment.Start, BindingMode.OneWay, propertyChanged: OnXAlignChanged);
         public TextAlignment XAlign { get { return (TextAlignment)GetValue(XAlignProperty); } set { SetValue(XAlignProperty, value); } }
 
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create("XAlign", typeof(TextAlignment), typeof(EntryCell), TextAlignment.Start, BindingMode.OneWay, propertyChanged: OnXAlignChanged);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = XAlignProperty;
         public TextAlignment HorizontalTextAlignment { get { return XAlign; } set { XAlign = value; } }
 
         public static readonly BindableProperty StackLayoutOrientationProperty = BindableProperty.Create("StackLayoutOrientation", typeof(StackOrientation), typeof(EntryCell), StackOrientation.Horizontal, BindingMode.OneWay, propertyChanged: OnStackLayoutOrientationChanged);

@@ -14,7 +14,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(
             propertyName: "Title",
             returnType: typeof(string),
-            declaringType: typeof(TitledLabel),
+            declaringType: typeof(LabelHeadCell),
             defaultValue: default(string),
             defaultBindingMode: BindingMode.OneWay);
 
@@ -27,7 +27,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty TextProperty = BindableProperty.Create(
             propertyName: "Text",
             returnType: typeof(string),
-            declaringType: typeof(TitledLabel),
+            declaringType: typeof(LabelHeadCell),
             defaultValue: default(string),
             defaultBindingMode: BindingMode.OneWay);
 

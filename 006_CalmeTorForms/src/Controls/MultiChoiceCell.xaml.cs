@@ -20,7 +20,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty LastValueProperty = BindableProperty.Create(
             nameof(LastValue),
             typeof(string),
-            typeof(CustomizableEntryCell),
+            typeof(MultiChoiceCell),
             defaultValue: null,
             defaultBindingMode: BindingMode.OneWay);
 
@@ -42,7 +42,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create(
             nameof(InfoButtonCommand),
             typeof(ICommand),
-            typeof(EditorCell),
+            typeof(MultiChoiceCell),
             defaultValue: null,
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: OnInfoButtonCommandChanged);
@@ -50,7 +50,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create(
             nameof(HistoryButtonCommand),
             typeof(ICommand),
-            typeof(EditorCell),
+            typeof(MultiChoiceCell),
             defaultValue: null,
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: OnHistoryButtonCommandChanged);

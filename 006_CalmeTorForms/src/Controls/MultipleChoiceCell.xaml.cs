@@ -9,14 +9,14 @@ namespace CalmeTor.Forms.Controls
     public partial class MultipleChoiceCell : ViewCell, ILabelSizableCell
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(MultipleChoiceCell), null, BindingMode.TwoWay, null, OnTextChanged);
-        public static readonly BindableProperty LastValueProperty = BindableProperty.Create("LastValue", typeof(string), typeof(CustomizableEntryCell), null, BindingMode.TwoWay, null);
+        public static readonly BindableProperty LastValueProperty = BindableProperty.Create("LastValue", typeof(string), typeof(MultipleChoiceCell), null, BindingMode.TwoWay, null);
         public static readonly BindableProperty MultichoiceTitleProperty = BindableProperty.Create("MultichoiceTitle", typeof(string), typeof(MultipleChoiceCell), null, BindingMode.TwoWay, null, OnMultichoiceTitleChanged);
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create("SelectedItem", typeof(IList), typeof(MultipleChoiceCell), null, BindingMode.OneWayToSource, null, OnSelectedItemChanged);
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create("ItemsSource", typeof(IList), typeof(MultipleChoiceCell), null, BindingMode.TwoWay, null);
         public static readonly BindableProperty StackLayoutOrientationProperty =
         BindableProperty.Create("Orientation", typeof(StackOrientation), typeof(MultipleChoiceCell), default(StackOrientation), BindingMode.TwoWay, propertyChanged: OnStackLayoutOrientationChanged);
-        public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create("InfoButtonCommand", typeof(ICommand), typeof(EditorCell), null, BindingMode.TwoWay, propertyChanged: OnInfoButtonCommandChanged);
-        public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create("HistoryButtonCommand", typeof(ICommand), typeof(EditorCell), null, BindingMode.TwoWay, propertyChanged: OnHistoryButtonCommandChanged);
+        public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create("InfoButtonCommand", typeof(ICommand), typeof(MultipleChoiceCell), null, BindingMode.TwoWay, propertyChanged: OnInfoButtonCommandChanged);
+        public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create("HistoryButtonCommand", typeof(ICommand), typeof(MultipleChoiceCell), null, BindingMode.TwoWay, propertyChanged: OnHistoryButtonCommandChanged);
 
 
         public MultipleChoiceCell()

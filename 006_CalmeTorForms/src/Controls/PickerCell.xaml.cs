@@ -123,7 +123,7 @@ namespace CalmeTor.Forms.Controls
 			}
 		}
 
-		public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create("InfoButtonCommand", typeof(ICommand), typeof(EditorCell), default (ICommand), BindingMode.OneWay, validateValue: default, propertyChanged: OnInfoButtonCommandChanged, propertyChanging: default, coerceValue: default, defaultValueCreator: default);
+		public static readonly BindableProperty InfoButtonCommandProperty = BindableProperty.Create("InfoButtonCommand", typeof(ICommand), typeof(PickerCell), default (ICommand), BindingMode.OneWay, validateValue: default, propertyChanged: OnInfoButtonCommandChanged, propertyChanging: default, coerceValue: default, defaultValueCreator: default);
 		public ICommand InfoButtonCommand
 		{
 			get
@@ -137,7 +137,7 @@ namespace CalmeTor.Forms.Controls
 			}
 		}
 
-		public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create("HistoryButtonCommand", typeof(ICommand), typeof(EditorCell), default(ICommand), BindingMode.OneWay, validateValue: default, propertyChanged: OnHistoryButtonCommandChanged, propertyChanging: default, coerceValue: default, defaultValueCreator: default);
+		public static readonly BindableProperty HistoryButtonCommandProperty = BindableProperty.Create("HistoryButtonCommand", typeof(ICommand), typeof(PickerCell), default(ICommand), BindingMode.OneWay, validateValue: default, propertyChanged: OnHistoryButtonCommandChanged, propertyChanging: default, coerceValue: default, defaultValueCreator: default);
 		public ICommand HistoryButtonCommand
 		{
 			get

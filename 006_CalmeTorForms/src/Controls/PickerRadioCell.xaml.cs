@@ -35,7 +35,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty LastValueProperty =
             BindableProperty.Create(propertyName: "LastValue",
                                         returnType: typeof(string),
-                                        declaringType: typeof(CustomizableEntryCell),
+                                        declaringType: typeof(PickerRadioCell),
                                         defaultValue: default(string),
                                         propertyChanged: null);
         public string LastValue
@@ -91,7 +91,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty InfoButtonCommandProperty =
             BindableProperty.Create(propertyName: "InfoButtonCommand",
                                         returnType: typeof(ICommand),
-                                        declaringType: typeof(EditorCell),
+                                        declaringType: typeof(PickerRadioCell),
                                         defaultValue: default(ICommand),
                                         propertyChanged: OnInfoButtonCommandChanged);
 
@@ -107,7 +107,7 @@ namespace CalmeTor.Forms.Controls
         public static readonly BindableProperty HistoryButtonCommandProperty =
             BindableProperty.Create(propertyName: "HistoryButtonCommand",
                                         returnType: typeof(ICommand),
-                                        declaringType: typeof(EditorCell),
+                                        declaringType: typeof(PickerRadioCell),
                                         defaultValue: default(ICommand),
                                         propertyChanged: OnHistoryButtonCommandChanged);
 
@@ -148,7 +148,7 @@ namespace CalmeTor.Forms.Controls
         /// </summary>
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(propertyName: "SelectedItem",
                                                                                           returnType: typeof(object),
-                                                                                          declaringType: typeof(PickerCell),
+                                                                                          declaringType: typeof(PickerRadioCell),
                                                                                           defaultValue: default(object),
                                                                                           defaultBindingMode: BindingMode.TwoWay, propertyChanged: null);
 

@@ -43,6 +43,7 @@ namespace CalmeTor.Forms.Pages.Tours
                 section.Add(cell);
             }
 
+            DatePicker.DateSelected -= OnTimeChanged;
             DatePicker.DateSelected += OnTimeChanged;
             OnTimeChanged(this, null);
         }
