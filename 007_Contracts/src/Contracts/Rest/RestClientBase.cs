@@ -56,7 +56,7 @@ namespace SyncServer.Contracts.Rest
             {
                 var jsonString = JsonConvert.SerializeObject(requestBody);
                 stringContent = new StringContent(jsonString, Encoding.UTF8, "application/json");
-                _logger?.LogDebug("POST", requestUri);
+                _logger?.LogDebug("POST {RequestUri}", requestUri);
 
                 return await ExecuteQueryAsync<TResult>(async httpClient =>
                     {
@@ -68,7 +68,7 @@ namespace SyncServer.Contracts.Rest
             }
             catch (Exception ex)
             {
-                _logger?.LogError(ex, "HTTP POST Fehler", "POST " + requestUri + ": " + ex.Message + ".");
+                _logger?.LogError(ex, "HTTP POST Fehler: {Request}", "POST " + requestUri + ": " + ex.Message + ".");
                 throw;
             }
         }
@@ -79,13 +79,13 @@ namespace SyncServer.Contracts.Rest
             try
             {
                 requestUri = BuildGetParameters(uriParameters, requestUri);
-                _logger?.LogDebug("GET", _baseUrl + uri);
+                _logger?.LogDebug("GET {RequestUri}", _baseUrl + uri);
 
                 return await ExecuteQueryAsync(async httpClient => await GetResponseOrRaiseException<TResult>(await httpClient.GetAsync(requestUri, _cancellationTokenSource.Token).ConfigureAwait(false)));
             }
             catch (Exception ex)
             {
-                _logger?.LogError(ex, "HTTP GET Fehler", "GET " + _baseUrl + uri + ": " + ex.Message + ".");
+                _logger?.LogError(ex, "HTTP GET Fehler: {Request}", "GET " + _baseUrl + uri + ": " + ex.Message + ".");
                 throw;
             }
         }
@@ -146,7 +146,7 @@ namespace SyncServer.Contracts.Rest
 
                     if (response.Content.Headers.ContentType?.MediaType == "application/json") {
                         var exceptionResponded = JsonConvert.DeserializeObject<ErrorResponse>(responseBody);
-                        throw new HttpRequestException($"{response.StatusCode}: {exceptionResponded.Message}");
+                        throw new HttpRequestException($"{response.StatusCode}: {exceptionResponded?.Message}");
                     }
 
                     throw new HttpRequestException($"{response.StatusCode}: {responseBody}");
@@ -167,9 +167,9 @@ namespace SyncServer.Contracts.Rest
             {
                 throw;
             }
-            catch
+            catch (Exception e)
             {
-                throw new Exception("Fehler bei HttpResponseMessage parsen.");
+                throw new Exception("Fehler bei HttpResponseMessage parsen.", e);
             }
         }
         #endregion PROTECTED

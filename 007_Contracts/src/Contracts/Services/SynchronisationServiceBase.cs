@@ -100,8 +100,8 @@ namespace SyncServer.Contracts.Services
 
         protected void LogSaveEntity<TEntity>(string message, TEntity entity) where TEntity : class, IEntityBase
         {
-            _logger.LogInformation(message, entity.Id);
-            _logger.LogTrace(message, _serializationService.SerializeChanges(entity));
+            _logger.LogInformation(message + "{EntityId}", entity.Id);
+            _logger.LogTrace(message + "{Entity}", _serializationService.SerializeChanges(entity));
         }
     }
 

@@ -226,18 +226,18 @@ namespace SyncServer.Contracts.Services.Items
                 {
                     if (item.IsDeleted)
                     {
-                        _logger.LogInformation("TryDelete", item.Id);
+                        _logger.LogInformation("TryDelete {ItemId}", item.Id);
                         await repository.TryDeleteAsync(item.Id);
                     }
                     else
                     {
-                        _logger.LogInformation("Update", item.Id);
+                        _logger.LogInformation("Update {ItemId}", item.Id);
                         _mapper.Map(item, existingItem);
                     }
                 }
                 else
                 {
-                    _logger.LogInformation("Insert", item.Id);
+                    _logger.LogInformation("Insert {ItemId}", item.Id);
                     await repository.InsertAsync(item);
                 }
 

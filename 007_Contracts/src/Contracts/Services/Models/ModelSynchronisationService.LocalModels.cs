@@ -49,12 +49,12 @@ namespace SyncServer.Contracts.Services.Models
 
                 if (result == null)
                 {
-                    _logger.LogInformation("Insert Model", model.Id);
+                    _logger.LogInformation("Insert Model {ModelId}", model.Id);
                     await repository.InsertAsync(model);
                 }
                 else
                 {
-                    _logger.LogInformation("Update Model", model.Id);
+                    _logger.LogInformation("Update Model {ModelId}", model.Id);
                     _mapperService.Map<TModel, TModel>(model, result);
                 }
             }

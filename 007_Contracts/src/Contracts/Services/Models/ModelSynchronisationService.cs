@@ -284,7 +284,7 @@ using System.Reflection;
 
                 if (addModelRoleResult is false) throw new Exception("Fehler beim Model-Berechtigungen in SyncServer Anlegen.");
 
-                this._logger?.LogInformation($"Model hochgeladen.", $"Model {model.Id} of Type {model.GetType().Name} für Kunde {customerId} beim SyncServer hochgeladen.");
+                this._logger?.LogInformation("Model hochgeladen: {Model}", $"Model {model.Id} of Type {model.GetType().Name} für Kunde {customerId} beim SyncServer hochgeladen.");
             }
         }
 
