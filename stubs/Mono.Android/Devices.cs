@@ -382,6 +382,12 @@ namespace Android.Hardware.Usb
                 data.CopyTo(buffer, 0);
                 return data.Length;
             });
+
+        public bool ClaimInterface(UsbInterface usbInterface, bool force) => true;
+
+        public void Close()
+        {
+        }
     }
 
     /// <summary>Lists the attached devices; asking for permission is answered by the user (the host) through a broadcast.</summary>

@@ -70,6 +70,7 @@ namespace CalmeTor.Droid.SmartCard
                 throw new TerminalErrorException("Berechtigung für USB-Gerät wurde nicht erteilt.");
             }
 
+            _connection?.Close();
             _connection = usbManager.OpenDevice(_usbDevice);
 
             if (_connection is null)
@@ -90,6 +91,8 @@ namespace CalmeTor.Droid.SmartCard
                 await ConnectAsync();
                 return;
             }
+
+            _connection.ClaimInterface(_usbInterface, true);
 
             var usbEndpoints = Enumerable.Range(0, _usbInterface.EndpointCount)
                 .Select(i => _usbInterface.GetEndpoint(i))
@@ -253,6 +256,7 @@ namespace CalmeTor.Droid.SmartCard
 
                 _endpointOut?.Dispose();
                 _endpointIn?.Dispose();
+                _connection?.Close();
                 _connection?.Dispose();
                 _usbDevice?.Dispose();
                 _usbInterface?.Dispose();
