@@ -71,7 +71,7 @@ namespace MelveMex.SmartCard.Core.Protocols.RawCcid
                 return SendT0MessageAsync(type, data);
             }
 
-            if (type == CcidMessageType.PcToReaderXfrBlock && Atr?.ProtocolType == 1)
+            if (Atr.ProtocolType == 1)
             {
                 return SendT1MessageAsync(type, data);
             }
